@@ -1,0 +1,18 @@
+using System;
+using PeldaRia.Attributes;
+
+namespace Sydenor.Backend.Training.Sample {
+    public class TrainingSample {
+        public const double InvalidValue = double.NaN;
+
+        public SydenorAttribute Type { get; }
+        public double Value { get; }
+        public TimeSpan Timestamp { get; }
+
+        public TrainingSample(SydenorAttribute type, double value, TimeSpan timestamp) {
+            Type = type;
+            Value = value;
+            Timestamp = timestamp;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace Sydenor.Backend.Login
+{
+    public static class LoginByBrowserMethodExtensions
+    {
+        public static string ToActionHint(this LoginByBrowserMethod thiz)
+        {
+            switch (thiz)
+            {            
+                case LoginByBrowserMethod.Signup:
+                    return "signup";
+                default:
+                    return thiz.ToString();
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Sydenor.Backend.OnlineRace
+{
+    public class ServerTimeSynchronizedMessage
+    {
+        public TimeSpan Offset { get; }
+
+        public ServerTimeSynchronizedMessage(TimeSpan offset)
+        {
+            Offset = offset;
+        }
+    }
+}

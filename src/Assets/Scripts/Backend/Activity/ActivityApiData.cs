@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Activity
+{
+    public class ActivityApiData : ActivityData
+    {
+        public float UserWeight;
+    }
+}

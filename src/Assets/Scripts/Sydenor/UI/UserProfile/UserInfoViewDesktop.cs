@@ -1,0 +1,6 @@
+namespace Sydenor.UI.UserProfile
+{
+    public class UserInfoViewDesktop : UserInfoViewBase
+    {
+    }
+}

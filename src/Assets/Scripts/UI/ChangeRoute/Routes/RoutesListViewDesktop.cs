@@ -1,0 +1,12 @@
+using PeldaRia.UI;
+
+namespace Sydenor.UI.ChangeRoute.Routes
+{
+    public class RoutesListViewDesktop : RoutesListViewBase
+    {
+        protected override RouteViewBase GetRouteView()
+        {
+            return UIRect.Create<RouteViewDesktop>();
+        }
+    }
+}

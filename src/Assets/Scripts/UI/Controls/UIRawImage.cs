@@ -1,0 +1,107 @@
+using PeldaRia.UI.Animations;
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PeldaRia.UI
+{
+    public class UIRawImage : UIRect
+    {
+        public RawImage RawImageComponent { get; private set; }
+
+        public Color Color
+        {
+            get
+            {
+                return RawImageComponent.color;
+            }
+            set
+            {
+                RawImageComponent.color = value;
+            }
+        }
+
+        public void SetColorAnimated(Color color, float duration = 0.3f, Action completed = null)
+        {
+            var animation = new ColorAnimation(Color, color, duration, completed);
+            AddAnimation("Color", animation);
+        }
+
+        public Rect UvRect
+        {
+            get
+            {
+                return RawImageComponent.uvRect;
+            }
+            set
+            {
+                RawImageComponent.uvRect = value;
+            }
+        }
+
+        public Texture Texture
+        {
+            get
+            {
+                return RawImageComponent.texture;
+            }
+            set
+            {
+                RawImageComponent.texture = value;
+            }
+        }
+
+        public Vector2 NativeSize
+        {
+            get
+            {
+                if (Texture != null)
+                {
+                    int width = Mathf.RoundToInt(Texture.width * UvRect.width);
+                    int height = Mathf.RoundToInt(Texture.height * UvRect.height);
+                    return new Vector2(width, height);
+                }
+                else
+                {
+                    return Vector2.zero;
+                }
+            }
+        }
+
+        public bool Tinted
+        {
+            get
+            {
+                return RawImageComponent.material == TintedSpriteMaterial;
+            }
+            set
+            {
+                RawImageComponent.material = (value ? TintedSpriteMaterial : null);
+            }
+        }
+
+        static Material tintedSpriteMaterial;
+        static Material TintedSpriteMaterial
+        {
+            get
+            {
+                if (tintedSpriteMaterial == null)
+                {
+                    tintedSpriteMaterial = Resources.Load<Material>("Materials/TintedImageMaterial");
+                }
+                return tintedSpriteMaterial;
+            }
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            RawImageComponent = AddComponent<RawImage>();
+        }
+
+        public void SetNativeSize()
+        {
+            RawImageComponent.SetNativeSize();
+        }
+    }
+}

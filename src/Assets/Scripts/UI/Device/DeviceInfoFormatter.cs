@@ -1,0 +1,59 @@
+using Sydenor.Backend.Device;
+using Sydenor.Utils.Units;
+using System;
+using PeldaRia.Utils.Formatters;
+
+namespace Sydenor.UI.Device
+{
+    public class DeviceInfoFormatter
+    {
+        private readonly BaseDevice device;
+
+        public DeviceInfoFormatter(BaseDevice device)
+        {
+            this.device = device ?? throw new ArgumentException("Device can not be null");
+        }
+
+        public string GetBatteryStatus()
+        {
+            if (device.DeviceHwData.Battery.HasValue)
+                return PercentFormatter.Format(device.DeviceHwData.Battery.Value, UnitFormat.Style2);
+
+            return null;
+        }
+        public string GetManufacturer()
+        {
+            return device.DeviceHwData.Manufacturer ?? "N/A";
+        }
+
+        public string GetFwRevision()
+        {
+            return device.DeviceHwData.FwRevision ?? "N/A";
+        }
+
+        public string GetSwRevision()
+        {
+            return device.DeviceHwData.SwRevision ?? "N/A";
+        }
+
+        public string GetHwRevision()
+        {
+            return device.DeviceHwData.HwRevision ?? "N/A";
+        }
+
+        public string GetSerial()
+        {
+            return device.DeviceHwData.Serial ?? "N/A";
+        }
+
+        public string GetModel()
+        {
+            return device.DeviceHwData.Model ?? "N/A";
+        }
+
+        public string GetLocation()
+        {
+            return device.DeviceHwData.Location ?? "N/A";
+        }
+    }
+}

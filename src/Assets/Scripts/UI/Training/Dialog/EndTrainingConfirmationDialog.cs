@@ -1,0 +1,24 @@
+namespace Sydenor.UI.Training.Dialog
+{
+    using Sydenor.UI.Factories;
+    using PeldaRia.UI;
+    using UnityEngine;
+
+    public class EndTrainingConfirmationDialog : TwoButtonDialog
+    {
+        protected override UIButton CreateMainButton(Transform parent)
+        {
+            return ButtonFactory.CreateGreen(parent, I18n.Training.Get("continueButton"));
+        }
+
+        protected override UIButton CreateRightButton(Transform parent)
+        {
+            return ButtonFactory.CreateOrange(parent, I18n.Training.Get("endTrainingButton"));
+        }
+
+        protected override string GetDialogTitle()
+        {
+            return I18n.Training.Get("endTrainingConfirmationDialogTitle");
+        }
+    }
+}

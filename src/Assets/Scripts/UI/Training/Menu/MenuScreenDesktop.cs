@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Training.Menu
+{
+    using UnityEngine;
+
+    public class MenuScreenDesktop : MenuScreen
+    {
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using PeldaRia.UI;
+using Sydenor.UI.Factories;
+using UnityEngine;
+using UnityEngine.UI;
+using PeldaRia.UI.UGUI;
+
+namespace Sydenor.UI.ChangeRoute
+{
+    public class SearchView : UIRect
+    {
+        private const float Inset = 0;
+        private const float Space = 20;
+
+        public UIInputField InputField { get; private set; }
+        public UIButton CancelButton { get; private set; }
+        public Action<string> ValueChanged;
+        public Action CancelClicked;
+
+        private UIImage underline;
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+
+            InputField = InputFieldFactory.Create(transform, InputFieldSize.Large);
+            InputField.Label.Color = Colors.White;
+            InputField.BackgroundColor = Colors.Clear;
+            InputField.Label.TextComponent.alignment = TextAnchor.MiddleLeft;
+            InputField.Label.FontSize = 54;
+            InputField.OnValueChanged.AddListener(OnValueChanged);
+
+            CancelButton = ButtonFactory.CreateOrange(transform, I18n.General.Get("cancelButton"), null, ButtonSize.Plain, ButtonStyle.Plain);
+            CancelButton.OnClick.AddListener(OnCancelClicked);
+
+            underline = UIRect.Create<UIImage>(transform);
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+
+            InputField.Width = Width - (CancelButton.Width + Inset + Space);
+            InputField.Height = Height;
+            InputField.Layout(0, 0.5f, 0, 0.5f);
+
+            CancelButton.Layout(1, 0.5f, 1, 0.5f, 1);
+
+            underline.Width = Width;
+            underline.Height = 2;
+            underline.Layout(0.5f, 1, 0.5f, 1);
+        }
+
+        public string Text => InputField.Text;
+
+        protected virtual void OnValueChanged(string text)
+        {
+            ValueChanged?.Invoke(text);
+        }
+
+        protected virtual void OnCancelClicked()
+        {
+            CancelClicked?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Storage
+{
+    public class BaseData
+    {
+        public int Id;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Sydenor.Backend.Storage
+{
+    public class RefreshableData: BaseData
+    {
+        public DateTime LastRefreshed;
+    }
+}

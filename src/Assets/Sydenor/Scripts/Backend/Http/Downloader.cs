@@ -1,0 +1,11 @@
+namespace Sydenor.Backend.Http
+{
+    public enum DownloaderResultStatus
+    {
+        Downloaded,
+        NotModified,
+        Cancelled,
+        HttpError,
+        IOError
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Network
+{
+    public interface INetworkProvider
+    {
+        bool IsInitializationCompleted { get; }
+    }
+}

@@ -1,0 +1,22 @@
+using PeldaRia.UI.ListView;
+
+namespace Sydenor.UI.Dashboard.OnlineRace
+{
+    public class OnlineRacesListView : UIListView
+    {
+        public OnlineRacesListViewController Controller { get; private set; }
+        
+        protected override void Awake()
+        {
+            base.Awake();
+            Controller = this.AddComponent<OnlineRacesListViewController>();
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            SetScrollbarThickness(6);
+            Factories.ScrollViewFactory.SetStyle(this);
+        }
+    }
+}

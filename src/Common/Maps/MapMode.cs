@@ -1,0 +1,8 @@
+namespace PeldaRia.Map
+{
+    public enum MapMode
+    {
+        Line,
+        BoundingBox
+    }
+}

@@ -1,0 +1,8 @@
+using PeldaRia.UI;
+
+namespace Sydenor.UI.Login.User
+{
+    public class UserListViewDesktop : UserListViewBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace PeldaRia.UI.Events
+{
+    public interface IEscapeHandler
+    {
+        bool BlockEscape { get; }
+        
+        void OnEscape();
+    }
+}

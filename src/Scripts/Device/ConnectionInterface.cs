@@ -1,0 +1,14 @@
+using System;
+
+namespace Sydenor.Backend.Device
+{
+	public static class ConnectionInterfaceExtension
+	{
+		public static int Priority(this ConnectionInterface i) => i switch
+		{
+			ConnectionInterface.Ble or ConnectionInterface.Simulator => 0,
+			ConnectionInterface.Ant => 1,
+			_ => throw new ArgumentOutOfRangeException(nameof(i), i, null)
+		};
+	}
+}

@@ -1,0 +1,13 @@
+using Sydenor.Backend.Device.HeartRateSensor;
+using PeldaRia.UI;
+
+namespace Sydenor.UI.Device.PlatformSpecific
+{
+    public class PairedDevicesScreenDesktop : PairedDevicesScreenBase
+    {
+        public override DeviceSourceViewBase CreateDeviceSourceView()
+        {
+            return UIRect.Create<DeviceSourceViewDesktop>(transform, "powerSourceView");
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using Sydenor.UI.Factories;
+using PeldaRia.UI;
+using Sydenor.UI.Device.Tools;
+
+namespace Sydenor.UI.Device.PlatformSpecific
+{
+    public class ScanDevicesScreenMobile : ScanDevicesScreenBase
+    {
+        private HWInfoDialog infoDialog;
+        private HWInfoView infoView;
+        public HWInfoView InfoView 
+        {
+            get => infoView;
+            set
+            {
+                infoView = value;
+                infoDialog.InfoView = infoView;
+            }
+        }
+        
+        public override void UpdateNavigation()
+        {
+            //do nothing
+        }
+
+        public override SelectedDeviceViewBase CreateSelectedDeviceView()
+        {
+            var v = UIRect.Create<SelectedDeviceViewMobile>(transform);
+            v.ShowInfoAction = ShowInfoDialog;
+            
+            infoDialog = UIRect.Create<HWInfoDialog>(transform);
+            infoDialog.Hidden = true;
+            
+            return v;
+        }
+        
+        public void ShowInfoDialog(HWInfoView infoView)
+        {
+            infoDialog.Hidden = false;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using Sydenor.Backend.Challenge;
+using Sydenor.Localization;
+using Sydenor.UI.Collections.Factories;
+using Sydenor.UI.Common;
+using Sydenor.UI.Utils;
+using PeldaRia.UI;
+
+namespace Sydenor.UI.Dashboard.Challenge
+{
+    public abstract class ChallengesViewBase : UIView
+    {
+        protected UIWaitingIndicatorView waitingIndicator;
+
+        protected ChallengesViewController Controller { get; private set; }
+        public abstract void UpdateView(IEnumerable<ChallengeData> challenges);
+        public abstract void SetWaitingIndicator(bool waiting, int challengeId);
+
+        public System.Action DataChanged;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            Controller = AddComponent<ChallengesViewController>();
+        }
+    }
+}

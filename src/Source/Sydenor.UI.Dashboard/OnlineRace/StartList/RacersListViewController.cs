@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using Sydenor.Backend.OnlineRace;
+using Sydenor.Backend.User.Settings;
+using Sydenor.Backend.Workout.Library;
+using Sydenor.Localization;
+using Sydenor.UI.Common;
+using Sydenor.UI.Dashboard.ActivityLibrary;
+using Sydenor.UI.Dashboard.ActivityLibrary.Biking;
+using Sydenor.UI.Dashboard.ActivityLibrary.Rowing;
+using Sydenor.UI.Dashboard.ActivityLibrary.Running;
+using Sydenor.UI.Elastic;
+using Sydenor.UI.Routes;
+using Sydenor.UI.Workout;
+using Sydenor.UI.Workout.Params;
+using PeldaRia.UI.Controller;
+using PeldaRia.UI.Provider;
+using PeldaRia.UI.Utils;
+using UnityEngine;
+
+namespace Sydenor.UI.Dashboard.OnlineRace.StartList
+{
+    public class RacersListViewController : ViewController
+    {
+        public const int PageSize = 10;
+
+        private RacersListView view;
+
+        public PowerUnit PowerUnit { get; private set; }
+
+        public List<OnlineRaceRiderData> Data
+        {
+            get => ((RacersDataSource)view.DataSource).Data; 
+            set => ((RacersDataSource)view.DataSource).Data = value;
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            view = GetComponent<RacersListView>();
+        }
+
+        // Set component to its initial state
+        protected override void Start()
+        {
+            base.Start();
+            RacersDataSource dataSource = new RacersDataSource(PowerUnit);
+            view.DataSource = dataSource;
+        }
+
+        public void SetItems(IEnumerable<OnlineRaceRiderData> racers)
+        {
+            Data.Clear();
+            Data.AddRange(racers);
+            view.ReloadData();
+            view.NeedReselectLastItem = true;
+        }
+    }
+} 

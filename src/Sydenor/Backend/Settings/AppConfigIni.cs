@@ -1,0 +1,18 @@
+namespace Sydenor.Backend.Settings
+{
+    class AppConfigIni
+    {
+        public const string Release =
+            @"
+DataDir = data
+ApiUrl = https://api.trainer.example
+MyWeb = https://my.trainer.example
+CdnUrl = https://cdn.trainer.example
+CheckSubscription = false
+UpdaterUrlDesktop = https://cdn.trainer.example/update/app_ar_desktop_update.txt
+UpdaterUrlMac = https://cdn.trainer.example/update/app_ar_mac_update.txt
+";
+
+        public const string Debug = @"";
+    }
+}

@@ -1,0 +1,9 @@
+using PeldaRia.UI;
+
+namespace Sydenor.UI.Dashboard
+{
+    public interface IDashboardContentView
+    {
+        UIButton GetMainActionButton();
+    }
+}

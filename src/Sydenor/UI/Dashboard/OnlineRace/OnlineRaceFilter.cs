@@ -1,0 +1,14 @@
+namespace Sydenor.UI.Dashboard.OnlineRace
+{
+    public enum OnlineRaceOrderType
+    {
+        StartTime,
+        RaceLength
+    }
+
+    public enum OnlineRaceOrder
+    {
+        Ascending,
+        Descending
+    }
+}

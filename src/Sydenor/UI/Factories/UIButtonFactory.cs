@@ -1,0 +1,15 @@
+namespace Sydenor.UI.Factories
+{
+    public enum ButtonSize
+    {
+        Plain,
+        Large,
+        Small,
+    }
+    
+    public enum ButtonStyle
+    {
+        Plain,
+        Round,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Factories
+{
+    public enum InputFieldSize
+    {
+        Plain,
+        Small,
+        Large,
+    }
+}

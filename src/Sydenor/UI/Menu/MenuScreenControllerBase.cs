@@ -1,0 +1,11 @@
+using PeldaRia.UI;
+using Sydenor.Backend.Analytics;
+using Sydenor.UI.Common.Screens;
+
+namespace Sydenor.UI.Menu
+{ 
+    public class MenuScreenControllerBase : BaseScreenController
+    {
+        public MenuScreenAnalytics Analytics { get; private set; } = new MenuScreenAnalytics();        
+    }
+}

@@ -1,0 +1,11 @@
+using Sydenor.Backend.Training.Riders;
+using UnityEngine;
+
+namespace Sydenor.UI.Training.AltitudeChart
+{
+    public interface ITrainingAltitudeChart
+    {
+        bool PositionRider(IRouteRider rider, bool mainRider);
+        RiderPinViewBase CreateRiderPin(int riderId, Color riderColor);
+    }
+}

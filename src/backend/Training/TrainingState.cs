@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Training
+{
+    public enum TrainingState
+    {
+        Prepared,
+        Running,
+        Paused,
+        Finished
+    }
+}

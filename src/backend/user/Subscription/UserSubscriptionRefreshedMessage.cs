@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.User.Subscription {
+
+	public class UserSubscriptionRefreshedMessage {
+		public readonly UserSubscriptionData Subscription;
+
+		public UserSubscriptionRefreshedMessage(UserSubscriptionData subscription) {
+			Subscription = subscription;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace Sydenor.Backend.User {
+
+	[System.Serializable]
+	public class UserCareerData
+	{
+		public int Order;
+
+		public string Name;
+
+		public string LogoHorizontalUrl;
+
+		public string LogoVerticalUrl;
+
+		public int LevelsCount;
+
+		public string CurrentLevelColor;
+	}
+}

@@ -1,0 +1,93 @@
+using Sydenor.UI.Common.Avatar;
+using PeldaRia.UI;
+using UnityEngine;
+
+namespace Sydenor.UI.AR.RiderTitle
+{
+    public class RiderNameView : UIView
+    {
+        private const float AvatarSize = 30;        
+        private const float AvatarBorder = 2;
+        private const float AvatarInset = 2;
+        private const float RightInset = 15;
+        private const float Space = 10;
+
+        public Canvas CanvasComponent { get; private set; }
+        public BoxCollider BoxColliderComponent { get; private set; }
+        public AvatarView AvatarView { get; private set; }
+        public UILabel NameLabel { get; private set; }
+        
+        public float VisibilityLevelChange { get; set; }
+
+        #region Life Cycle
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+
+            CanvasComponent = this.AddComponent<Canvas>();
+            CanvasComponent.renderMode = RenderMode.WorldSpace;
+
+            BoxColliderComponent = this.AddComponent<BoxCollider>();
+
+            BackgroundColor = new Color(0, 0, 0, 0.5f);
+            
+            AvatarView = Create<AvatarView>(transform, null);
+            AvatarView.MouseOver = false;
+            AvatarView.Sizes(AvatarSize, AvatarBorder);
+
+            NameLabel = Create<UILabel>(transform, "NameLabel");
+            NameLabel.Color = Color.white;
+            NameLabel.FontSize = 18;
+            
+            TrimSize();
+        }
+
+        #endregion
+
+        #region Properties
+
+        public void SetAvatarUrl(string url)
+        {
+            AvatarView.Url = url;
+        }
+
+        public void SetAvatarColor(Color color)
+        {
+            AvatarView.BaseBorderColor = color;
+            AvatarView.BackgroundColor = color;
+        }
+
+        public void SetName(string name)
+        {
+            NameLabel.Text = name;
+        }
+
+        #endregion
+
+        #region Layout
+
+        public void TrimSize()
+        {
+            NameLabel.TrimSize();
+
+            Width = AvatarInset + AvatarView.Width + Space + NameLabel.Width + RightInset;
+            Height = 2 * AvatarInset + AvatarView.Height;
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+
+            BoxColliderComponent.size = new Vector3(0.75f * Width, 0.75f * Height, 0);
+
+            AvatarView.Left = AvatarInset;
+            AvatarView.CenterY = 0.5f * Height;
+
+            NameLabel.Left = AvatarView.Right + Space;
+            NameLabel.CenterY = 0.5f * Height;
+        }
+
+        #endregion
+    }   
+}
