@@ -1,0 +1,33 @@
+// Replacement for AiUnity.Common.Log (headless): the log levels as flags, as AiUnity's targets test them.
+namespace AiUnity.Common.Log
+{
+    [System.Flags]
+    public enum LogLevels
+    {
+        Trace = 1,
+        Debug = 2,
+        Info = 4,
+        Warn = 8,
+        Error = 16,
+        Assert = 32,
+        Fatal = 64,
+    }
+}
+
+namespace AiUnity.Common.Log.Enum
+{
+    // src/ imports this namespace but uses nothing of it.
+    internal static class NamespaceMarker { }
+}
+
+namespace AiUnity.Common.InternalLog
+{
+    // src/ imports this namespace but uses nothing of it.
+    internal static class NamespaceMarker { }
+}
+
+namespace AiUnity.Common.Attributes.Obfuscation
+{
+    // src/ imports this namespace but uses nothing of it.
+    internal static class NamespaceMarker { }
+}
