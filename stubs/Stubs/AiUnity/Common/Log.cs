@@ -13,21 +13,3 @@ namespace AiUnity.Common.Log
         Fatal = 64,
     }
 }
-
-namespace AiUnity.Common.Log.Enum
-{
-    // src/ imports this namespace but uses nothing of it.
-    internal static class NamespaceMarker { }
-}
-
-namespace AiUnity.Common.InternalLog
-{
-    // src/ imports this namespace but uses nothing of it.
-    internal static class NamespaceMarker { }
-}
-
-namespace AiUnity.Common.Attributes.Obfuscation
-{
-    // src/ imports this namespace but uses nothing of it.
-    internal static class NamespaceMarker { }
-}

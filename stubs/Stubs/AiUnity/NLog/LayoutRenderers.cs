@@ -82,9 +82,3 @@ namespace AiUnity.NLog.Core.LayoutRenderers.Wrappers
             RenderInner(new LogEventInfo(logEvent));
     }
 }
-
-namespace AiUnity.NLog.Core.Gui
-{
-    // src/ imports this namespace but uses nothing of it.
-    internal static class NamespaceMarker { }
-}
