@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Challenge;
-using Sydenor.Localization;
 using Sydenor.UI.Collections.Factories;
 using Sydenor.UI.Common;
 using Sydenor.UI.Utils;

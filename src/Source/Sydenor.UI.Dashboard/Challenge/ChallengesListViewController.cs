@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Sydenor.Backend.Challenge;
 using Sydenor.Backend.Api;
-using Sydenor.UI.Localization;
 using Sydenor.UI;
 using PeldaRia.UI.Controller;
 

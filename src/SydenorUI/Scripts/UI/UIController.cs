@@ -31,7 +31,7 @@ using Sydenor.Backend.OnlineRace;
 using Sydenor.UI.Factories;
 using PeldaRia.UI.FlashMessage;
 using PeldaRia.UI.ListView;
-using I18n;
+using static Sydenor.I18n;
 using UnityEngine.Analytics;
 using UnityEngine.CrashReportHandler;
 using UnityEngine.UI;

@@ -24,7 +24,6 @@ using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.User.Subscription;
-using Sydenor.i18n;
 using Sydenor.UI.ChangeRoute;
 using Sydenor.UI.Common.AltitudeChart;
 using Sydenor.UI.Common.Screens;

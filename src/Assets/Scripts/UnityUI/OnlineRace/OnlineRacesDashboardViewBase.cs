@@ -9,7 +9,6 @@ using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.User;
-using Sydenor.Localization;
 using Sydenor.Tracking.Google.Internals;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dashboard;

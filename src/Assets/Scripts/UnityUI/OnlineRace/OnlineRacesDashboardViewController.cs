@@ -1,4 +1,3 @@
-using Sydenor.Localization;
 using PeldaRia.UI.Controller;
 using Caliburn.Micro;
 using Sydenor.Backend.Api;

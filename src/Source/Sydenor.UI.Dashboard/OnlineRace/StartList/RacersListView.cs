@@ -4,7 +4,6 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Localization;
 using Sydenor.UI.Styles;
 using Sydenor.UI.UserProfile;
 using PeldaRia.UI;

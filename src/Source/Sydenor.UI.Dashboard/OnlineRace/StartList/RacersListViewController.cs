@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Workout.Library;
-using Sydenor.Localization;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.ActivityLibrary;
 using Sydenor.UI.Dashboard.ActivityLibrary.Biking;
