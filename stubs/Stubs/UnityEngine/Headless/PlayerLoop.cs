@@ -1,6 +1,7 @@
 // Stand-in for Unity's player loop (headless): no engine is here, so the start program drives frames through
 // this class. Work posted from other threads runs on the frame loop's thread at the next frame, as Unity's own
-// synchronization context does.
+// synchronization context does; the first frame binds the calling thread as the main thread and installs that
+// context there, so that `await` comes back to the frame loop.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -11,14 +12,16 @@ namespace UnityEngine.Headless
     {
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static int mainThreadId = -1;
+        static float fixedTimeDone;
 
         /// <summary>True on the thread that runs the frames (or before any frame ran).</summary>
         public static bool IsMainThread => mainThreadId < 0 || Thread.CurrentThread.ManagedThreadId == mainThreadId;
 
-        /// <summary>Makes the calling thread the frame loop's thread.</summary>
+        /// <summary>Makes the calling thread the frame loop's thread, with Unity's kind of SynchronizationContext.</summary>
         public static void BindToCurrentThread()
         {
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(new FrameLoopSynchronizationContext());
         }
 
         /// <summary>Queues an action for the frame loop's thread.</summary>
@@ -32,7 +35,48 @@ namespace UnityEngine.Headless
         {
             int count = posted.Count;
             while (count-- > 0 && posted.TryDequeue(out var action))
-                action();
+            {
+                try { action(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        /// <summary>Runs one frame: posted work, FixedUpdate steps, Start, Update, Invokes, coroutines,
+        /// LateUpdate, end-of-frame coroutines, then the destructions due.</summary>
+        public static void RunFrame()
+        {
+            if (mainThreadId < 0) BindToCurrentThread();
+            Time.BeginFrame();
+            RunPosted();
+            for (int steps = 0; fixedTimeDone + Time.fixedDeltaTime <= Time.time && steps < 8; steps++)
+            {
+                fixedTimeDone += Time.fixedDeltaTime;
+                Lifecycle.RunStarts();
+                Lifecycle.RunUpdates("FixedUpdate");
+            }
+            if (fixedTimeDone + Time.fixedDeltaTime <= Time.time) fixedTimeDone = Time.time;
+            Lifecycle.RunStarts();
+            Lifecycle.RunUpdates("Update");
+            Invokes.RunDue();
+            Coroutines.RunAfterUpdate();
+            Lifecycle.RunUpdates("LateUpdate");
+            Coroutines.RunEndOfFrame();
+            SceneObjects.RunDueDestroys();
+        }
+
+        sealed class FrameLoopSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => PlayerLoop.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (IsMainThread) { d(state); return; }
+                using var done = new ManualResetEventSlim();
+                PlayerLoop.Post(() => { try { d(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
     }
 }

@@ -1,0 +1,77 @@
+// Stand-in for UnityEngine's Application (headless): the product's identity, the platform, a real
+// persistentDataPath, URLs opened (recorded and printed), quitting, and the log event.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        tvOS = 31
+    }
+
+    public static partial class Application
+    {
+        static string dataPath;
+        static readonly List<string> openedUrls = new List<string>();
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static string version { get; set; } = "1.0.0";
+        public static string productName { get; set; } = "Sydenor";
+        public static string companyName { get; set; } = "Sydenor";
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        public static bool isEditor => platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.LinuxEditor;
+        public static bool isPlaying => true;
+        public static bool isQuitting { get; private set; }
+
+        /// <summary>UNITY_PERSISTENT_DATA_PATH when set, else ~/.config/unity3d/companyName/productName; created on first use.</summary>
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (dataPath == null)
+                {
+                    string path = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+                    if (string.IsNullOrEmpty(path))
+                        path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", companyName, productName);
+                    Directory.CreateDirectory(path);
+                    dataPath = path;
+                }
+                return dataPath;
+            }
+        }
+
+        public static event LogCallback logMessageReceived;
+        public static event Action quitting;
+
+        /// <summary>The URLs opened so far (no browser is started here).</summary>
+        public static IReadOnlyList<string> OpenedUrls => openedUrls;
+
+        public static void OpenURL(string url)
+        {
+            openedUrls.Add(url);
+            Console.Error.WriteLine("Application.OpenURL: " + url);
+        }
+
+        /// <summary>Asks to quit: raises quitting; the start program ends its frame loop when isQuitting is set.</summary>
+        public static void Quit()
+        {
+            if (isQuitting) return;
+            isQuitting = true;
+            quitting?.Invoke();
+        }
+
+        internal static void RaiseLogMessage(string condition, string stackTrace, LogType type) =>
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine's Camera (headless): its settings, and the projection maths of a perspective or
+// orthographic camera for WorldToViewportPoint; nothing is rendered.
+using System;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        Color = 2,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    public sealed partial class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+        public int cullingMask { get; set; } = -1;
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public float depth { get; set; }
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public float aspect => Screen.height == 0 ? 1f : Screen.width * rect.width / (Screen.height * rect.height);
+
+        /// <summary>The enabled camera tagged MainCamera, as Unity finds it.</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (Object o in FindObjectsOfType(typeof(Camera)))
+                    if (((Camera)o).CompareTag("MainCamera")) return (Camera)o;
+                return null;
+            }
+        }
+
+        /// <summary>The point in viewport space (0..1 across the camera's view, z = distance in front).</summary>
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = orthographic ? orthographicSize : Math.Abs(local.z) * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+            float halfWidth = halfHeight * aspect;
+            if (halfHeight == 0f) return new Vector3(0.5f, 0.5f, local.z);
+            return new Vector3(0.5f + local.x / (2f * halfWidth), 0.5f + local.y / (2f * halfHeight), local.z);
+        }
+    }
+}

@@ -1,0 +1,260 @@
+// Stand-in for UnityEngine's GameObject (headless): a named node of the scene tree holding components, always with
+// a Transform (replaced by a RectTransform when one is added). Activation runs the MonoBehaviours' Awake/OnEnable
+// and OnDisable across the subtree, as Unity does.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.Headless;
+
+namespace UnityEngine
+{
+    public sealed partial class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        bool activeSelfValue = true;
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            var t = new Transform();
+            t.gameObject = this;
+            components.Add(t);
+            transform = t;
+            SceneObjects.Register(this);
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type type in components) AddComponent(type);
+        }
+
+        public Transform transform { get; private set; }
+        public GameObject gameObject => this;
+        public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
+
+        public bool activeSelf => activeSelfValue;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (isDestroyed) return false;
+                for (Transform t = transform; t != null; t = t.parent)
+                    if (!t.gameObject.activeSelfValue) return false;
+                return true;
+            }
+        }
+
+        public bool CompareTag(string tag) => this.tag == tag;
+
+        public void SetActive(bool value)
+        {
+            if (activeSelfValue == value || isDestroyed) return;
+            bool was = activeInHierarchy;
+            activeSelfValue = value;
+            bool now = activeInHierarchy;
+            if (was != now) Lifecycle.HierarchyActiveChanged(this, now);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
+                throw new ArgumentException($"AddComponent: {componentType} is not a concrete Component type.");
+            if (componentType == typeof(Transform)) return null;
+            var component = (Component)Activator.CreateInstance(componentType, true);
+            component.gameObject = this;
+            if (component is Transform newTransform)
+            {
+                // A RectTransform takes the place of the plain Transform, keeping its place in the tree.
+                if (transform is RectTransform) return null;
+                Transform old = transform;
+                newTransform.TakeOver(old);
+                components[components.IndexOf(old)] = newTransform;
+                old.isDestroyed = true;
+                transform = newTransform;
+                return newTransform;
+            }
+            components.Add(component);
+            Lifecycle.ComponentAdded(component);
+            return component;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components)
+                if (!c.isDestroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (!c.isDestroyed && c.GetType().Name == type) return c;
+            return null;
+        }
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            var list = new List<T>();
+            foreach (Component c in components)
+                if (!c.isDestroyed && c is T t) list.Add(t);
+            return list.ToArray();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        {
+            if (!includeInactive && !activeInHierarchy) return null;
+            Component own = GetComponent(type);
+            if (own != null) return own;
+            foreach (Transform child in transform.ChildrenSnapshot())
+            {
+                Component found = child.gameObject.GetComponentInChildren(type, includeInactive);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            CollectInChildren(list, includeInactive);
+            return list.ToArray();
+        }
+
+        void CollectInChildren<T>(List<T> list, bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) return;
+            list.AddRange(GetComponents<T>());
+            foreach (Transform child in transform.ChildrenSnapshot())
+                child.gameObject.CollectInChildren(list, includeInactive);
+        }
+
+        public T GetComponentInParent<T>(bool includeInactive = false)
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                T found = t.gameObject.GetComponent<T>();
+                if (found != null) return found;
+            }
+            return default;
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            for (Transform t = transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+            return list.ToArray();
+        }
+
+        /// <summary>Calls the method of that name on every MonoBehaviour of this object, as Unity's SendMessage.</summary>
+        public void SendMessage(string methodName, object value = null)
+        {
+            if (!activeInHierarchy) return;
+            bool received = false;
+            foreach (Component c in components.ToArray())
+            {
+                if (!(c is MonoBehaviour mb) || c.isDestroyed) continue;
+                for (Type type = c.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                {
+                    MethodInfo method = FindMessageMethod(type, methodName, value);
+                    if (method == null) continue;
+                    received = true;
+                    object[] args = method.GetParameters().Length == 0 ? null : new[] { value };
+                    try { method.Invoke(mb, args); }
+                    catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                    break;
+                }
+            }
+            if (!received) Debug.LogWarning($"SendMessage {methodName} has no receiver!");
+        }
+
+        static MethodInfo FindMessageMethod(Type type, string methodName, object value)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (MethodInfo m in type.GetMethods(flags))
+            {
+                if (m.Name != methodName) continue;
+                ParameterInfo[] ps = m.GetParameters();
+                if (ps.Length == 0 || (ps.Length == 1 && (value == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(value))))
+                    return m;
+            }
+            return null;
+        }
+
+        /// <summary>The first active GameObject of that name, or null.</summary>
+        public static GameObject Find(string name)
+        {
+            foreach (GameObject go in SceneObjects.AllGameObjects())
+                if (go.name == name && go.activeInHierarchy) return go;
+            return null;
+        }
+
+        /// <summary>A blank object with the mesh components of a primitive (nothing is drawn here).</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().mesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshRenderer>();
+            return go;
+        }
+
+        /// <summary>A copy of this object and its subtree; components are copied field by field.</summary>
+        internal GameObject CloneTree()
+        {
+            var copy = new GameObject(name + "(Clone)");
+            copy.CopyFrom(this);
+            return copy;
+        }
+
+        void CopyFrom(GameObject source)
+        {
+            layer = source.layer;
+            tag = source.tag;
+            activeSelfValue = source.activeSelfValue;
+            if (source.transform is RectTransform) AddComponent(typeof(RectTransform));
+            transform.CopyLocalFrom(source.transform);
+            foreach (Component c in source.components)
+            {
+                if (c is Transform || c.isDestroyed) continue;
+                Component clone = c.CloneComponent();
+                clone.gameObject = this;
+                components.Add(clone);
+            }
+            foreach (Transform child in source.transform.ChildrenSnapshot())
+            {
+                var childCopy = new GameObject(child.gameObject.name);
+                childCopy.transform.SetParent(transform, false);
+                childCopy.CopyFrom(child.gameObject);
+            }
+            if (transform.parent == null && activeInHierarchy)
+                Lifecycle.HierarchyActiveChanged(this, true);
+        }
+    }
+
+    public enum PrimitiveType
+    {
+        Sphere,
+        Capsule,
+        Cylinder,
+        Cube,
+        Plane,
+        Quad
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for UnityEngine's Shader and Material (headless): a material keeps its shader and its named
+// properties (colours, floats, textures, vectors, keywords) as values; nothing is drawn.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed partial class Shader : Object
+    {
+        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+
+        Shader() { }
+
+        /// <summary>A shader of that name (they all exist here, since nothing is compiled or drawn).</summary>
+        public static Shader Find(string name) => new Shader { name = name };
+
+        public static int PropertyToID(string name)
+        {
+            lock (ids)
+            {
+                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
+                return id;
+            }
+        }
+    }
+
+    public partial class Material : Object
+    {
+        Dictionary<int, object> properties = new Dictionary<int, object>();
+        HashSet<string> keywords = new HashSet<string>();
+
+        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            properties = new Dictionary<int, object>(source.properties);
+            keywords = new HashSet<string>(source.keywords);
+        }
+
+        public Shader shader { get; set; }
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+
+        T Get<T>(int id) => properties.TryGetValue(id, out object v) && v is T t ? t : default;
+
+        public void SetColor(string name, Color value) => properties[Shader.PropertyToID(name)] = value;
+        public void SetColor(int nameID, Color value) => properties[nameID] = value;
+        public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => Get<Color>(nameID);
+        public void SetFloat(string name, float value) => properties[Shader.PropertyToID(name)] = value;
+        public void SetFloat(int nameID, float value) => properties[nameID] = value;
+        public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => Get<float>(nameID);
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public void SetVector(string name, Vector4 value) => properties[Shader.PropertyToID(name)] = value;
+        public void SetVector(int nameID, Vector4 value) => properties[nameID] = value;
+        public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
+        public void SetTexture(int nameID, Texture value) => properties[nameID] = value;
+        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
+        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+
+        internal override Object CloneObject()
+        {
+            var clone = (Material)base.CloneObject();
+            clone.properties = new Dictionary<int, object>(properties);
+            clone.keywords = new HashSet<string>(keywords);
+            return clone;
+        }
+    }
+}
