@@ -73,10 +73,10 @@ namespace UnityEngine
                 // A RectTransform takes the place of the plain Transform, keeping its place in the tree.
                 if (transform is RectTransform) return null;
                 Transform old = transform;
-                newTransform.TakeOver(old);
                 components[components.IndexOf(old)] = newTransform;
-                old.isDestroyed = true;
                 transform = newTransform;
+                newTransform.TakeOver(old);
+                old.isDestroyed = true;
                 return newTransform;
             }
             components.Add(component);
