@@ -1,5 +1,6 @@
 using Sydenor.Backend.Api;
 using Sydenor.Backend.User.Subscription;
+using PeldaRia.Utils.Units;
 using System;
 using System.Collections.Generic;
 

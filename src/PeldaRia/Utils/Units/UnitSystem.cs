@@ -4,5 +4,8 @@ namespace PeldaRia.Utils.Units
     {
         Metric,
         English,
+
+        /// <summary>The metric system under its other name.</summary>
+        Si = Metric,
     }
 }

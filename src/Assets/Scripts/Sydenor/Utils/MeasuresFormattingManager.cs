@@ -15,7 +15,7 @@ namespace Sydenor.Utils
 
         private static readonly double MetersBound = UnitConverter.ConvertLength(1, Unit.Kilometer, Unit.Meter);
 
-        public static string[] FormatDistanceParts(double meters, UnitSystem unitSystem)
+        public static string[] FormatDistanceParts(this double meters, UnitSystem unitSystem)
         {
             switch (unitSystem)
             {
@@ -53,7 +53,7 @@ namespace Sydenor.Utils
             return null;
         }
 
-        public static string FormatDistance(double meters, UnitSystem unitSystem)
+        public static string FormatDistance(this double meters, UnitSystem unitSystem)
         {
             return UnitFormatter.Format(FormatDistanceParts(meters, unitSystem), UnitFormat.Style1);
         }
@@ -117,7 +117,7 @@ namespace Sydenor.Utils
         public static readonly UnitFormatter KilometersPerHourFormatter = new UnitFormatter(Unit.KilometersPerHour, 1, DecimalPlacesFormat.Fixed);
         public static readonly UnitFormatter MilesPerHourFormatter = new UnitFormatter(Unit.MilesPerHour, 1, DecimalPlacesFormat.Fixed);
 
-        public static string[] FormatSpeedParts(double metersPerSecond, UnitSystem unitSystem)
+        public static string[] FormatSpeedParts(this double metersPerSecond, UnitSystem unitSystem)
         {
             switch (unitSystem)
             {
@@ -161,7 +161,7 @@ namespace Sydenor.Utils
             return null;
         }
 
-        public static string FormatSpeed(double metersPerSecond, UnitSystem unitSystem)
+        public static string FormatSpeed(this double metersPerSecond, UnitSystem unitSystem)
         {
             return UnitFormatter.Format(FormatSpeedParts(metersPerSecond, unitSystem), UnitFormat.Style1);
         }

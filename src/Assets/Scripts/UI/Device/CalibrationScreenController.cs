@@ -4,7 +4,7 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Calibration;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Logging;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using Sydenor.UI.Common.Screens;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;

@@ -1,5 +1,5 @@
 using Sydenor.Backend.Device;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using System;
 using PeldaRia.Utils.Formatters;
 
