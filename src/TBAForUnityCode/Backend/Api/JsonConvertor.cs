@@ -40,18 +40,18 @@ namespace Sydenor.Backend.Api
 			return json.GetValueOrDefault(key, null);
 		}
 
-		public static IDictionary<string, object> GetJsonObject(IDictionary<string, object> json, string key)
+		public static IDictionary<string, object> GetJsonObject(this IDictionary<string, object> json, string key)
 		{
 			return GetValue(json, key) as IDictionary<string, object>;
 		}
 
-		public static IList<object> GetJsonArray(IDictionary<string, object> json, string key)
+		public static IList<object> GetJsonArray(this IDictionary<string, object> json, string key)
 		{
 			return GetValue(json, key) as IList<object>;
 		}
 
 
-		public static string GetString(IDictionary<string, object> json, string key, string defVal = null)
+		public static string GetString(this IDictionary<string, object> json, string key, string defVal = null)
 		{
 			return GetParsedValue(json, key, v => v.ToString(), defVal);
 		}
@@ -62,7 +62,7 @@ namespace Sydenor.Backend.Api
 			return Convert.ToInt32(value, CultureInfo.InvariantCulture);
 		}
 
-		public static int GetInt(IDictionary<string, object> json, string key, int defVal = default)
+		public static int GetInt(this IDictionary<string, object> json, string key, int defVal = default)
 		{
 			return GetParsedValue(json, key, ParseInt, defVal);
 		}
@@ -82,7 +82,7 @@ namespace Sydenor.Backend.Api
 			return Convert.ToDouble(value, CultureInfo.InvariantCulture);
 		}
 
-		public static double GetDouble(IDictionary<string, object> json, string key, double defVal = default)
+		public static double GetDouble(this IDictionary<string, object> json, string key, double defVal = default)
 		{
 			return GetParsedValue(json, key, ParseDouble, defVal);
 		}
@@ -102,12 +102,12 @@ namespace Sydenor.Backend.Api
 			return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
 		}
 
-		public static bool GetBool(IDictionary<string, object> json, string key, bool defVal = default)
+		public static bool GetBool(this IDictionary<string, object> json, string key, bool defVal = default)
 		{
 			return GetParsedValue(json, key, ParseBool, defVal);
 		}
 
-		public static DateTime GetDateTimeUtc(IDictionary<string, object> json, string key, DateTime defVal = default)
+		public static DateTime GetDateTimeUtc(this IDictionary<string, object> json, string key, DateTime defVal = default)
 		{
 			return GetParsedValue(json, key, ParseDateTimeUtc, defVal);
 		}
@@ -133,7 +133,7 @@ namespace Sydenor.Backend.Api
 
 		#region Complex Json
 
-		public static List<T> ParseList<J, T>(IEnumerable<object> jsonArray, Func<J, T> parseFunc)
+		public static List<T> ParseList<J, T>(this IEnumerable<object> jsonArray, Func<J, T> parseFunc)
 		{
 			int count = jsonArray == null ? 0 : jsonArray.Count();
 			List<T> result = new List<T>(count);
@@ -150,7 +150,7 @@ namespace Sydenor.Backend.Api
 			return result;
 		}
 
-		public static List<T> ParseList<T>(IEnumerable<object> jsonArray, Func<IDictionary<string, object>, T> parseFunc)
+		public static List<T> ParseList<T>(this IEnumerable<object> jsonArray, Func<IDictionary<string, object>, T> parseFunc)
 		{
 			return ParseList<IDictionary<string, object>, T>(jsonArray, parseFunc);
 		}
