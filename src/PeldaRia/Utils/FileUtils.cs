@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace PeldaRia.Utils
@@ -22,7 +23,7 @@ namespace PeldaRia.Utils
             if (!string.IsNullOrEmpty(directory))
                 Directory.CreateDirectory(directory);
 
-            var tmpPath = path + ".tmp";
+            var tmpPath = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
             File.WriteAllText(tmpPath, text);
             File.Move(tmpPath, path, true);
         }

@@ -37,7 +37,7 @@ namespace Sydenor.Backend.Api
 			if (json == null)
 				return null;
 
-			return json.GetValueOrDefault(key, null);
+			return json.TryGetValue(key, out var value) ? value : null;
 		}
 
 		public static IDictionary<string, object> GetJsonObject(this IDictionary<string, object> json, string key)
