@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Application (headless): the product's identity, the platform, a real
-// persistentDataPath, URLs opened (recorded and printed), quitting, and the log event.
+// persistentDataPath, URLs opened (recorded and printed), and the request to quit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,8 +23,6 @@ namespace UnityEngine
     {
         static string dataPath;
         static readonly List<string> openedUrls = new List<string>();
-
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static string version { get; set; } = "1.0.0";
         public static string productName { get; set; } = "Sydenor";
@@ -51,9 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public static event LogCallback logMessageReceived;
-        public static event Action quitting;
-
         /// <summary>The URLs opened so far (no browser is started here).</summary>
         public static IReadOnlyList<string> OpenedUrls => openedUrls;
 
@@ -63,15 +58,7 @@ namespace UnityEngine
             Console.Error.WriteLine("Application.OpenURL: " + url);
         }
 
-        /// <summary>Asks to quit: raises quitting; the start program ends its frame loop when isQuitting is set.</summary>
-        public static void Quit()
-        {
-            if (isQuitting) return;
-            isQuitting = true;
-            quitting?.Invoke();
-        }
-
-        internal static void RaiseLogMessage(string condition, string stackTrace, LogType type) =>
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+        /// <summary>Asks to quit: the start program ends its frame loop when isQuitting is set.</summary>
+        public static void Quit() => isQuitting = true;
     }
 }

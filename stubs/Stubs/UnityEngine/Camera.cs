@@ -25,6 +25,27 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
+        /// <summary>The projection in use: the one set, else the perspective one from fieldOfView and the clip planes.</summary>
+        public Matrix4x4 projectionMatrix
+        {
+            get => customProjection ?? Perspective();
+            set => customProjection = value;
+        }
+
+        Matrix4x4? customProjection;
+
+        Matrix4x4 Perspective()
+        {
+            float f = 1f / (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+            var m = new Matrix4x4();
+            m[0, 0] = f / aspect;
+            m[1, 1] = f;
+            m[2, 2] = -(farClipPlane + nearClipPlane) / (farClipPlane - nearClipPlane);
+            m[2, 3] = -2f * farClipPlane * nearClipPlane / (farClipPlane - nearClipPlane);
+            m[3, 2] = -1f;
+            return m;
+        }
+
         public float aspect => Screen.height == 0 ? 1f : Screen.width * rect.width / (Screen.height * rect.height);
 
         /// <summary>The enabled camera tagged MainCamera, as Unity finds it.</summary>

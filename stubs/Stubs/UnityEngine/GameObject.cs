@@ -15,15 +15,23 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, true) { }
+
+        GameObject(string name, bool inScene)
         {
             this.name = name;
             var t = new Transform();
             t.gameObject = this;
             components.Add(t);
             transform = t;
-            SceneObjects.Register(this);
+            isAsset = !inScene;
+            if (inScene) SceneObjects.Register(this);
         }
+
+        /// <summary>A prefab: an object outside the scene, never awoken, that Instantiate copies into it.</summary>
+        internal static GameObject CreateAsset(string name) => new GameObject(name, false);
+
+        internal bool isAsset;
 
         public GameObject(string name, params Type[] components) : this(name)
         {
@@ -41,7 +49,7 @@ namespace UnityEngine
         {
             get
             {
-                if (isDestroyed) return false;
+                if (isDestroyed || transform.root.gameObject.isAsset) return false;
                 for (Transform t = transform; t != null; t = t.parent)
                     if (!t.gameObject.activeSelfValue) return false;
                 return true;

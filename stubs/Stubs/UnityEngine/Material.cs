@@ -61,6 +61,9 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) => properties[nameID] = value;
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
+        /// <summary>Whether the material holds a value for that property (there are no shader sources to ask here).</summary>
+        public bool HasProperty(string name) => properties.ContainsKey(Shader.PropertyToID(name));
+
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);

@@ -29,6 +29,7 @@ namespace UnityEngine
         public Vector3[] normals => (Vector3[])normalsValue.Clone();
         public int vertexCount => verticesValue.Length;
         public MeshTopology topology { get; private set; }
+        public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();

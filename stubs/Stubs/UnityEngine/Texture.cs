@@ -70,6 +70,28 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
 
+        /// <summary>The colour at normalised coordinates (u, v), interpolated between the four nearest pixels.</summary>
+        public Color GetPixelBilinear(float u, float v)
+        {
+            if (width == 0 || height == 0) return Color.clear;
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
+            float fx = x - x0, fy = y - y0;
+            Color bottom = Color.Lerp(Wrapped(x0, y0), Wrapped(x0 + 1, y0), fx);
+            Color top = Color.Lerp(Wrapped(x0, y0 + 1), Wrapped(x0 + 1, y0 + 1), fx);
+            return Color.Lerp(bottom, top, fy);
+        }
+
+        Color Wrapped(int x, int y)
+        {
+            if (wrapMode == TextureWrapMode.Repeat)
+            {
+                x = ((x % width) + width) % width;
+                y = ((y % height) + height) % height;
+            }
+            return GetPixel(x, y);
+        }
+
         public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public void SetPixels(Color[] colors)

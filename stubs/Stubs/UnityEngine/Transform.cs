@@ -178,14 +178,12 @@ namespace UnityEngine
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotationValue = localRotationValue * q;
-            else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 eulers) => localRotationValue = localRotationValue * Quaternion.Euler(eulers);
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
+
+        /// <summary>Turns by <paramref name="angle"/> degrees about an axis of the object's own space.</summary>
+        public void Rotate(Vector3 axis, float angle) => localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis);
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
@@ -226,11 +224,5 @@ namespace UnityEngine
         }
 
         internal virtual void CopyLayoutFrom(Transform source) => localPositionValue = source.localPositionValue;
-    }
-
-    public enum Space
-    {
-        World,
-        Self
     }
 }

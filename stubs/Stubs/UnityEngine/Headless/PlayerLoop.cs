@@ -14,6 +14,9 @@ namespace UnityEngine.Headless
         static int mainThreadId = -1;
         static float fixedTimeDone;
 
+        /// <summary>The engine's own per-frame work (e.g. video players advancing), run after the scripts' Update.</summary>
+        internal static event Action EngineUpdate;
+
         /// <summary>True on the thread that runs the frames (or before any frame ran).</summary>
         public static bool IsMainThread => mainThreadId < 0 || Thread.CurrentThread.ManagedThreadId == mainThreadId;
 
@@ -42,11 +45,12 @@ namespace UnityEngine.Headless
         }
 
         /// <summary>Runs one frame: posted work, FixedUpdate steps, Start, Update, Invokes, coroutines,
-        /// LateUpdate, end-of-frame coroutines, then the destructions due.</summary>
+        /// engine work, LateUpdate, end-of-frame coroutines, then the destructions due.</summary>
         public static void RunFrame()
         {
             if (mainThreadId < 0) BindToCurrentThread();
             Time.BeginFrame();
+            Input.BeginFrame();
             RunPosted();
             for (int steps = 0; fixedTimeDone + Time.fixedDeltaTime <= Time.time && steps < 8; steps++)
             {
@@ -57,6 +61,7 @@ namespace UnityEngine.Headless
             if (fixedTimeDone + Time.fixedDeltaTime <= Time.time) fixedTimeDone = Time.time;
             Lifecycle.RunStarts();
             Lifecycle.RunUpdates("Update");
+            EngineUpdate?.Invoke();
             Invokes.RunDue();
             Coroutines.RunAfterUpdate();
             Lifecycle.RunUpdates("LateUpdate");

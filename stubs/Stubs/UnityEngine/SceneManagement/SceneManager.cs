@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine.SceneManagement (headless): the one scene there is, and its root GameObjects.
+using UnityEngine.Headless;
+
+namespace UnityEngine.SceneManagement
+{
+    public partial struct Scene
+    {
+        public string name => "Main";
+        public bool isLoaded => true;
+        public GameObject[] GetRootGameObjects() => SceneObjects.GetRootGameObjects();
+    }
+
+    public static partial class SceneManager
+    {
+        public static Scene GetActiveScene() => new Scene();
+    }
+}
