@@ -48,17 +48,6 @@ namespace UnityEngine
 
         public float aspect => Screen.height == 0 ? 1f : Screen.width * rect.width / (Screen.height * rect.height);
 
-        /// <summary>The enabled camera tagged MainCamera, as Unity finds it.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Object o in FindObjectsOfType(typeof(Camera)))
-                    if (((Camera)o).CompareTag("MainCamera")) return (Camera)o;
-                return null;
-            }
-        }
-
         /// <summary>The point in viewport space (0..1 across the camera's view, z = distance in front).</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
         {

@@ -12,21 +12,12 @@ namespace UnityEngine
     public sealed partial class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public bool pixelPerfect { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
     }
 
-    /// <summary>Alpha and input flags for a subtree; the effective values multiply along the parents.</summary>
+    /// <summary>Alpha and interactivity of a subtree.</summary>
     public sealed partial class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }

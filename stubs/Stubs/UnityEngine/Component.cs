@@ -21,16 +21,13 @@ namespace UnityEngine
             set => gameObject.tag = value;
         }
 
-        public bool CompareTag(string tag) => gameObject.CompareTag(tag);
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
         /// <summary>A field-by-field copy for Instantiate, not yet attached and not yet awoken.</summary>
@@ -51,8 +48,6 @@ namespace UnityEngine
                 OnEnabledChanged();
             }
         }
-
-        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy;
 
         internal virtual void OnEnabledChanged()
         {

@@ -56,8 +56,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public void SetActive(bool value)
         {
             if (activeSelfValue == value || isDestroyed) return;
@@ -99,19 +97,6 @@ namespace UnityEngine
             foreach (Component c in components)
                 if (!c.isDestroyed && type.IsInstanceOfType(c)) return c;
             return null;
-        }
-
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (!c.isDestroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()
@@ -161,14 +146,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
         }
 
         /// <summary>Calls the method of that name on every MonoBehaviour of this object, as Unity's SendMessage.</summary>

@@ -29,8 +29,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
         public void SetRow(int index, Vector4 row)
         {
             this[index, 0] = row.x;

@@ -27,7 +27,6 @@ namespace UnityEngine
         }
 
         public Vector3[] normals => (Vector3[])normalsValue.Clone();
-        public int vertexCount => verticesValue.Length;
         public MeshTopology topology { get; private set; }
         public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
@@ -41,8 +40,6 @@ namespace UnityEngine
             this.indices = (int[])indices.Clone();
             this.topology = topology;
         }
-
-        public int[] GetIndices(int submesh) => (int[])indices.Clone();
 
         public void RecalculateBounds()
         {
@@ -93,8 +90,6 @@ namespace UnityEngine
             get => materialsValue.Length > 0 ? materialsValue[0] : null;
             set => materialsValue = new[] { value };
         }
-
-        public Material sharedMaterial { get => material; set => material = value; }
 
         public Material[] materials
         {

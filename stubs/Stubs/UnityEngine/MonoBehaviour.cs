@@ -60,7 +60,6 @@ namespace UnityEngine
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
-            if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
             Invokes.Add(this, methodName, time, repeatRate);
         }
 
@@ -68,8 +67,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
         public bool IsInvoking() => Invokes.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
 
         internal MethodInfo FindMethod(string methodName)
         {
@@ -79,10 +76,5 @@ namespace UnityEngine
                     if (m.Name == methodName && m.GetParameters().Length <= 1) return m;
             return null;
         }
-    }
-
-    public class UnityException : Exception
-    {
-        public UnityException(string message) : base(message) { }
     }
 }

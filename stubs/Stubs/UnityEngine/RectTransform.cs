@@ -15,14 +15,6 @@ namespace UnityEngine
             Vertical
         }
 
-        public enum Edge
-        {
-            Left,
-            Right,
-            Top,
-            Bottom
-        }
-
         Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
         Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
         Vector2 pivotValue = new Vector2(0.5f, 0.5f);
@@ -38,12 +30,6 @@ namespace UnityEngine
         public Vector2 pivot { get => pivotValue; set { pivotValue = value; Changed(); } }
         public Vector2 anchoredPosition { get => anchoredPositionValue; set { anchoredPositionValue = value; Changed(); } }
         public Vector2 sizeDelta { get => sizeDeltaValue; set { sizeDeltaValue = value; Changed(); } }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(anchoredPositionValue.x, anchoredPositionValue.y, localZ);
-            set { localZ = value.z; anchoredPosition = value; }
-        }
 
         public Vector2 offsetMin
         {
@@ -126,32 +112,6 @@ namespace UnityEngine
             Vector2 delta = sizeDeltaValue;
             delta[i] = size - ParentRect.size[i] * (anchorMaxValue[i] - anchorMinValue[i]);
             sizeDelta = delta;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 min = anchorMinValue, max = anchorMaxValue, delta = sizeDeltaValue, pos = anchoredPositionValue;
-            min[axis] = anchor;
-            max[axis] = anchor;
-            delta[axis] = size;
-            pos[axis] = end ? -inset - size * (1f - pivotValue[axis]) : inset + size * pivotValue[axis];
-            anchorMinValue = min;
-            anchorMaxValue = max;
-            sizeDeltaValue = delta;
-            anchoredPosition = pos;
-        }
-
-        /// <summary>The four corners in world space: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
         }
 
         internal override void OnParentChanged() => Changed();

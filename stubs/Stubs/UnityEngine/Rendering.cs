@@ -15,7 +15,6 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => propertyBlock = properties;
-        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(propertyBlock);
     }
 
     public partial class SkinnedMeshRenderer : Renderer
@@ -36,15 +35,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => values[nameID] = value;
         public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
-        public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
-        public Vector4 GetVector(int nameID) => values.TryGetValue(nameID, out object v) && v is Vector4 f ? f : Vector4.zero;
-        public void Clear() => values.Clear();
-
-        internal void CopyFrom(MaterialPropertyBlock other)
-        {
-            values.Clear();
-            if (other != null) foreach (var pair in other.values) values[pair.Key] = pair.Value;
-        }
     }
 
     /// <summary>Keeps the parameters it is given (Animator.StringToHash ids or names); no animation is played.</summary>
@@ -66,13 +56,10 @@ namespace UnityEngine
 
         public void SetFloat(int id, float value) => parameters[id] = value;
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
-        public float GetFloat(int id) => parameters.TryGetValue(id, out object v) && v is float f ? f : 0f;
         public void SetInteger(int id, int value) => parameters[id] = value;
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-        public int GetInteger(int id) => parameters.TryGetValue(id, out object v) && v is int i ? i : 0;
         public void SetTrigger(int id) => triggers.Add(id);
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => triggers.Remove(id);
     }
 
     /// <summary>Level-of-detail switching; keeps the forced level (-1: automatic).</summary>
@@ -130,18 +117,10 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         internal Texture Source { get; set; }
 
-        public bool IsCreated() => created;
+        /// <summary>Allocates the texture on the GPU in Unity; there is nothing to allocate here.</summary>
+        public bool Create() => true;
 
-        /// <summary>Allocates the texture on the GPU in Unity; here it only marks it created.</summary>
-        public bool Create() => created = true;
-
-        public void Release()
-        {
-            Source = null;
-            created = false;
-        }
-
-        bool created;
+        public void Release() => Source = null;
     }
 
     public static partial class Graphics

@@ -92,8 +92,6 @@ namespace UnityEngine
             return GetPixel(x, y);
         }
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");

@@ -15,7 +15,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.33333334f;
+        const float maximumDeltaTime = 0.33333334f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 

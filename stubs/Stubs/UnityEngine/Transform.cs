@@ -110,13 +110,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform)
-                if (t == p) return true;
-            return false;
-        }
-
         public virtual Vector3 localPosition
         {
             get => localPositionValue;

@@ -16,10 +16,5 @@ namespace UnityEngine.CrashReportHandler
                 else metadata[key] = value;
             }
         }
-
-        public static string GetUserMetadata(string key)
-        {
-            lock (metadata) return metadata.TryGetValue(key, out string v) ? v : null;
-        }
     }
 }

@@ -42,7 +42,7 @@ namespace UnityEngine.Headless
         }
 
         /// <summary>Calls a message with one parameter (e.g. OnApplicationFocus(bool)) on every active script.</summary>
-        public static void Broadcast(string message, object argument)
+        internal static void Broadcast(string message, object argument)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             foreach (MonoBehaviour mb in enabledBehaviours.ToArray())

@@ -69,6 +69,10 @@ namespace UnityEngine.Headless
             SceneObjects.RunDueDestroys();
         }
 
+        /// <summary>Tells the active scripts that the application gained or lost focus (OnApplicationFocus), as the
+        /// player does when its window is (de)activated.</summary>
+        public static void SetApplicationFocus(bool focused) => Lifecycle.Broadcast("OnApplicationFocus", focused);
+
         sealed class FrameLoopSynchronizationContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => PlayerLoop.Post(() => d(state));

@@ -5,8 +5,6 @@ namespace UnityEngine.SceneManagement
 {
     public partial struct Scene
     {
-        public string name => "Main";
-        public bool isLoaded => true;
         public GameObject[] GetRootGameObjects() => SceneObjects.GetRootGameObjects();
     }
 

@@ -53,11 +53,9 @@ namespace UnityEngine.Video
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
         public ushort controlledAudioTrackCount { get; set; }
         public float playbackSpeed { get; set; } = 1f;
-        public bool isLooping { get; set; }
 
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
-        public bool isPaused => isPrepared && !isPlaying;
         public Texture texture { get; private set; }
         public uint width { get; private set; }
         public uint height { get; private set; }
@@ -174,8 +172,8 @@ namespace UnityEngine.Video
             time += Time.unscaledDeltaTime * playbackSpeed;
             if (length > 0 && time >= length)
             {
-                if (isLooping) time %= length;
-                else { time = length; isPlaying = false; }
+                time = length;
+                isPlaying = false;
             }
             long current = frame;
             if (current != lastFrame && current < (long)frameCount)
