@@ -15,15 +15,23 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, true) { }
+
+        GameObject(string name, bool inScene)
         {
             this.name = name;
             var t = new Transform();
             t.gameObject = this;
             components.Add(t);
             transform = t;
-            SceneObjects.Register(this);
+            isAsset = !inScene;
+            if (inScene) SceneObjects.Register(this);
         }
+
+        /// <summary>A prefab: an object outside the scene, never awoken, that Instantiate copies into it.</summary>
+        internal static GameObject CreateAsset(string name) => new GameObject(name, false);
+
+        internal bool isAsset;
 
         public GameObject(string name, params Type[] components) : this(name)
         {
@@ -41,14 +49,12 @@ namespace UnityEngine
         {
             get
             {
-                if (isDestroyed) return false;
+                if (isDestroyed || transform.root.gameObject.isAsset) return false;
                 for (Transform t = transform; t != null; t = t.parent)
                     if (!t.gameObject.activeSelfValue) return false;
                 return true;
             }
         }
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
         {
@@ -91,19 +97,6 @@ namespace UnityEngine
             foreach (Component c in components)
                 if (!c.isDestroyed && type.IsInstanceOfType(c)) return c;
             return null;
-        }
-
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (!c.isDestroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()
@@ -153,14 +146,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
         }
 
         /// <summary>Calls the method of that name on every MonoBehaviour of this object, as Unity's SendMessage.</summary>
