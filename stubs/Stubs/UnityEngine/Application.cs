@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Application (headless): the product's identity, the platform, a real
-// persistentDataPath, URLs opened (recorded and printed), and the request to quit.
+// persistentDataPath, URLs opened (recorded and printed), and quitting.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,7 +58,20 @@ namespace UnityEngine
             Console.Error.WriteLine("Application.OpenURL: " + url);
         }
 
-        /// <summary>Asks to quit: the start program ends its frame loop when isQuitting is set.</summary>
+        /// <summary>Raised once when the application quits (at the end of the frame after Quit()).</summary>
+        public static event Action quitting;
+
+        /// <summary>Asks to quit: quitting is raised at the end of the frame; the start program then ends its frame loop
+        /// (isQuitting is set).</summary>
         public static void Quit() => isQuitting = true;
+
+        static bool quittingRaised;
+
+        internal static void RaiseQuittingIfAsked()
+        {
+            if (!isQuitting || quittingRaised) return;
+            quittingRaised = true;
+            quitting?.Invoke();
+        }
     }
 }

@@ -45,7 +45,8 @@ namespace UnityEngine.Headless
         }
 
         /// <summary>Runs one frame: posted work, FixedUpdate steps, Start, Update, Invokes, coroutines,
-        /// engine work, LateUpdate, end-of-frame coroutines, then the destructions due.</summary>
+        /// engine work, LateUpdate, end-of-frame coroutines, then the destructions due, and
+        /// Application.quitting if Quit() was called.</summary>
         public static void RunFrame()
         {
             if (mainThreadId < 0) BindToCurrentThread();
@@ -67,6 +68,7 @@ namespace UnityEngine.Headless
             Lifecycle.RunUpdates("LateUpdate");
             Coroutines.RunEndOfFrame();
             SceneObjects.RunDueDestroys();
+            Application.RaiseQuittingIfAsked();
         }
 
         /// <summary>Tells the active scripts that the application gained or lost focus (OnApplicationFocus), as the
