@@ -60,14 +60,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            T copy = Instantiate(original);
-            if (copy is GameObject go) go.transform.SetParent(parent, false);
-            else if (copy is Component c) c.transform.SetParent(parent, false);
-            return copy;
-        }
-
         public static Object Instantiate(Object original)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");

@@ -82,9 +82,18 @@ namespace UnityEngine.Headless
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) { d(state); return; }
-                using var done = new ManualResetEventSlim();
-                PlayerLoop.Post(() => { try { d(state); } finally { done.Set(); } });
-                done.Wait();
+                Exception error = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    PlayerLoop.Post(() =>
+                    {
+                        try { d(state); }
+                        catch (Exception e) { error = e; }
+                        finally { done.Set(); }
+                    });
+                    done.Wait();
+                }
+                if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             }
 
             public override SynchronizationContext CreateCopy() => this;
