@@ -72,12 +72,13 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
                 throw new ArgumentException($"AddComponent: {componentType} is not a concrete Component type.");
             if (componentType == typeof(Transform)) return null;
+            // An object has one transform: asking again for a RectTransform gives the one it has.
+            if (componentType == typeof(RectTransform) && transform is RectTransform existing) return existing;
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
             if (component is Transform newTransform)
             {
                 // A RectTransform takes the place of the plain Transform, keeping its place in the tree.
-                if (transform is RectTransform) return null;
                 Transform old = transform;
                 components[components.IndexOf(old)] = newTransform;
                 transform = newTransform;
@@ -191,12 +192,20 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>A blank object with the mesh components of a primitive (nothing is drawn here).</summary>
+        /// <summary>An object with the components of a primitive as Unity makes it: a mesh (with the primitive's bounds;
+        /// no geometry, since nothing is drawn here), a renderer, and a collider for the cube, plane and quad.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().mesh = new Mesh { name = type.ToString() };
+            Vector3 size = type == PrimitiveType.Plane ? new Vector3(10f, 0f, 10f)
+                : type == PrimitiveType.Quad ? new Vector3(1f, 1f, 0f)
+                : type == PrimitiveType.Capsule ? new Vector3(1f, 2f, 1f)
+                : type == PrimitiveType.Cylinder ? new Vector3(1f, 2f, 1f) : Vector3.one;
+            var mesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
+            go.AddComponent<MeshFilter>().mesh = mesh;
             go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else if (type == PrimitiveType.Plane || type == PrimitiveType.Quad) go.AddComponent<MeshCollider>().sharedMesh = mesh;
             return go;
         }
 

@@ -1,6 +1,6 @@
 // Part of the headless stand-in of Unity: runs coroutines. A coroutine runs at once up to its first yield; the
-// frame loop resumes it after Update when its wait is over (null: next frame; WaitForSeconds; CustomYieldInstruction
-// such as WaitUntil; another Coroutine or an AsyncOperation until done), or at the end of the frame for
+// frame loop resumes it after Update when its wait is over (null: next frame; WaitForSeconds; a CustomYieldInstruction
+// such as WaitForSecondsRealtime; another Coroutine or an AsyncOperation until done), or at the end of the frame for
 // WaitForEndOfFrame. A yielded IEnumerator runs nested, the outer one going on when it ends.
 using System;
 using System.Collections;
