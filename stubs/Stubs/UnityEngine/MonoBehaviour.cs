@@ -29,15 +29,14 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
                 return null;
             }
             return Coroutines.Start(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
+        /// <summary>Starts the coroutine method of that name (StopCoroutine(name) can stop it).</summary>
+        public Coroutine StartCoroutine(string methodName)
         {
             MethodInfo method = FindMethod(methodName);
             if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
@@ -45,7 +44,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
                 return null;
             }
-            var routine = (IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
+            var routine = (IEnumerator)method.Invoke(this, null);
             if (!gameObject.activeInHierarchy) return StartCoroutine(routine);
             return Coroutines.Start(this, routine, methodName);
         }
@@ -73,7 +72,7 @@ namespace UnityEngine
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (Type type = GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
                 foreach (MethodInfo m in type.GetMethods(flags))
-                    if (m.Name == methodName && m.GetParameters().Length <= 1) return m;
+                    if (m.Name == methodName && m.GetParameters().Length == 0) return m;
             return null;
         }
     }

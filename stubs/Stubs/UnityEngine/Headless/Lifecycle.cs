@@ -29,8 +29,6 @@ namespace UnityEngine.Headless
             }
         }
 
-        internal static bool HasMessage(MonoBehaviour mb, string message) => FindMessage(mb.GetType(), message) != null;
-
         /// <summary>Calls a message with no parameters if the script has it; returns what it returned.</summary>
         internal static object Send(MonoBehaviour mb, string message)
         {
