@@ -15,7 +15,6 @@ namespace UnityEngine
         IPhonePlayer = 8,
         Android = 11,
         LinuxPlayer = 13,
-        LinuxEditor = 16,
         tvOS = 31
     }
 
@@ -28,7 +27,7 @@ namespace UnityEngine
         public static string productName { get; set; } = "Sydenor";
         public static string companyName { get; set; } = "Sydenor";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.LinuxEditor;
+        public static bool isEditor => platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor;
         public static bool isPlaying => true;
         public static bool isQuitting { get; private set; }
 
@@ -61,9 +60,18 @@ namespace UnityEngine
         /// <summary>Raised once when the application quits (at the end of the frame after Quit()).</summary>
         public static event Action quitting;
 
+        /// <summary>The exit code asked for by Quit(exitCode).</summary>
+        public static int exitCode { get; private set; }
+
         /// <summary>Asks to quit: quitting is raised at the end of the frame; the start program then ends its frame loop
-        /// (isQuitting is set).</summary>
-        public static void Quit() => isQuitting = true;
+        /// (isQuitting is set) and exits with exitCode.</summary>
+        public static void Quit() => Quit(0);
+
+        public static void Quit(int exitCode)
+        {
+            isQuitting = true;
+            Application.exitCode = exitCode;
+        }
 
         static bool quittingRaised;
 

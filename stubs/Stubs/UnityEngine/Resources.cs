@@ -31,7 +31,7 @@ namespace UnityEngine
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
         /// <summary>The folder the resource files are copied to beside the Stubs assembly.</summary>
-        public static string Folder => Path.Combine(Path.GetDirectoryName(typeof(Resources).Assembly.Location) ?? ".", "Resources");
+        static string Folder => Path.Combine(Path.GetDirectoryName(typeof(Resources).Assembly.Location) ?? ".", "Resources");
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 

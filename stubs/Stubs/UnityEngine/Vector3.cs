@@ -32,6 +32,8 @@ namespace UnityEngine
         public Vector3 normalized => Normalize(this);
 
 
+        public void Normalize() { this = Normalize(this); }
+
         public static Vector3 Normalize(Vector3 value) { float m = value.magnitude; return m > 1e-05f ? value / m : zero; }
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
