@@ -11,7 +11,7 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
-    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    public sealed partial class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
         public RuntimeInitializeOnLoadMethodAttribute() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
@@ -19,19 +19,19 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class HideInInspector : Attribute
+    public sealed partial class HideInInspector : Attribute
     {
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-    public class HeaderAttribute : Attribute
+    public partial class HeaderAttribute : Attribute
     {
         public readonly string header;
         public HeaderAttribute(string header) { this.header = header; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class RangeAttribute : Attribute
+    public sealed partial class RangeAttribute : Attribute
     {
         public readonly float min;
         public readonly float max;
@@ -45,7 +45,7 @@ namespace UnityEngine.Scripting
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum
                     | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field
                     | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, Inherited = false)]
-    public class PreserveAttribute : Attribute
+    public partial class PreserveAttribute : Attribute
     {
     }
 }
@@ -54,7 +54,7 @@ namespace UnityEngine.Serialization
 {
     /// <summary>Names a field's former name for Unity's serializer; a plain marker here.</summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
-    public class FormerlySerializedAsAttribute : Attribute
+    public partial class FormerlySerializedAsAttribute : Attribute
     {
         public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
         public string oldName { get; }

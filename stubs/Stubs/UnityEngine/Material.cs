@@ -30,37 +30,22 @@ namespace UnityEngine
 
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            properties = new Dictionary<int, object>(source.properties);
-            keywords = new HashSet<string>(source.keywords);
-        }
-
         public Shader shader { get; set; }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-
-        T Get<T>(int id) => properties.TryGetValue(id, out object v) && v is T t ? t : default;
+        public Texture mainTexture
+        {
+            get => properties.TryGetValue(Shader.PropertyToID("_MainTex"), out object v) ? v as Texture : null;
+            set => SetTexture("_MainTex", value);
+        }
 
         public void SetColor(string name, Color value) => properties[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => properties[nameID] = value;
-        public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => Get<Color>(nameID);
-        public void SetFloat(string name, float value) => properties[Shader.PropertyToID(name)] = value;
         public void SetFloat(int nameID, float value) => properties[nameID] = value;
-        public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get<float>(nameID);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public void SetVector(string name, Vector4 value) => properties[Shader.PropertyToID(name)] = value;
+        public void SetInt(int nameID, int value) => properties[nameID] = (float)value;
         public void SetVector(int nameID, Vector4 value) => properties[nameID] = value;
         public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => properties[nameID] = value;
-        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
+
         /// <summary>Whether the material holds a value for that property (there are no shader sources to ask here).</summary>
         public bool HasProperty(string name) => properties.ContainsKey(Shader.PropertyToID(name));
 

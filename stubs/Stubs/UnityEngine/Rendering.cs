@@ -25,16 +25,11 @@ namespace UnityEngine
     /// <summary>Per-renderer shader values, kept by name id.</summary>
     public sealed partial class MaterialPropertyBlock
     {
-        readonly Dictionary<int, object> values = new Dictionary<int, object>();
+        readonly Dictionary<int, Vector4> values = new Dictionary<int, Vector4>();
 
-        public void SetFloat(int nameID, float value) => values[nameID] = value;
-        public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
+        // src/ fills blocks through SHUtils (the ambient light's spherical harmonics, as vectors).
         public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
         public void SetVector(string name, Vector4 value) => values[Shader.PropertyToID(name)] = value;
-        public void SetColor(int nameID, Color value) => values[nameID] = value;
-        public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
-        public void SetTexture(int nameID, Texture value) => values[nameID] = value;
-        public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
     }
 
     /// <summary>Keeps the parameters it is given (Animator.StringToHash ids or names); no animation is played.</summary>
@@ -178,7 +173,7 @@ namespace UnityEngine.Rendering
     }
 
     /// <summary>Third-order spherical harmonics: 9 coefficients for each of red, green and blue.</summary>
-    public unsafe struct SphericalHarmonicsL2 : IEquatable<SphericalHarmonicsL2>
+    public unsafe partial struct SphericalHarmonicsL2 : IEquatable<SphericalHarmonicsL2>
     {
         fixed float coefficients[27];
 

@@ -14,15 +14,13 @@ namespace UnityEngine
         Landscape = 3
     }
 
-    public struct Resolution
+    public partial struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
-    public static class SleepTimeout
+    public static partial class SleepTimeout
     {
         public const int NeverSleep = -1;
         public const int SystemSetting = -2;
@@ -39,8 +37,8 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool fullScreen { get; set; }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static Resolution currentResolution => new Resolution { width = widthValue, height = heightValue, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
+        /// <summary>The modes of the display: the one it is in.</summary>
+        public static Resolution[] resolutions => new[] { new Resolution { width = widthValue, height = heightValue } };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {

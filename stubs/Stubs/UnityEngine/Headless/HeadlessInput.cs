@@ -2,7 +2,7 @@
 // Changes made between frames show in UnityEngine.Input from the next frame on.
 namespace UnityEngine.Headless
 {
-    public static class HeadlessInput
+    public static partial class HeadlessInput
     {
         public static void SetKey(KeyCode key, bool pressed) => Input.keys.Set(key, pressed);
 

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine.Headless
 {
-    internal static class Lifecycle
+    internal static partial class Lifecycle
     {
         static readonly List<MonoBehaviour> enabledBehaviours = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();

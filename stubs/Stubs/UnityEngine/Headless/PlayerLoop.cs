@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace UnityEngine.Headless
 {
-    public static class PlayerLoop
+    public static partial class PlayerLoop
     {
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static int mainThreadId = -1;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine.Headless
 {
-    public static class SceneObjects
+    public static partial class SceneObjects
     {
         static readonly List<GameObject> all = new List<GameObject>();
         static readonly List<(Object target, float dueTime)> pendingDestroy = new List<(Object, float)>();
