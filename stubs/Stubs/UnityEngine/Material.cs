@@ -32,6 +32,12 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
+        public Color color
+        {
+            get => properties.TryGetValue(Shader.PropertyToID("_Color"), out object v) && v is Color c ? c : default;
+            set => SetColor("_Color", value);
+        }
+
         public Texture mainTexture
         {
             get => properties.TryGetValue(Shader.PropertyToID("_MainTex"), out object v) ? v as Texture : null;
