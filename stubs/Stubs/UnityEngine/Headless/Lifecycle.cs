@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine.Headless
 {
-    internal static class Lifecycle
+    internal static partial class Lifecycle
     {
         static readonly List<MonoBehaviour> enabledBehaviours = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
@@ -28,8 +28,6 @@ namespace UnityEngine.Headless
                 return found;
             }
         }
-
-        internal static bool HasMessage(MonoBehaviour mb, string message) => FindMessage(mb.GetType(), message) != null;
 
         /// <summary>Calls a message with no parameters if the script has it; returns what it returned.</summary>
         internal static object Send(MonoBehaviour mb, string message)

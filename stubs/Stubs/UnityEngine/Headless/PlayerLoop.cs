@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace UnityEngine.Headless
 {
-    public static class PlayerLoop
+    public static partial class PlayerLoop
     {
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static int mainThreadId = -1;
@@ -45,7 +45,8 @@ namespace UnityEngine.Headless
         }
 
         /// <summary>Runs one frame: posted work, FixedUpdate steps, Start, Update, Invokes, coroutines,
-        /// engine work, LateUpdate, end-of-frame coroutines, then the destructions due.</summary>
+        /// engine work, LateUpdate, end-of-frame coroutines, then the destructions due, and
+        /// Application.quitting if Quit() was called.</summary>
         public static void RunFrame()
         {
             if (mainThreadId < 0) BindToCurrentThread();
@@ -67,6 +68,7 @@ namespace UnityEngine.Headless
             Lifecycle.RunUpdates("LateUpdate");
             Coroutines.RunEndOfFrame();
             SceneObjects.RunDueDestroys();
+            Application.RaiseQuittingIfAsked();
         }
 
         /// <summary>Tells the active scripts that the application gained or lost focus (OnApplicationFocus), as the
@@ -80,9 +82,18 @@ namespace UnityEngine.Headless
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) { d(state); return; }
-                using var done = new ManualResetEventSlim();
-                PlayerLoop.Post(() => { try { d(state); } finally { done.Set(); } });
-                done.Wait();
+                Exception error = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    PlayerLoop.Post(() =>
+                    {
+                        try { d(state); }
+                        catch (Exception e) { error = e; }
+                        finally { done.Set(); }
+                    });
+                    done.Wait();
+                }
+                if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             }
 
             public override SynchronizationContext CreateCopy() => this;
