@@ -18,7 +18,7 @@ namespace Sydenor.Backend.Device.Simulator
     public class SimulatorDevice : BaseDevice
     {
         private static readonly NLogger log = SydenorLogger.GetLogger();
-        private static readonly bool debug = log.IsDebugEnabled && Settings.AppConfig.DebugDeviceAdapter;
+        private static readonly bool debug = log.IsDebugEnabled && Backend.Settings.AppConfig.DebugDeviceAdapter;
 
         private readonly Timer timer;
         private readonly Random randomGenerator;
@@ -155,7 +155,7 @@ namespace Sydenor.Backend.Device.Simulator
                                 {
                                     switch (this.calibrationStatus)
                                     {
-                                        case RollDownCalibrationStatus.Calibrating:
+                                        case RollDownCalibrationStatus.WarmUp:
                                             if (this.calibrationParams.RequiredSpeedMin <= value
                                                 && value <= this.calibrationParams.RequiredSpeedMax)
                                             {
@@ -166,10 +166,10 @@ namespace Sydenor.Backend.Device.Simulator
                                                 value = VTMath.Clamp(value + this.randomGenerator.Next(-1, 3), 3, 15);
                                             }
                                             break;
-                                        case RollDownCalibrationStatus.Locked:
+                                        case RollDownCalibrationStatus.Initializing:
                                             value = VTMath.Clamp(value + this.randomGenerator.Next(-1, 1), this.calibrationParams.RequiredSpeedMin, this.calibrationParams.RequiredSpeedMax);
                                             break;
-                                        case RollDownCalibrationStatus.Finishing:
+                                        case RollDownCalibrationStatus.InProgress:
                                             if (value < 0.1)
                                             {
                                                 value = 0;

@@ -6,8 +6,8 @@ namespace Sydenor.Backend.Device
 	{
 		public static int Priority(this ConnectionInterface i) => i switch
 		{
-			ConnectionInterface.Ble or ConnectionInterface.Simulator => 0,
-			ConnectionInterface.Ant => 1,
+			ConnectionInterface.BLE or ConnectionInterface.Simulator => 0,
+			ConnectionInterface.ANT => 1,
 			_ => throw new ArgumentOutOfRangeException(nameof(i), i, null)
 		};
 	}

@@ -148,6 +148,7 @@ namespace Sydenor.Backend.Device.Commands {
 		SupportGearing = 0x40,
 		SetCircumference = 0x80,
 		SetSystemWeight = 0x100,
+		GetSimModeParameters = 0x200,
 		GetAutoZeroSupport = 0x400,
 		GetAutoZero = 0x800,
 		SetAutoZero = 0x1000,
@@ -596,6 +597,7 @@ namespace Sydenor.Backend.Device.Ble.Ftms {
 
 namespace Sydenor.Backend.Device.Ble.Wahoo {
 	public enum ControlPointOpCode : byte {
+		None = 0x00,
 		Response = 0x01,
 		SetErgMode = 0x42,
 		SetSimMode = 0x43,
@@ -968,6 +970,9 @@ namespace Sydenor.Backend {
 		TorqueEffectivenessRight = 29,
 		PedalSmoothnessLeft = 30,
 		PedalSmoothnessRight = 31,
+		PowerToothSize,
+		VectorAngle,
+		VectorMagnitude,
 	}
 }
 

@@ -7,7 +7,7 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
     {
         public static bool IsTrainer(ProductType type)
         {
-            return type is ProductType.Magneto or ProductType.Powersync or ProductType.DirectDriveTrainer;
+            return type is ProductType.PowerBeam or ProductType.Phantom or ProductType.DirectDriveTrainer;
         }
 
         public static bool IsCycleOpsProduct(PnPId pnp)

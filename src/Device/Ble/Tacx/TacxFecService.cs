@@ -49,12 +49,12 @@ namespace Sydenor.Backend.Device.Ble.Tacx {
             } else {
                 switch (command.Type) {
                     case CommandType.SetTargetPower:
-                        return ProcessBasicCommand(command, characteristic, power => new PowerParams(power), SendTargetPower);
+                        return ProcessBasicCommand(command, characteristic, (int power) => new PowerParams(power), SendTargetPower);
                     case CommandType.SetTargetSlope:
                         if (NeedSendSimParams()) {
                             return ProcessBasicCommand(command, characteristic, () => new WindParams(settings), SendSimParams);
                         } else {
-                            return ProcessBasicCommand(command, characteristic, slope => new SlopeParams(slope, settings), SendTargetSlope);
+                            return ProcessBasicCommand(command, characteristic, (double slope) => new SlopeParams(slope, settings), SendTargetSlope);
                         }
                     default:
                         return base.SendCommand(command);

@@ -1,8 +1,5 @@
 using System;
 using Sydenor.Backend;
-using Sydenor.Backend.Device.CandenceSensor;
-using Sydenor.Backend.Device.HeartRateSensor;
-using Sydenor.Backend.Device.Power;
 using Sydenor.Utils;
 using PeldaRia.Maths;
 using PeldaRia.Utils.Formatters;

@@ -49,6 +49,25 @@ namespace Sydenor.Backend.Device.Ble {
             }
         }
 
+        // config: service names in priority order, separated by commas (e.g. "tacx, ftms, power"); names FromName
+        // doesn't know are skipped, and with none left the defaults of the type stand
+        private static Guid[] FromConfig(string config, DeviceSourceType type) {
+            var priorities = config.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(name => {
+                    var service = FromName(name);
+                    if (service == null) {
+                        log.Warn($"Unknown BLE service '{name.Trim()}' in {type} priorities");
+                    }
+                    return service;
+                })
+                .Where(service => service.HasValue)
+                .Select(service => service.Value)
+                .Distinct()
+                .ToArray();
+
+            return priorities.Length > 0 ? priorities : GetDefaultPrioritiesForType(type);
+        }
+
         public static Guid[] GetDefaultPrioritiesForType(DeviceSourceType type) {
             switch (type) {
                 case DeviceSourceType.Power: return DefaultPowerPriorities;

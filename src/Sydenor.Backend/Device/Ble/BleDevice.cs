@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AiUnity.Common.Extensions;
 using AiUnity.NLog.Core;
-using DataAccess;
 using JetBrains.Annotations;
 using Sydenor.Backend.Device.Ble.Battery;
 using Sydenor.Backend.Device.Ble.Characteristic;
@@ -27,7 +26,6 @@ using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils;
-using PeldaRia.EventHandler;
 using PeldaRia.Logging;
 
 #endregion

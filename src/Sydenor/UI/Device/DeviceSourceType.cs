@@ -21,6 +21,7 @@ namespace Sydenor.UI.Device
         Speed,
         HeartRate,
         Cadence,
-        Controllable
+        Controllable,
+        Trainerroad
     }
 }

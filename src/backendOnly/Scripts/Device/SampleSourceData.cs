@@ -50,7 +50,7 @@ namespace Sydenor.Backend.Device
             SampleSourceType type = data.Type;
             switch (type)
             {
-                case SampleSourceType.SingleDevice:
+                case SampleSourceType.SimpleDevice:
                     DeviceInfoData deviceData = data.Devices?.FirstOrDefault();
                     if (deviceData != null)
                     {

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Device.HeartRateSensor;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Device.PlatformSpecific

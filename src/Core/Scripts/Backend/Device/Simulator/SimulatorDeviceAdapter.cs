@@ -106,7 +106,7 @@ namespace Sydenor.Backend.Device.Simulator
         {
             CheckDisposed();
 
-            if (State != DeviceAdapterState.Off && State != DeviceAdapterState.Unsupported)
+            if (State != DeviceAdapterState.Off && State != DeviceAdapterState.Unknown)
                 return;
 
             State = DeviceAdapterState.On;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PeldaRia.Logging;
 using AiUnity.NLog.Core;
-using Sydenor.Backend.Device.Ble.Hardware;
 using Sydenor.Backend.Utils.IO;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Service;
@@ -63,12 +62,12 @@ namespace Sydenor.Backend.Device.Ble.Ftms
             switch(command.Type)
             {
                 case CommandType.SetTargetPower:
-                    return ProcessBasicCommand(command, characteristic, power => new PowerParams(power), SendTargetPower);
+                    return ProcessBasicCommand(command, characteristic, (int power) => new PowerParams(power), SendTargetPower);
                 case CommandType.SetTargetSlope:
                     if (RequiresStartTrainingSession && !trainingSessionStarted)
                         return ProcessBasicCommand(command, characteristic, SendStartOrResume);
 
-                    return ProcessBasicCommand(command, characteristic, slope => new SlopeParams(slope, settings), SendTargetSlope);
+                    return ProcessBasicCommand(command, characteristic, (double slope) => new SlopeParams(slope, settings), SendTargetSlope);
             }
 
             return base.SendCommand(command);

@@ -131,6 +131,13 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
 
         public string CharacteristicUuid { get; }
 
+        private BleSourceIdentifier(string address, string serviceUuid, string characteristicUuid)
+        {
+            Address = address;
+            ServiceUuid = serviceUuid;
+            CharacteristicUuid = characteristicUuid;
+        }
+
         public static BleSourceIdentifier FromPeripheral(BlePeripheralInfo peripheral) => new BleSourceIdentifier(peripheral.Address, null, null);
 
         public static BleSourceIdentifier FromService(BleServiceInfo service) => new BleSourceIdentifier(service.Peripheral.Address, service.Id.OsxString(), null);

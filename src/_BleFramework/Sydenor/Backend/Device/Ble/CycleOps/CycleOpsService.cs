@@ -11,7 +11,6 @@ using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Service;
 using Sydenor.Backend.Device.Calibration;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Device.Common;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Utils.IO;
 
@@ -183,7 +182,7 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
       var gearValue = (ushort)(ratio * 100);
 
       var writer = new MemoryStreamWriter(new byte[DefaultDeviceBikeWeight]);
-      writer.Write((Int16)ControlPointOpCode.SetGear);
+      writer.Write((Int16)ControlPointOpCode.SetGearRatio);
       writer.Write(gearValue);
       return hwInterface.WriteCharacteristic(characteristic, writer.GetBytes(), BleCharacteristicWriteType.WriteWithResponse, CycleOpsControlPointCharacteristicWrote);
     }
@@ -191,15 +190,15 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
     private bool GetCurrentGear(BleCharacteristicInfo characteristic)
     {
       var writer = new MemoryStreamWriter(new byte[DefaultDeviceBikeWeight]);
-      writer.Write((Int16)ControlPointOpCode.RequestGear);
+      writer.Write((Int16)ControlPointOpCode.GetGearRatio);
       return hwInterface.WriteCharacteristic(characteristic, writer.GetBytes(), BleCharacteristicWriteType.WriteWithResponse, CycleOpsControlPointCharacteristicWrote);
     }
 
     private bool CalibrationWarmup(BleCharacteristicInfo characteristic)
     {
       var writer = new MemoryStreamWriter(new byte[DefaultDeviceBikeWeight]);
-      writer.Write((Int16)ControlPointOpCode.ControlRequest);
-      writer.Write((byte)ControlType.Calibrate);
+      writer.Write((Int16)ControlPointOpCode.SetControlAndTarget);
+      writer.Write((byte)ControlType.WarmUp);
       return hwInterface.WriteCharacteristic(characteristic, writer.GetBytes(), BleCharacteristicWriteType.WriteWithResponse,
         (characteristicInfo, response) =>
         {
@@ -211,8 +210,8 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
     private bool StartCalibration(BleCharacteristicInfo characteristic)
     {
       var writer = new MemoryStreamWriter(new byte[DefaultDeviceBikeWeight]);
-      writer.Write((Int16)ControlPointOpCode.ControlRequest);
-      writer.Write((byte)ControlType.StartCalibration);
+      writer.Write((Int16)ControlPointOpCode.SetControlAndTarget);
+      writer.Write((byte)ControlType.RollDownCalibration);
       return hwInterface.WriteCharacteristic(characteristic, writer.GetBytes(), BleCharacteristicWriteType.WriteWithResponse,
         (characteristicInfo, response) =>
         {
@@ -224,8 +223,8 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
     private bool StopCalibration(BleCharacteristicInfo characteristic)
     {
       var writer = new MemoryStreamWriter(new byte[DefaultDeviceBikeWeight]);
-      writer.Write((Int16)ControlPointOpCode.ControlRequest);
-      writer.Write((byte)ControlType.StdMode);
+      writer.Write((Int16)ControlPointOpCode.SetControlAndTarget);
+      writer.Write((byte)ControlType.HeadlessMode);
       return hwInterface.WriteCharacteristic(characteristic, writer.GetBytes(), BleCharacteristicWriteType.WriteWithResponse,
         (characteristicInfo, response) =>
         {
@@ -237,7 +236,7 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
     private bool GetCalibrationValue(BleCharacteristicInfo characteristic)
     {
       var writer = new MemoryStreamWriter(new byte[DefaultDeviceBikeWeight]);
-      writer.Write((Int16)ControlPointOpCode.CalibrateRequest);
+      writer.Write((Int16)ControlPointOpCode.GetCalibrationValue);
       return hwInterface.WriteCharacteristic(characteristic, writer.GetBytes(), BleCharacteristicWriteType.WriteWithResponse, CycleOpsControlPointCharacteristicWrote);
     }
 
@@ -293,11 +292,10 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
 
       switch (controlPointValue.RequestCommand)
       {
-        case ControlPointOpCode.ControlRequest:
         case ControlPointOpCode.SetControlAndTarget:
           switch (controlPointValue.RequestControlType)
           {
-            case ControlType.PowerMode:
+            case ControlType.ManualPower:
             {
               if (currentCommand.Type == CommandType.SetTargetPower)
               {
@@ -309,7 +307,7 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
             }
               break;
 
-            case ControlType.SlopeMode:
+            case ControlType.ManualSlope:
             {
               if (currentCommand.Type == CommandType.SetTargetSlope)
               {

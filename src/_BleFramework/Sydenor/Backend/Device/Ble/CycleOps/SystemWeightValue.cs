@@ -4,7 +4,6 @@ using Sydenor.Backend.Device.Ble.Characteristic;
 using Sydenor.Backend.Device.Ble.Extension;
 using Sydenor.Backend.Device.Ble.Ftms;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Device.Common;
 using Sydenor.Backend.Utils;
 using PeldaRia.Utils;
 

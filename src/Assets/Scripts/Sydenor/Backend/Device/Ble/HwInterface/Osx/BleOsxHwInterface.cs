@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using AiUnity.NLog.Core;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
-using Sydenor.Backend.Device.Ble.Misc;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Settings;
 using UnityEngine;
