@@ -28,7 +28,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject => selected;
+        public GameObject currentSelectedGameObject => selected != null ? selected : null;
 
         public bool alreadySelecting => selecting;
 
@@ -59,16 +59,48 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>The UI objects under eventData.position, the topmost first.</summary>
+        /// <summary>The UI objects under eventData.position, the topmost first: by their canvases' sorting order,
+        /// then the later in the hierarchy (drawn over the earlier).</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            var hits = new List<(Graphic graphic, int sortingOrder, int depth)>();
+            var hits = new List<Graphic>();
             foreach (GraphicRaycaster raycaster in FindObjectsOfType<GraphicRaycaster>())
                 raycaster.Raycast(eventData.position, hits);
-            hits.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder) : b.depth.CompareTo(a.depth));
-            foreach (var hit in hits)
-                raycastResults.Add(new RaycastResult { gameObject = hit.graphic.gameObject });
+            var keys = new Dictionary<Graphic, (int order, List<int> path)>();
+            foreach (Graphic g in hits) keys[g] = (SortingOrder(g.canvas), HierarchyPath(g.transform));
+            hits.Sort((a, b) =>
+            {
+                var (ka, kb) = (keys[a], keys[b]);
+                if (ka.order != kb.order) return kb.order.CompareTo(ka.order);
+                return ComparePaths(kb.path, ka.path);
+            });
+            foreach (Graphic g in hits)
+                raycastResults.Add(new RaycastResult { gameObject = g.gameObject });
+        }
+
+        /// <summary>The sorting order a canvas draws with: its own when it overrides or is a root, else its parent's.</summary>
+        static int SortingOrder(Canvas canvas)
+        {
+            for (Canvas c = canvas; c != null; c = c.transform.parent != null ? c.transform.parent.GetComponentInParent<Canvas>() : null)
+                if (c.overrideSorting || c.isRootCanvas) return c.sortingOrder;
+            return 0;
+        }
+
+        /// <summary>The root's place among the scene's roots, then each sibling index down to the object.</summary>
+        static List<int> HierarchyPath(Transform t)
+        {
+            var path = new List<int>();
+            for (; t.parent != null; t = t.parent) path.Insert(0, t.GetSiblingIndex());
+            path.Insert(0, System.Array.IndexOf(Headless.SceneObjects.GetRootGameObjects(), t.gameObject));
+            return path;
+        }
+
+        static int ComparePaths(List<int> a, List<int> b)
+        {
+            for (int i = 0; i < a.Count && i < b.Count; i++)
+                if (a[i] != b[i]) return a[i].CompareTo(b[i]);
+            return a.Count.CompareTo(b.Count);
         }
 
         protected override void OnEnable()

@@ -42,18 +42,14 @@ namespace UnityEngine.UI
 
     public partial class GraphicRaycaster : UIBehaviour
     {
-        /// <summary>Adds the graphics of this canvas under the screen point, with their canvas's order and depth.</summary>
-        internal void Raycast(Vector2 screenPoint, List<(Graphic graphic, int sortingOrder, int depth)> hits)
+        /// <summary>Adds the graphics of this canvas (not those of canvases nested in it) under the screen point.</summary>
+        internal void Raycast(Vector2 screenPoint, List<Graphic> hits)
         {
             Canvas canvas = GetComponent<Canvas>();
             if (canvas == null || !canvas.isActiveAndEnabled) return;
-            Graphic[] graphics = GetComponentsInChildren<Graphic>();
-            for (int depth = 0; depth < graphics.Length; depth++)
-            {
-                Graphic g = graphics[depth];
-                if (g.enabled && g.raycastTarget && Hits(g.rectTransform, screenPoint) && Reaches(g.transform, screenPoint))
-                    hits.Add((g, canvas.sortingOrder, depth));
-            }
+            foreach (Graphic g in GetComponentsInChildren<Graphic>())
+                if (g.enabled && g.raycastTarget && g.canvas == canvas && Hits(g.rectTransform, screenPoint) && Reaches(g.transform, screenPoint))
+                    hits.Add(g);
         }
 
         static bool Hits(RectTransform rt, Vector2 screenPoint) =>

@@ -302,7 +302,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>The layout pass: sizes asked of a RectTransform's layout components, and the top-down rebuild.</summary>
-    internal static class LayoutEngine
+    internal static partial class LayoutEngine
     {
         static int lastFrame = -1;
         static readonly HashSet<Transform> rebuiltThisFrame = new HashSet<Transform>();

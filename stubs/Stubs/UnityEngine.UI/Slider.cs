@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.UI's Slider and Scrollbar (headless): a value kept within its range (whole numbers if
-// asked), raising onValueChanged when it changes, and the fill and handle RectTransforms anchored to where the
-// value stands along the direction, as the real controls place them.
+// Stand-in for UnityEngine.UI's Slider and Scrollbar (headless): a slider's value kept within its range (whole
+// numbers if asked), raising onValueChanged when it changes; a scrollbar's value and handle size (set by its
+// ScrollRect); the fill and handle RectTransforms anchored to where the value stands, as the real controls do.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -77,16 +77,10 @@ namespace UnityEngine.UI
             TopToBottom
         }
 
-        public partial class ScrollEvent : UnityEvent<float>
-        {
-        }
-
         float valueValue;
         float sizeValue = 0.2f;
         Direction directionValue;
         RectTransform handleRectValue;
-
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
 
         public RectTransform handleRect { get => handleRectValue; set { handleRectValue = value; UpdateVisuals(); } }
         public Direction direction { get => directionValue; set { directionValue = value; UpdateVisuals(); } }
@@ -97,11 +91,8 @@ namespace UnityEngine.UI
             get => valueValue;
             set
             {
-                float v = Mathf.Clamp01(value);
-                if (valueValue == v) return;
-                valueValue = v;
+                valueValue = Mathf.Clamp01(value);
                 UpdateVisuals();
-                onValueChanged.Invoke(v);
             }
         }
 
@@ -121,7 +112,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>Anchors a fill and a handle along an axis at a normalized value, as Slider and Scrollbar do.</summary>
-    static class SliderVisuals
+    static partial class SliderVisuals
     {
         internal static void Place(RectTransform fill, RectTransform handle, int axis, bool reversed, float normalized, float handleSize)
         {

@@ -9,14 +9,15 @@ using UnityEngine.UI;
 
 namespace UnityEngine.Headless
 {
-    public static class UserInput
+    public static partial class UserInput
     {
         /// <summary>The objects the pointer is over since the last click (the clicked one and its parents).</summary>
         static List<GameObject> hovered = new List<GameObject>();
 
         /// <summary>Clicks the object as the mouse would: pointer exit/enter as the pointer moves onto it, then the
         /// selection moves to it (or is cleared) and the click goes to the object or its nearest parent that takes
-        /// clicks. False when the object is inactive, raycasts to it are blocked, or nothing takes the click.</summary>
+        /// clicks. False when the object is inactive or not shown, raycasts to it are blocked, or nothing takes the
+        /// click.</summary>
         public static bool Click(GameObject target)
         {
             if (target == null || !target.activeInHierarchy || !RaycastsReach(target)) return false;
@@ -111,16 +112,22 @@ namespace UnityEngine.Headless
 
         static bool Enabled(object handler) => !(handler is Behaviour b) || b.isActiveAndEnabled;
 
-        /// <summary>No CanvasGroup above the object blocks raycasts.</summary>
+        /// <summary>No canvas above the object is disabled (it isn't shown) and no CanvasGroup blocks raycasts.</summary>
         static bool RaycastsReach(GameObject target)
         {
+            bool groupsDone = false;
             for (Transform t = target.transform; t != null; t = t.parent)
+            {
+                Canvas canvas = t.GetComponent<Canvas>();
+                if (canvas != null && !canvas.enabled) return false;
+                if (groupsDone) continue;
                 foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
                 {
                     if (!group.enabled) continue;
                     if (!group.blocksRaycasts) return false;
-                    if (group.ignoreParentGroups) return true;
+                    if (group.ignoreParentGroups) groupsDone = true;
                 }
+            }
             return true;
         }
 
