@@ -13,21 +13,21 @@ namespace UnityEngine.Events
     {
         readonly List<Delegate> listeners = new List<Delegate>();
 
-        protected void Add(Delegate call)
+        private protected void Add(Delegate call)
         {
             if (call != null) listeners.Add(call);
         }
 
-        protected void Remove(Delegate call)
+        /// <summary>Removes every registration of that listener (same method on the same target).</summary>
+        private protected void Remove(Delegate call)
         {
-            int index = listeners.FindIndex(d => d.Equals(call));
-            if (index >= 0) listeners.RemoveAt(index);
+            if (call != null) listeners.RemoveAll(d => d.Equals(call));
         }
 
         public void RemoveAllListeners() => listeners.Clear();
 
         /// <summary>Calls every listener (a snapshot: listeners added or removed meanwhile apply next time).</summary>
-        protected void InvokeAll(Action<Delegate> call)
+        private protected void InvokeAll(Action<Delegate> call)
         {
             foreach (Delegate listener in listeners.ToArray()) call(listener);
         }

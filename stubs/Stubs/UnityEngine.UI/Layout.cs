@@ -307,32 +307,31 @@ namespace UnityEngine.UI
         static int lastFrame = -1;
         static readonly HashSet<Transform> rebuiltThisFrame = new HashSet<Transform>();
 
-        static IEnumerable<ILayoutInput> Inputs(RectTransform rt)
+        /// <summary>Sizes asked during one pass along an axis: the inputs are read once, before anything is set,
+        /// as the real layout does (and nested groups aren't measured again for each ancestor).</summary>
+        static readonly Dictionary<RectTransform, (float min, float preferred, float flexible)> passSizes =
+            new Dictionary<RectTransform, (float, float, float)>();
+        static int passAxis = -1;
+
+        static (float min, float preferred, float flexible) Sizes(RectTransform rt, int axis)
         {
+            if (axis == passAxis && passSizes.TryGetValue(rt, out var cached)) return cached;
+            float min = 0f, preferred = 0f, flexible = 0f;
             foreach (ILayoutInput input in rt.GetComponents<ILayoutInput>())
-                if (input is Behaviour b && b.enabled) yield return input;
+            {
+                if (!(input is Behaviour b) || !b.enabled) continue;
+                min = Mathf.Max(min, input.Min(axis));
+                preferred = Mathf.Max(preferred, input.Preferred(axis));
+                flexible = Mathf.Max(flexible, input.Flexible(axis));
+            }
+            var sizes = (min, Mathf.Max(min, preferred), flexible);
+            if (axis == passAxis) passSizes[rt] = sizes;
+            return sizes;
         }
 
-        internal static float Min(RectTransform rt, int axis)
-        {
-            float value = 0f;
-            foreach (ILayoutInput input in Inputs(rt)) value = Mathf.Max(value, input.Min(axis));
-            return value;
-        }
-
-        internal static float Preferred(RectTransform rt, int axis)
-        {
-            float value = 0f;
-            foreach (ILayoutInput input in Inputs(rt)) value = Mathf.Max(value, input.Preferred(axis));
-            return Mathf.Max(value, Min(rt, axis));
-        }
-
-        internal static float Flexible(RectTransform rt, int axis)
-        {
-            float value = 0f;
-            foreach (ILayoutInput input in Inputs(rt)) value = Mathf.Max(value, input.Flexible(axis));
-            return value;
-        }
+        internal static float Min(RectTransform rt, int axis) => Sizes(rt, axis).min;
+        internal static float Preferred(RectTransform rt, int axis) => Sizes(rt, axis).preferred;
+        internal static float Flexible(RectTransform rt, int axis) => Sizes(rt, axis).flexible;
 
         static bool HasLayoutGroup(Transform t)
         {
@@ -359,7 +358,13 @@ namespace UnityEngine.UI
         /// <summary>Widths first, then heights (a wrapped text's height depends on its width).</summary>
         internal static void Rebuild(Transform root)
         {
-            for (int axis = 0; axis < 2; axis++) Apply(root, axis);
+            for (int axis = 0; axis < 2; axis++)
+            {
+                passSizes.Clear();
+                passAxis = axis;
+                try { Apply(root, axis); }
+                finally { passAxis = -1; passSizes.Clear(); }
+            }
         }
 
         static void Apply(Transform t, int axis)
