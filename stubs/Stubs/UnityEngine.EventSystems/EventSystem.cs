@@ -14,19 +14,7 @@ namespace UnityEngine.EventSystems
         bool selecting;
 
         /// <summary>The first enabled EventSystem of the scene, or null.</summary>
-        public static EventSystem current
-        {
-            get => systems.Count > 0 ? systems[0] : null;
-            set
-            {
-                int index = systems.IndexOf(value);
-                if (index > 0)
-                {
-                    systems.RemoveAt(index);
-                    systems.Insert(0, value);
-                }
-            }
-        }
+        public static EventSystem current => systems.Count > 0 ? systems[0] : null;
 
         public GameObject currentSelectedGameObject => selected != null ? selected : null;
 
