@@ -12,6 +12,10 @@ namespace UnityEngine
     public sealed partial class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
+        public bool overrideSorting { get; set; }
+        public int sortingOrder { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
     }
 
     /// <summary>Alpha and interactivity of a subtree.</summary>
@@ -19,5 +23,7 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
     }
 }

@@ -38,6 +38,8 @@ namespace UnityEngine
     {
         bool enabledValue = true;
 
+        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy;
+
         public bool enabled
         {
             get => enabledValue;

@@ -9,6 +9,40 @@ namespace UnityEngine
 {
     public sealed partial class RectTransform : Transform
     {
+        public enum Edge
+        {
+            Left,
+            Right,
+            Top,
+            Bottom
+        }
+
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float anchor = end ? 1f : 0f;
+            Vector2 min = anchorMinValue, max = anchorMaxValue, delta = sizeDeltaValue, pos = anchoredPositionValue;
+            min[axis] = anchor;
+            max[axis] = anchor;
+            delta[axis] = size;
+            pos[axis] = end ? -inset - size * (1f - pivotValue[axis]) : inset + size * pivotValue[axis];
+            anchorMinValue = min;
+            anchorMaxValue = max;
+            sizeDeltaValue = delta;
+            anchoredPosition = pos;
+        }
+
+        /// <summary>The four corners in world space: bottom-left, top-left, top-right, bottom-right.</summary>
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+        }
+
         public enum Axis
         {
             Horizontal,

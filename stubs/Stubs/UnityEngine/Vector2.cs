@@ -6,6 +6,9 @@ namespace UnityEngine
     [Serializable]
     public partial struct Vector2 : IEquatable<Vector2>
     {
+        public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
+        public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
+
         public float x;
         public float y;
 
