@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace Sydenor.Tests
+{
+    static class TestEnvironment
+    {
+        /// <summary>Gives the tests a data folder of their own, not the user's.</summary>
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", path);
+        }
+    }
+}
