@@ -80,7 +80,7 @@ namespace Mapbox.Unity.Map
                 TileProvider.ExtentChanged += OnExtentChanged;
                 subscribedProvider = TileProvider;
             }
-            TileProvider?.Initialize(this);
+            if (TileProvider != null) TileProvider.Initialize(this);
             UpdateExtent();
             OnInitialized?.Invoke();
         }
@@ -107,13 +107,14 @@ namespace Mapbox.Unity.Map
         void UpdateExtent()
         {
             State = ModuleState.Working;
-            TileProvider?.UpdateTileExtent();
+            if (TileProvider != null) TileProvider.UpdateTileExtent();
             State = ModuleState.Finished;
         }
 
         void OnExtentChanged(object sender, ExtentArgs extent)
         {
-            activeTiles.RemoveWhere(tile => TileProvider.Cleanup(tile));
+            var provider = (AbstractTileProvider)sender;
+            activeTiles.RemoveWhere(provider.Cleanup);
             if (extent.activeTiles != null) activeTiles.UnionWith(extent.activeTiles);
         }
     }
