@@ -56,7 +56,7 @@ namespace Sydenor.Backend.User
 
         protected override void SetUpParameters(IDictionary<string, string> p)
         {
-            p["sex"] = user.Gender == UserData.Genders.Male ? "male" : "female";
+            p["sex"] = user.Gender == UserGender.Male ? "male" : "female";
             p["weight"] = JsonConvertor.Format(user.Weight);
             p["height"] = JsonConvertor.Format(user.Height);
             p["ftp"] = JsonConvertor.Format(user.Ftp);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Storage.Json;
 
 namespace Sydenor.Backend.Category
 {

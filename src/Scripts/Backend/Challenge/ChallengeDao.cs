@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using AiUnity.NLog.Core;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Storage.Json;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Challenge

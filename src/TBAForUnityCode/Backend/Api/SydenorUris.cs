@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using Sydenor.Backend.Api.OAuth2;
-using Sydenor.Backend.Gui.Login.Facebook;
 using Sydenor.Backend.Settings;
 
 namespace Sydenor.Backend.Api

@@ -6,7 +6,7 @@ namespace Sydenor.Backend.Login
         {
             switch (thiz)
             {            
-                case LoginByBrowserMethod.Signup:
+                case LoginByBrowserMethod.SignUp:
                     return "signup";
                 default:
                     return thiz.ToString();

@@ -29,20 +29,28 @@ namespace Sydenor.Backend.Http
             return UnityWebRequest.EscapeURL(str);
         }
 
-        public static void AddRequestMessageHeaderAccept(HttpRequestMessage request, string mediaType)
+        public static void AddRequestMessageHeaderAccept(this HttpRequestMessage request, string mediaType)
         {
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
         }
 
-        public static void AddRequestMessageHeaderAcceptJson(HttpRequestMessage request)
+        public static void AddRequestMessageHeaderAcceptJson(this HttpRequestMessage request)
         {
             HttpUtils.AddRequestMessageHeaderAccept(request, "application/json");
         }
 
-        public static void ResetRequestMessage(HttpRequestMessage request)
+        public static void ResetRequestMessage(this HttpRequestMessage request)
         {
             //On a second request a "This instance has already been used with an HttpClient." exception would occur
-            ReflectionUtils.SetField(request, "is_used", false);
+            try
+            {
+                ReflectionUtils.SetField(request, "is_used", false);
+            }
+            catch (System.ArgumentException)
+            {
+                // .NET (not Mono) keeps it as a send status, 0: not sent yet
+                ReflectionUtils.SetField(request, "_sendStatus", 0);
+            }
         }
     }
 }

@@ -112,7 +112,7 @@ namespace Sydenor.Backend.Api.OAuth2
 
 			if (log.IsDebugEnabled)
 			{
-				log.Debug("GetTokenAsync requesting grant: " + form.GetValueOrDefault(OAuth2Constants.GrantType, null));
+				log.Debug("GetTokenAsync requesting grant: " + form[OAuth2Constants.GrantType]);
 			}
 
 			var response = await http.SendAsync(request).ConfigureAwait(false);
