@@ -1,0 +1,53 @@
+// Stand-in of the app's REST API and OAuth2 sign-in server (AppConfig.ApiUrl): the entry point.
+// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS]
+// DIR defaults to the data folder beside this source; its JSON files are read at start, changes are kept in memory.
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+
+namespace ApiServer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int port = 0;
+            string dataDir = Path.Combine(SourceDir(), "data");
+            int tokenLifetime = 3600;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--port": port = int.Parse(args[i + 1]); break;
+                    case "--data": dataDir = args[i + 1]; break;
+                    case "--token-lifetime": tokenLifetime = int.Parse(args[i + 1]); break;
+                    default: return Usage();
+                }
+            }
+            if (port <= 0 || args.Length % 2 != 0)
+                return Usage();
+
+            var users = Users.Load(Path.Combine(dataDir, "users.json"));
+            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), TimeSpan.FromSeconds(tokenLifetime));
+            var server = new HttpServer(port, tokens);
+            server.Add("/oauth2/", new OAuthHandler(users, tokens));
+            server.Add("/user/", new UserHandler(users));
+
+            using var stop = new CancellationTokenSource();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
+            server.Start();
+            Console.WriteLine($"ApiServer listening on {server.Url} (data: {dataDir})");
+            server.RunAsync(stop.Token).GetAwaiter().GetResult();
+            return 0;
+        }
+
+        static int Usage()
+        {
+            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS]");
+            return 2;
+        }
+
+        static string SourceDir([CallerFilePath] string path = null) => Path.GetDirectoryName(path);
+    }
+}
