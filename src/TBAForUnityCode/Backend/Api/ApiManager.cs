@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
@@ -7,6 +8,9 @@ using PeldaRia.Logging;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Settings;
+
+// the tests build an ApiManager on a fake server (internal constructor)
+[assembly: InternalsVisibleTo("Sydenor.Tests")]
 
 namespace Sydenor.Backend.Api
 {
