@@ -33,7 +33,7 @@ namespace Sydenor.Backend.User {
 		public List<UserData> GetAll() {
 			var parentDir = StorageManager.CreateUserKey();
 			var output = new List<UserData>();
-			foreach (var subKey in storage.GetSubKeys(parentDir)) {
+			foreach (var subKey in storage.GetSubKeys(parentDir, false)) {
 				if (int.TryParse(subKey, out int id)) {
 					var user = Load(id);
 					if (user != null) {
