@@ -11,7 +11,7 @@ namespace Sydenor.Backend.Route
 
         protected override string Uri => "/user/route/favourite";
 
-        protected override HttpMethod HttpMethod => type == OperationFavouriteType.ADD ? HttpMethod.Put : HttpMethod.Delete;
+        protected override HttpMethod HttpMethod => type == OperationFavouriteType.Add ? HttpMethod.Put : HttpMethod.Delete;
 
         public ApiOperationFavourite(int routeId, OperationFavouriteType type)
         {

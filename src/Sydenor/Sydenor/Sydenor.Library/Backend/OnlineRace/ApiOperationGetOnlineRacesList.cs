@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Cluster;
 using Sydenor.Backend.Http;
 using PeldaRia.Logging;
 using System;
