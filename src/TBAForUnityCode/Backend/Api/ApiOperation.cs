@@ -182,5 +182,9 @@ namespace Sydenor.Backend.Api
 	/// </summary>
 	public abstract class ApiOperation : ApiOperation<object>
 	{
+		protected override object ParseResult(object obj)
+		{
+			return obj;
+		}
 	}
 }
