@@ -32,6 +32,7 @@ PATH: object names joined by '/', matched against the end of an object's path; q
         public static int Main(string[] args)
         {
             PlayerLoop.BindToCurrentThread();
+            Application.platform = RuntimePlatform.OSXPlayer; // the build this player stands in for (macOS)
             var assembly = Assembly.Load("Sydenor");
             RunInitializers(assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
             LoadScene(assembly);

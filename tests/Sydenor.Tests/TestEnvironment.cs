@@ -6,12 +6,13 @@ namespace Sydenor.Tests
 {
     static class TestEnvironment
     {
-        /// <summary>Gives the tests a data folder of their own, not the user's.</summary>
+        /// <summary>Gives the tests a data folder of their own, not the user's, on the platform of the build (macOS).</summary>
         [ModuleInitializer]
         internal static void Init()
         {
             var path = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", path);
+            UnityEngine.Application.platform = UnityEngine.RuntimePlatform.OSXPlayer;
         }
     }
 }
