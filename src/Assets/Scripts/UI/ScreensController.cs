@@ -104,7 +104,7 @@ namespace PeldaRia.UI.Controller
                 if (screen.KeepActive) screen.Active = true;
                 else screen.Active = visible;
 
-                if (screen.Style == ScreenStyle.Solid)
+                if (screen.Style == ScreenStyle.Plain)
                     visible = false;
             }
         }

@@ -333,7 +333,7 @@ namespace Sydenor.UI
             }
         }
 
-        public static float GetScale(float globalUIScale)
+        public static float GetScale(float globalUIScale = 1f)
         {
             return Screen.height / DefaultHeight * globalUIScale;
         }

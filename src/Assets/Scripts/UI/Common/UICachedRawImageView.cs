@@ -40,7 +40,7 @@ namespace Sydenor.UI.Common {
                 Destroy(Texture);
             }
 
-            Texture2D t = UIUtils.CreateTexture(data);
+            Texture2D t = PeldaRia.Utils.UIUtils.CreateTexture(data);
             if (t == null) { return; }
 
             Texture = t;

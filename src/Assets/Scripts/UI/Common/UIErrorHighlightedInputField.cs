@@ -38,7 +38,7 @@ namespace Sydenor.UI.Common {
                 Math.Sign(CornerRadius.z),
                 Math.Sign(CornerRadius.w));
             Vector4 borderCornerRadius = CornerRadius + cornerOffset * 2 / 2;
-            BorderView.BackgroundSprite = UIUtils.CreateSprite(borderCornerRadius, BorderWidth);
+            BorderView.BackgroundSprite = PeldaRia.Utils.UIUtils.CreateSprite(borderCornerRadius, BorderWidth);
             BorderView.ImageComponent.type = Image.Type.Sliced;
         }
 

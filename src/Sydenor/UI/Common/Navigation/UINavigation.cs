@@ -635,12 +635,12 @@ namespace Sydenor.UI.Common.Navigation
                 get
                 {
                     var mode = Selectable.navigation.mode;
-                    return mode != Navigation.Mode.None;
+                    return mode != UnityEngine.UI.Navigation.Mode.None;
                 }
                 set
                 {
                     var n = Selectable.navigation;
-                    n.mode = value ? Navigation.Mode.Explicit : Navigation.Mode.None;
+                    n.mode = value ? UnityEngine.UI.Navigation.Mode.Explicit : UnityEngine.UI.Navigation.Mode.None;
                     Selectable.navigation = n;
                 }
             }

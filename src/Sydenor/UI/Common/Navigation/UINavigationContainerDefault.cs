@@ -63,7 +63,7 @@ namespace Sydenor.UI.Common.Navigation
                 Math.Sign(cornerRadius.z),
                 Math.Sign(cornerRadius.w)
             );
-            return UIUtils.CreateSprite(cornerRadius + widthFix * borderWidth / 2, borderWidth);
+            return PeldaRia.Utils.UIUtils.CreateSprite(cornerRadius + widthFix * borderWidth / 2, borderWidth);
         }
 
         public override bool BeforeContainerMove(UINavigation.Node node)
