@@ -4,8 +4,6 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Layout;
-using PeldaRia.UI.Relative;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;

@@ -1,8 +1,6 @@
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Layout;
-using PeldaRia.UI.Relative;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using Sydenor.UI.Common;
 using UnityEngine;
 using PeldaRia.UI;
 using Sydenor.UI.ChangeRoute;
-using PeldaRia.UI.Layout;
 using UnityEngine.UI;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.RouteDetail;

@@ -32,7 +32,7 @@ namespace Sydenor.UI.Factories
 			return button;
 		}
 		
-		public static UIButton CreateBlue(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+		public static UIButton CreateBlue(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
 		{
 			var button = Create(parent, text, icon, size, style);
 			button.BackgroundColor = Colors.Blue;
@@ -64,7 +64,7 @@ namespace Sydenor.UI.Factories
 			return button;
 		}
 		
-		public static UIButton CreateOrange(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+		public static UIButton CreateOrange(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
 		{
 			var button = Create(parent, text, icon, size, style);
 			button.BackgroundColor = Colors.Orange;
@@ -100,7 +100,7 @@ namespace Sydenor.UI.Factories
 			return button;
 		}
 		
-		public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size, ButtonStyle style)
+		public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
 		{
 			var button = UIRect.Create<UIButton>(parent);
 			button.MinWidth = MinWidth;

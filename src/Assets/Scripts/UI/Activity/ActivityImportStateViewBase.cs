@@ -70,15 +70,15 @@ namespace Sydenor.UI.Activity
         {
             base.LayoutChildren();
             
-            titleLabel.Layout(left: 168, top: 41);
-            infoTextLabel.Layout(left: 169, top: 76);
+            titleLabel.Layout(leftInset: 168, topInset: 41);
+            infoTextLabel.Layout(leftInset: 169, topInset: 76);
 
-            importStateImageBackground.Layout(left: 25, top: 122);
-            importStateImage.Layout(percentCenterX: 0.5f, percentCenterY: 0.5f);
-            stateLabel.Layout(left: 84);
+            importStateImageBackground.Layout(leftInset: 25, topInset: 122);
+            importStateImage.Layout(0.5f, 0.5f, 0.5f, 0.5f);
+            stateLabel.Layout(leftInset: 84);
             stateLabel.CenterY = importStateImageBackground.CenterY;
             
-            ActionButton.Layout(left: 274, top: 122);
+            ActionButton.Layout(leftInset: 274, topInset: 122);
         }
 
         public virtual void Set(ActivityImportState importState, int activityId, Action<int> showTrainingDiaryAction, Action reuploadAction)
@@ -112,7 +112,7 @@ namespace Sydenor.UI.Activity
             {
                 ActionButton.Hidden = false;
                 ActionButton.Label.Text = I18n.Other.Get("activityUploadAgain");
-                ActionButton.Label.Layout(percentCenterX: 0.5f, percentCenterY: 0.5f);
+                ActionButton.Label.Layout(0.5f, 0.5f, 0.5f, 0.5f);
                 ActionButton.OnClick.RemoveAllListeners();
                 ActionButton.OnClick.AddListener(() => reuploadAction?.Invoke());
             }

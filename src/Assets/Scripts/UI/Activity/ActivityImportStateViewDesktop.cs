@@ -13,7 +13,7 @@ namespace Sydenor.UI.Activity
             {
                 ActionButton.Hidden = false;
                 ActionButton.Label.Text = I18n.Other.Get("activityDetailTrainingDiaryButton");
-                ActionButton.Label.Layout(percentCenterX: 0.5f, percentCenterY: 0.5f);
+                ActionButton.Label.Layout(0.5f, 0.5f, 0.5f, 0.5f);
                 ActionButton.OnClick.RemoveAllListeners();
                 ActionButton.OnClick.AddListener(() => showTrainingDiaryAction?.Invoke(activityId));
             }

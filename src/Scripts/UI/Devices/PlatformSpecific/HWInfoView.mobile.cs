@@ -57,7 +57,7 @@ namespace Sydenor.UI.Device.PlatformSpecific
             infoDialogContainer.Layout(0.5f, 0.5f, 0.5f, 0.5f);
             
             // Close button layout
-            CloseButton.Layout(1.0f, 0.0f, 1.0f, 0.0f, xRight: 24.0f, yTop: margin);
+            CloseButton.Layout(1.0f, 0.0f, 1.0f, 0.0f, rightInset: 24.0f, topInset: margin);
 
             if (infoDialog)
             {

@@ -198,17 +198,17 @@ namespace Sydenor.UI.UserProfile
 
             avatar.Layout();
             usernameLabel.TrimSize();
-            usernameLabel.Layout(0, 0, right: avatar.Width + 33, bottom: 22);
-            emailLabel.Layout(0, 0, right: avatar.Width + 35, bottom: 67);
+            usernameLabel.Layout(0, 0, leftInset: avatar.Width + 33, topInset: 22);
+            emailLabel.Layout(0, 0, leftInset: avatar.Width + 35, topInset: 67);
 
-            bikeWeightLabel.Layout(0, 0, 0, 0, bottom: 173);
-            BikeWeightInput.Layout(1, 0, 1, 0, 0, bottom: 158);
-            weightLabel.Layout(0, 0, 0, 0, bottom: 237);
-            WeightInput.Layout(1, 0, 1, 0, 0, bottom: 222);
-            heightLabel.Layout(0, 0, 0, 0, bottom: 301);
-            HeightInput.Layout(1, 0, 1, 0, 0, bottom: 286);
-            ftpLabel.Layout(0, 0, 0, 0, bottom: 365);
-            FtpInput.Layout(1, 0, 1, 0, 0, bottom: 350);
+            bikeWeightLabel.Layout(0, 0, 0, 0, topInset: 173);
+            BikeWeightInput.Layout(1, 0, 1, 0, 0, topInset: 158);
+            weightLabel.Layout(0, 0, 0, 0, topInset: 237);
+            WeightInput.Layout(1, 0, 1, 0, 0, topInset: 222);
+            heightLabel.Layout(0, 0, 0, 0, topInset: 301);
+            HeightInput.Layout(1, 0, 1, 0, 0, topInset: 286);
+            ftpLabel.Layout(0, 0, 0, 0, topInset: 365);
+            FtpInput.Layout(1, 0, 1, 0, 0, topInset: 350);
         }
     }
 }

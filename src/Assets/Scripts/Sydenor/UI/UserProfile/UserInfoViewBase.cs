@@ -208,8 +208,8 @@ namespace Sydenor.UI.UserProfile
             base.LayoutChildren();
 
             Avatar.Layout();
-            UsernameLabel.Layout(0, 0, right: Avatar.Width + 33, bottom: 22);
-            EmailLabel.Layout(0, 0, right: Avatar.Width + 35, bottom: 67);
+            UsernameLabel.Layout(0, 0, leftInset: Avatar.Width + 33, topInset: 22);
+            EmailLabel.Layout(0, 0, leftInset: Avatar.Width + 35, topInset: 67);
 
             BikeWeightInput.Layout(1, 0, 1, 0, 0, InputFieldsTop);
             BikeWeightLabel.Layout(0, 0, 0, 0, 0, BikeWeightInput.Top + InputFieldsVerticalSpace);

@@ -389,7 +389,7 @@ namespace PeldaRia.UI
             );
         }
 
-        public void Layout(float anchorX, float anchorY, float pivotX, float pivotY, float leftInset = 0f, float topInset = 0f, float rightInset = 0f, float bottomInset = 0f)
+        public void Layout(float anchorX = 0f, float anchorY = 0f, float pivotX = 0f, float pivotY = 0f, float leftInset = 0f, float topInset = 0f, float rightInset = 0f, float bottomInset = 0f)
         {
             float width = ParentSize.x - (leftInset + rightInset);
             float height = ParentSize.y - (bottomInset + topInset);

@@ -92,7 +92,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
                 BackgroundColor = Colors.Green;
                 raceTimeLabel.Label.Text = TimeFormatter.Format(Math.Abs(timeToStart), TimeFormat.Style1);
                 raceTimeLabel.TrimSize();
-                raceTimeLabel.Layout(0.5f, 0, 0.5f, 0, yMin: 20);
+                raceTimeLabel.Layout(0.5f, 0, 0.5f, 0, topInset: 20);
                 raceTimeLabel.Label.Top = 2;
 
                 return;
@@ -111,7 +111,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
                     registerLabel.Text = I18n.Dashboard.Get("unregisterButton");
                     countdownLabel.Label.Text = TimeFormatter.Format(timeToStart, TimeFormat.Style14);
                     countdownLabel.TrimSize();
-                    countdownLabel.Layout(0.5f, 0, 0.5f, 0, yMin: 20);
+                    countdownLabel.Layout(0.5f, 0, 0.5f, 0, topInset: 20);
                     countdownLabel.Label.Top = 1;
                 }
                 else
@@ -146,7 +146,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
                     registerLabel.Text = I18n.Dashboard.Get("registerButton");
                     countdownLabel.Label.Text = TimeFormatter.Format(timeToStart, TimeFormat.Style14);
                     countdownLabel.TrimSize();
-                    countdownLabel.Layout(0.5f, 0, 0.5f, 0, yMin: 20);
+                    countdownLabel.Layout(0.5f, 0, 0.5f, 0, topInset: 20);
                     countdownLabel.Label.Top = 1;
                 }
                 else
@@ -177,7 +177,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             registerLayout.Size = Size;
             registerLayout.Layout(0.5f, 0.5f, 0.5f, 0.5f);
-            registerLabel.Layout(0.5f, 1f, 0.5f, 1f, yMax: 20f);
+            registerLabel.Layout(0.5f, 1f, 0.5f, 1f, bottomInset: 20f);
 
             startLayout.Size = Size;
             startCountdownBackground.Layout(0f, 0.5f, 0f, 0.5f, 7);
@@ -187,7 +187,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             inProgressLayout.Size = Size;
             inProgressLayout.Layout(0.5f, 0.5f, 0.5f, 0.5f);
-            inProgressStartLabel.Layout(0.5f, 1f, 0.5f, 1f, yMax: 20f);
+            inProgressStartLabel.Layout(0.5f, 1f, 0.5f, 1f, bottomInset: 20f);
         }
     }
 }

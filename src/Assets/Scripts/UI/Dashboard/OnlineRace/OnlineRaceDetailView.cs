@@ -114,11 +114,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         {
             base.LayoutChildren();
 
-            raceInfo.Layout(xMin: 23, yMin: 40);
+            raceInfo.Layout(leftInset: 23, topInset: 40);
             raceInfo.Width = Width - 23 * 2;
-            StartListButton.Layout(1, 1, 1, 1, xMax: 25, yMax: 20);
-            raceRidersLabel.Layout(0, 1, 0, 1, 23, yMax: 18);
-            passwordIcon.Layout(1, 0, 1, 0, yMin: 20, xMax: 25);
+            StartListButton.Layout(1, 1, 1, 1, rightInset: 25, bottomInset: 20);
+            raceRidersLabel.Layout(0, 1, 0, 1, 23, bottomInset: 18);
+            passwordIcon.Layout(1, 0, 1, 0, topInset: 20, rightInset: 25);
         }
     }
 
@@ -135,11 +135,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         {
             base.LayoutChildren();
 
-            raceInfo.Layout(xMin: 20, yMin: 16);
+            raceInfo.Layout(leftInset: 20, topInset: 16);
             raceInfo.Width = Width - 20 * 2;
-            StartListButton.Layout(1, 1, 1, 1, xMax: 20, yMax: 20);
-            raceRidersLabel.Layout(0, 1, 0, 1, 20, yMax: 18);
-            passwordIcon.Layout(1, 0, 1, 0, yMin: 20, xMax: 25);
+            StartListButton.Layout(1, 1, 1, 1, rightInset: 20, bottomInset: 20);
+            raceRidersLabel.Layout(0, 1, 0, 1, 20, bottomInset: 18);
+            passwordIcon.Layout(1, 0, 1, 0, topInset: 20, rightInset: 25);
         }
     }
 }

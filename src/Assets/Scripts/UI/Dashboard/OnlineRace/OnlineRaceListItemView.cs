@@ -105,11 +105,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             registeredIndicator.Layout(0, 0, 0, 0);
             raceNameLabel.Layout(0, 0, 0, 0, 18, 14);
             raceAuthorLabel.Layout(0, 0, 0, 0, 18, 40);
-            raceStartLabel.Layout(0.5f, 1, 0.5f, 1, yMax: 11);
-            ridersLabel.Layout(1, 0, 1, 0, yMin: 11, xMax: 18);
+            raceStartLabel.Layout(0.5f, 1, 0.5f, 1, bottomInset: 11);
+            ridersLabel.Layout(1, 0, 1, 0, topInset: 11, rightInset: 18);
             passwordIcon.Center = ridersLabel.Center;
             passwordIcon.Right = ridersLabel.Left - 10;
-            raceLengthLabel.Layout(1, 0, 1, 0, yMin: 37, xMax: 18);
+            raceLengthLabel.Layout(1, 0, 1, 0, topInset: 37, rightInset: 18);
         }
 
         public Color ProfileColor { get; set; } = Colors.Gray33;

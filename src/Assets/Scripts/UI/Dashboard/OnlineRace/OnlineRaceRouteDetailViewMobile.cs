@@ -17,8 +17,8 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         {
             base.LayoutChildren();
             routeInfo.Height = 60;
-            routeInfo.Layout(xMin: 20, yMin: 16);
-            routeVideo.Layout(0, 1, 0, 1, xMin: 20, yMax: 20);
+            routeInfo.Layout(leftInset: 20, topInset: 16);
+            routeVideo.Layout(0, 1, 0, 1, leftInset: 20, bottomInset: 20);
         }
     }
 }

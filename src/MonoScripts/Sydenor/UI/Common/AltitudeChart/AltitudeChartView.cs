@@ -3,6 +3,7 @@ using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Utils;
 using PeldaRia.UI;
+using Sydenor.UI.Factories;
 using UnityEngine;
 
 namespace Sydenor.UI.Common.AltitudeChart
