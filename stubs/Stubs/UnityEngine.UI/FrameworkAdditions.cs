@@ -1,6 +1,6 @@
 // Stand-in additions (headless) for the members the project's UI framework calls beyond the engine core: sprites
-// with a 9-slice border, and loading an encoded image into a texture (its size is read from the PNG or JPEG
-// header; nothing is decoded, as nothing is drawn).
+// with a 9-slice border, loading an encoded image into a texture (its size is read from the PNG or JPEG header;
+// nothing is decoded, as nothing is drawn), and UIBehaviour.IsDestroyed.
 
 namespace UnityEngine
 {
@@ -67,5 +67,14 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) value = (value << 8) | data[offset + i];
             return value;
         }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public abstract partial class UIBehaviour
+    {
+        /// <summary>True once the component has been destroyed.</summary>
+        public bool IsDestroyed() => isDestroyed;
     }
 }

@@ -78,11 +78,11 @@ namespace Sydenor.UI.Training
             this.Controller.StatisticsController = this.statistics.Controller;
             this.statistics.Active = false;
 
-            this.menuButton = ButtonFactory.CreateBlack(this.transform, textKey: null, icon: Resources.Load<Sprite>(MenuButtonIconPath), size: ButtonSize.Plain, style: ButtonStyle.Round);
+            this.menuButton = ButtonFactory.CreateBlack(this.transform, text: null, icon: Resources.Load<Sprite>(MenuButtonIconPath), size: ButtonSize.Plain, style: ButtonStyle.Round);
             this.menuButton.Image.Size = this.menuButton.Image.NativeSize / 2;
             this.menuButton.OnClick.AddListener(this.Controller.ShowMenu);
 
-            this.pauseButton = ButtonFactory.CreateBlack(this.transform, textKey: null, icon: Resources.Load<Sprite>(PauseButtonIconPath), size: ButtonSize.Plain, style: ButtonStyle.Round);
+            this.pauseButton = ButtonFactory.CreateBlack(this.transform, text: null, icon: Resources.Load<Sprite>(PauseButtonIconPath), size: ButtonSize.Plain, style: ButtonStyle.Round);
             this.pauseButton.Image.Size = this.pauseButton.Image.NativeSize / 2;
             this.pauseButton.OnClick.AddListener(this.PauseButtonClicked);
 

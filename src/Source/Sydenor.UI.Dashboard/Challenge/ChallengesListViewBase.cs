@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Challenge;
-using Sydenor.UI.Collections.Factories;
 using Sydenor.UI.Common;
-using Sydenor.UI.Utils;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Dashboard.Challenge

@@ -96,7 +96,7 @@ namespace Sydenor.UI.Activity
             var actionButtonNode = importStateView.ActionButton != null && !importStateView.ActionButton.Hidden ? navigation.Add(importStateView.ActionButton.ButtonComponent) : null;
             var firstRatingNode = navigation.Add(ratingView.GetFirstButton());
 
-            firstRatingNode.Set(prev: nextNode);
+            firstRatingNode.Set(left: nextNode);
 
             backNode.Set(down: favouriteNode ?? actionButtonNode);
             favouriteNode?.Set(up: backNode, down: firstRatingNode);
@@ -104,15 +104,15 @@ namespace Sydenor.UI.Activity
             
             ratingView.SetupNavigation(navigation, favouriteNode ?? backNode, actionButtonNode ?? nextNode );
 
-            favouriteNode?.Set(prev: nextNode);
+            favouriteNode?.Set(left: nextNode);
             if (actionButtonNode != null && actionButtonNode)
             {
-                actionButtonNode.Set(prev: nextNode);
+                actionButtonNode.Set(left: nextNode);
             }
 
-            nextNode.Set(prev: prevNode, up: backNode);
-            nextNode.Set(next: firstRatingNode);
-            prevNode.Set(up: backNode, next: nextNode);
+            nextNode.Set(left: prevNode, up: backNode);
+            nextNode.Set(right: firstRatingNode);
+            prevNode.Set(up: backNode, right: nextNode);
             
             navigation.Default = backNode;
             navigation.UpdateTopology();

@@ -1,4 +1,3 @@
-using Sydenor.UI.Utils;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;

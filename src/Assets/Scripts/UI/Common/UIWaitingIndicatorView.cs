@@ -1,6 +1,5 @@
 using System;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;

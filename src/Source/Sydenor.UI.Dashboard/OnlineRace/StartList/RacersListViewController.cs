@@ -1,19 +1,8 @@
 using System.Collections.Generic;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.Workout.Library;
 using Sydenor.UI.Common;
-using Sydenor.UI.Dashboard.ActivityLibrary;
-using Sydenor.UI.Dashboard.ActivityLibrary.Biking;
-using Sydenor.UI.Dashboard.ActivityLibrary.Rowing;
-using Sydenor.UI.Dashboard.ActivityLibrary.Running;
-using Sydenor.UI.Elastic;
-using Sydenor.UI.Routes;
-using Sydenor.UI.Workout;
-using Sydenor.UI.Workout.Params;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.Provider;
-using PeldaRia.UI.Utils;
 using UnityEngine;
 
 namespace Sydenor.UI.Dashboard.OnlineRace.StartList

@@ -40,7 +40,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             registerLabel = LabelFactory.Create(registerLayout.transform, 25, Fonts.WorkSansBlack);
             registerLabel.Size = new Vector2(225, 33);
 
-            countdownLabel = ImageLabelFactory.Create(registerLayout.transform, UnityEngine.Resources.Load<Sprite>(countdownIcon), fontFace: Fonts.DriveMonoExtraBold);
+            countdownLabel = ImageLabelFactory.Create(registerLayout.transform, UnityEngine.Resources.Load<Sprite>(countdownIcon), null, 16, Fonts.DriveMonoExtraBold);
             countdownLabel.Image.Size = countdownLabel.Image.NativeSize / 2;
             countdownLabel.Space = 2;
             countdownLabel.Size = new Vector2(225, 20);
@@ -53,9 +53,9 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             startCountdownBackground = Create<UIImage>(startLayout.transform);
             startCountdownBackground.Sprite = UnityEngine.Resources.Load<Sprite>(countdownBackground);
             startCountdownBackground.Size = startCountdownBackground.NativeSize / 2;
-            startCountdownBackground.ImageType = Image.Type.Filled;
+            startCountdownBackground.ImageType = UnityEngine.UI.Image.Type.Filled;
             startCountdownBackground.FillMethod = Image.FillMethod.Radial360;
-            startCountdownBackground.ImageComponent.fillOrigin = (int)Image.Origin360.Top;
+            startCountdownBackground.ImageComponent.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
             startCountdownBackground.ImageComponent.fillClockwise = false;
             startCountdownLabel = LabelFactory.Create(startCountdownBackground.transform, 36, Fonts.DriveMonoExtraBold);
 
@@ -64,7 +64,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             inProgressStartLabel.Text = I18n.Dashboard.Get("startButton");
             inProgressStartLabel.Size = new Vector2(225, 33);
 
-            raceTimeLabel = ImageLabelFactory.Create(inProgressLayout.transform, UnityEngine.Resources.Load<Sprite>(clockIcon), fontFace: Fonts.DriveMonoExtraBold);
+            raceTimeLabel = ImageLabelFactory.Create(inProgressLayout.transform, UnityEngine.Resources.Load<Sprite>(clockIcon), null, 16, Fonts.DriveMonoExtraBold);
             raceTimeLabel.Image.Size = raceTimeLabel.Image.NativeSize / 2;
             raceTimeLabel.Space = 2;
             raceTimeLabel.Size = new Vector2(225, 20);

@@ -55,14 +55,14 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             layout.spacing = 10;
 
-            startTimeLabel = ImageLabelFactory.Create(raceInfo.transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), fontSize: 19);
+            startTimeLabel = ImageLabelFactory.Create(raceInfo.transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), null, 19);
             startTimeLabel.Label.Color = Colors.White;
             startTimeLabel.Label.Alignment = TextAnchor.MiddleLeft;
             startTimeLabel.Image.Size = new Vector2(20, 20);
             startTimeLabel.Label.Width = 371;
             startTimeLabel.HorizontalAlignment = HorizontalAlignment.Left;
 
-            raceRidersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), fontSize: 19);
+            raceRidersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), null, 19);
             raceRidersLabel.name = "raceRidersLabel";
             raceRidersLabel.Label.Color = Colors.White;
             raceRidersLabel.Label.Alignment = TextAnchor.MiddleLeft;

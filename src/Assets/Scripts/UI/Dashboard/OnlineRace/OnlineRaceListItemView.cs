@@ -56,15 +56,15 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             raceAuthorLabel.Size = new Vector2(110, 14);
             raceAuthorLabel.Color = Colors.White;
 
-            raceStartLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), fontSize: 14, fontFace: Fonts.DriveMonoExtraBold);
+            raceStartLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), null, 14, Fonts.DriveMonoExtraBold);
             raceStartLabel.Image.Size = raceStartLabel.Image.NativeSize / 2;
             raceStartLabel.HorizontalAlignment = HorizontalAlignment.Center;
 
-            ridersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), fontSize: 16, fontFace: Fonts.DriveMonoExtraBold);
+            ridersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), null, 16, Fonts.DriveMonoExtraBold);
             ridersLabel.Image.Size = new Vector2(16, 16);
             ridersLabel.HorizontalAlignment = HorizontalAlignment.Right;
 
-            raceLengthLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(lengthIconPath), fontSize: 14, fontFace: Fonts.DriveMonoExtraBold);
+            raceLengthLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(lengthIconPath), null, 14, Fonts.DriveMonoExtraBold);
             raceLengthLabel.Image.Size = raceLengthLabel.Image.NativeSize / 2;
             raceLengthLabel.HorizontalAlignment = HorizontalAlignment.Right;
 

@@ -7,7 +7,6 @@ using Sydenor.Backend.User.Subscription;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Picker.Colour;
 using Sydenor.UI.Common.Picker.Gender;
-using Sydenor.UI.Common.Profile;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;

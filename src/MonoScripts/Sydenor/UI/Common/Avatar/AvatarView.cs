@@ -126,7 +126,7 @@ namespace Sydenor.UI.Common.Avatar
             BackgroundColor = currentBaseBorderColor;
         }
         
-        public void Sizes(float diameter, float border)
+        public void Sizes(float diameter, float border = 2f)
         {
             this.diameter = diameter;
             borderWidth = border;

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Sydenor.Backend.Challenge;
 using PeldaRia.UI;
+using Sydenor.UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

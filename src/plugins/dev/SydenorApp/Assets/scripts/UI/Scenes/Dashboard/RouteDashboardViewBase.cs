@@ -6,7 +6,6 @@ namespace Sydenor.UI.Dashboard
     using Sydenor.UI.Dashboard.RouteDetail;
     using Sydenor.UI.Dashboard.VirtualPartners;
     using PeldaRia.UI;
-    using PeldaRia.UI.AnimatableComponent;
     using PeldaRia.UI.ToggleBar;
     using UnityEngine;
     using UnityEngine.Events;
