@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PeldaRia.Extensions;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Clocks;

@@ -1,5 +1,4 @@
 using Sydenor.Backend.Route.Detail;
-using PeldaRia.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

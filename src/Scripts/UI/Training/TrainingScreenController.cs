@@ -366,8 +366,8 @@ namespace Sydenor.UI.Training
 		{
 			if (serverInfo == null)
 			{
-				FlashMessageFactory.Create(I18n.Other.Get("netMultiplayerInitializeFail"), FlashMessage.FlashMessageType.Warning,
-					FlashMessage.FlashMessageLocation.Bottom, 6f).Show();
+				FlashMessageFactory.Create(I18n.Other.Get("netMultiplayerInitializeFail"), PeldaRia.UI.FlashMessage.FlashMessageType.Warning,
+					PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom, 6f).Show();
 				return;
 			}
 
@@ -428,8 +428,8 @@ namespace Sydenor.UI.Training
 		private void NetworkController_ConnectionRefused(string message)
 		{
 			log.Warn("Network connecttion refused reason:" + message);
-			FlashMessageFactory.Create(message, FlashMessage.FlashMessageType.Error,
-				FlashMessage.FlashMessageLocation.Bottom, 6f).Show();
+			FlashMessageFactory.Create(message, PeldaRia.UI.FlashMessage.FlashMessageType.Error,
+				PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom, 6f).Show();
 		}
 
 		private void NetworkController_OnRiderDisconnected(NetRider rider)

@@ -5,7 +5,6 @@ using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Update;
 using PeldaRia.UI;
-using PeldaRia.UI.Components;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,8 +3,6 @@ using Sydenor.Backend.Updater;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Update;
 using PeldaRia.UI;
-using PeldaRia.UI.Scripts;
-using PeldaRia.Scripts.Errors;
 using UnityEngine;
 
 namespace Sydenor.UI.Menu

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using System;
 using UnityEngine;
 namespace Sydenor.UI.Menu

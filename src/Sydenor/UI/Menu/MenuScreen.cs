@@ -1,7 +1,6 @@
 using Sydenor.UI.Menu.Activity;
 using Sydenor.UI.Menu.Settings;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

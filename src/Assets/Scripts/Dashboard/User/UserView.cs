@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
-using Sydenor.UI.Common.Helpers;
 using Sydenor.Utils;
 
 namespace Sydenor.UI.Dashboard.User

@@ -2,7 +2,6 @@ using System;
 using AiUnity.Common.Log;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Logging;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.UI;

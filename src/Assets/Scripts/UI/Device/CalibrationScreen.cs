@@ -1,11 +1,8 @@
 using AiUnity.Common.Log;
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Logging;
-using Sydenor.Backend.Settings.Resource;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
-using PeldaRia.UI.Bindings;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using AiUnity.Common.Attributes.Obfuscation;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Calibration;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Logging;
 using static Sydenor.Utils.Units;
 using Sydenor.UI.Common.Screens;
 using PeldaRia.Utils.Formatters;

@@ -1,7 +1,6 @@
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Bindings;
 using UnityEngine;
 
 using UIImage = UnityEngine.UI.Image;

@@ -12,7 +12,6 @@ using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.UI;
-using PeldaRia.UI.UGUI;
 using System.Collections.Generic;
 
 namespace Sydenor.UI.ChangeRoute

@@ -3,7 +3,6 @@ using PeldaRia.UI;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.UI;
-using PeldaRia.UI.UGUI;
 
 namespace Sydenor.UI.ChangeRoute
 {

@@ -3,7 +3,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using PeldaRia.UI;
-using PeldaRia.UI.Navigation;
 using UnityEngine.Events;
 
 namespace Sydenor.UI.Device

@@ -2,7 +2,6 @@ using System;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Fonts;
 using UnityEngine;
 
 namespace Sydenor.UI.ChangeRoute.Filter

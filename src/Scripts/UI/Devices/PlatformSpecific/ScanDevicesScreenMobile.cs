@@ -1,6 +1,5 @@
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using Sydenor.UI.Device.Tools;
 
 namespace Sydenor.UI.Device.PlatformSpecific
 {

@@ -2,9 +2,7 @@ using Sydenor.Backend.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Styles;
 using PeldaRia.UI;
-using PeldaRia.UI.Styles;
 using UnityEngine;
 using UnityEngine.UI;
 

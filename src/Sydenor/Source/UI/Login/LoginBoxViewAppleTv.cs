@@ -1,7 +1,4 @@
 using PeldaRia.UI;
-using Sydenor.UI.Button;
-using Sydenor.UI.Checkbox;
-using Sydenor.UI.Input;
 using UnityEngine;
 
 namespace Sydenor.UI.Login

@@ -4,7 +4,6 @@ using PeldaRia.UI.ListView;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using Sydenor.UI.Common;
-using Colors = PeldaRia.UI.Colors;
 
 namespace Sydenor.UI.Video
 {

@@ -192,7 +192,7 @@ namespace Sydenor.UI.Video
 
             if (freeSpaceSize > -1L && freeSpaceSize < videoSize)
             {
-                FlashMessageFactory.CreateError("Not enought space for video download.", FlashMessage.FlashMessageLocation.Bottom, 6.0f).Show();
+                FlashMessageFactory.CreateError("Not enought space for video download.", PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom, 6.0f).Show();
                 return false;
             }
 

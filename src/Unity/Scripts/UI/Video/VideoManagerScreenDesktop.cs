@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Sydenor.Backend;
-using Sydenor.Backend.Rendering;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
@@ -11,7 +10,6 @@ using Sydenor.UI.Messages;
 using Sydenor.UI.Training.Dialog;
 using Sydenor.Utils;
 using PeldaRia.UI;
-using PeldaRia.UI.Dialog;
 using PeldaRia.UI.ListView;
 using UnityEngine;
 

@@ -3,8 +3,6 @@ using PeldaRia.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.Dashboard.Tabs.RaceResult;
-using Sydenor.UI.Dashboard.Tabs.SearchRoute;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.Events;

@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Rating;
 using Sydenor.UI.Factories;
 using Sydenor.Utils;
 using PeldaRia.UI;
-using PeldaRia.UI.Fonts;
 using PeldaRia.UI.ListView;
 using PeldaRia.Utils.Units;
 using UnityEngine;

@@ -54,7 +54,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             startCountdownBackground.Sprite = UnityEngine.Resources.Load<Sprite>(countdownBackground);
             startCountdownBackground.Size = startCountdownBackground.NativeSize / 2;
             startCountdownBackground.ImageType = UnityEngine.UI.Image.Type.Filled;
-            startCountdownBackground.FillMethod = Image.FillMethod.Radial360;
+            startCountdownBackground.FillMethod = UnityEngine.UI.Image.FillMethod.Radial360;
             startCountdownBackground.ImageComponent.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
             startCountdownBackground.ImageComponent.fillClockwise = false;
             startCountdownLabel = LabelFactory.Create(startCountdownBackground.transform, 36, Fonts.DriveMonoExtraBold);

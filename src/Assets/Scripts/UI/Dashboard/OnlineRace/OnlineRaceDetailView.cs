@@ -1,7 +1,5 @@
 using Sydenor.Backend.OnlineRace;
-using Sydenor.Common.Utils;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Backend;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils;

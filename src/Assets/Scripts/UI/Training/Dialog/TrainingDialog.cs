@@ -1,7 +1,6 @@
 namespace Sydenor.UI.Training.Dialog
 {
     using System;
-    using ProjectAssets;
     using Sydenor.UI.Factories;
     using PeldaRia.UI;
     using PeldaRia.UI.Events;

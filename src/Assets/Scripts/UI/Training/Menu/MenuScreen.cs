@@ -1,6 +1,5 @@
 namespace Sydenor.UI.Training.Menu
 {
-    using ProjectAssets;
     using Sydenor.UI.Training.Extensions;
     using PeldaRia.UI;
     using UnityEngine;

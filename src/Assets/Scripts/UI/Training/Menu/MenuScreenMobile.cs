@@ -1,6 +1,5 @@
 namespace Sydenor.UI.Training.Menu
 {
-    using ProjectAssets;
     using PeldaRia.UI;
     using UnityEngine;
 

@@ -7,7 +7,6 @@ namespace Sydenor.UI.Training
     using Dialog;
     using Dialog.Results;
     using NearbyRiders;
-    using PeldaRia.Utils.Common;
     using Statistics;
 
     public class TrainingScreenDesktop : TrainingScreenBase

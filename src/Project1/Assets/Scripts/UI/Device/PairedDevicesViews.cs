@@ -1,4 +1,3 @@
-using Common.UIAttributes;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
