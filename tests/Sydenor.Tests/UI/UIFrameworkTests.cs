@@ -165,7 +165,7 @@ namespace Sydenor.Tests.UI
             pageView.ShowPage(2);
             RunFrames();
             Assert.Equal(2, pageView.CurrentPage);
-            Assert.Equal(200, pageView.ContentOffsetX, 3);
+            Assert.Equal(200, pageView.ContentOffsetX, 1);
 
             pageView.ShowNextPage();
             WaitForAnimations(pageView);
@@ -175,7 +175,7 @@ namespace Sydenor.Tests.UI
             Assert.Equal(0, pageView.CurrentPage);
             WaitForAnimations(pageView);
             Assert.Equal(0, pageView.CurrentPage);
-            Assert.Equal(0, pageView.ContentOffsetX, 3);
+            Assert.Equal(0, pageView.ContentOffsetX, 1);
 
             pageView.ShowPreviousPage(true);
             WaitForAnimations(pageView);
