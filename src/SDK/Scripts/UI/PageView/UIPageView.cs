@@ -52,7 +52,9 @@ namespace PeldaRia.UI.PageView
             base.Initialize();
             Horizontal = true;
             Vertical = false;
-            HorizontalScrollBarVisibility = UnityEngine.UI.ScrollRect.ScrollbarVisibility.AutoHide;
+            // Pages show where they are; no scroll bars.
+            ScrollRectComponent.horizontalScrollbar = null;
+            ScrollRectComponent.verticalScrollbar = null;
             HorizontalScrollBar.Hidden = true;
             VerticalScrollBar.Hidden = true;
         }
