@@ -1,7 +1,5 @@
 using Sydenor.Backend.OnlineRace;
-using Sydenor.Common.Utils;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Backend;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils;
@@ -55,14 +53,14 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             layout.spacing = 10;
 
-            startTimeLabel = ImageLabelFactory.Create(raceInfo.transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), fontSize: 19);
+            startTimeLabel = ImageLabelFactory.Create(raceInfo.transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), null, 19);
             startTimeLabel.Label.Color = Colors.White;
             startTimeLabel.Label.Alignment = TextAnchor.MiddleLeft;
             startTimeLabel.Image.Size = new Vector2(20, 20);
             startTimeLabel.Label.Width = 371;
             startTimeLabel.HorizontalAlignment = HorizontalAlignment.Left;
 
-            raceRidersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), fontSize: 19);
+            raceRidersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), null, 19);
             raceRidersLabel.name = "raceRidersLabel";
             raceRidersLabel.Label.Color = Colors.White;
             raceRidersLabel.Label.Alignment = TextAnchor.MiddleLeft;
@@ -114,11 +112,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         {
             base.LayoutChildren();
 
-            raceInfo.Layout(xMin: 23, yMin: 40);
+            raceInfo.Layout(leftInset: 23, topInset: 40);
             raceInfo.Width = Width - 23 * 2;
-            StartListButton.Layout(1, 1, 1, 1, xMax: 25, yMax: 20);
-            raceRidersLabel.Layout(0, 1, 0, 1, 23, yMax: 18);
-            passwordIcon.Layout(1, 0, 1, 0, yMin: 20, xMax: 25);
+            StartListButton.Layout(1, 1, 1, 1, rightInset: 25, bottomInset: 20);
+            raceRidersLabel.Layout(0, 1, 0, 1, 23, bottomInset: 18);
+            passwordIcon.Layout(1, 0, 1, 0, topInset: 20, rightInset: 25);
         }
     }
 
@@ -135,11 +133,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         {
             base.LayoutChildren();
 
-            raceInfo.Layout(xMin: 20, yMin: 16);
+            raceInfo.Layout(leftInset: 20, topInset: 16);
             raceInfo.Width = Width - 20 * 2;
-            StartListButton.Layout(1, 1, 1, 1, xMax: 20, yMax: 20);
-            raceRidersLabel.Layout(0, 1, 0, 1, 20, yMax: 18);
-            passwordIcon.Layout(1, 0, 1, 0, yMin: 20, xMax: 25);
+            StartListButton.Layout(1, 1, 1, 1, rightInset: 20, bottomInset: 20);
+            raceRidersLabel.Layout(0, 1, 0, 1, 20, bottomInset: 18);
+            passwordIcon.Layout(1, 0, 1, 0, topInset: 20, rightInset: 25);
         }
     }
 }

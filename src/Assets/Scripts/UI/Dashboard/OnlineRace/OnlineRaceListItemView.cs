@@ -56,15 +56,15 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             raceAuthorLabel.Size = new Vector2(110, 14);
             raceAuthorLabel.Color = Colors.White;
 
-            raceStartLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), fontSize: 14, fontFace: Fonts.DriveMonoExtraBold);
+            raceStartLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(clockIconPath), null, 14, Fonts.DriveMonoExtraBold);
             raceStartLabel.Image.Size = raceStartLabel.Image.NativeSize / 2;
             raceStartLabel.HorizontalAlignment = HorizontalAlignment.Center;
 
-            ridersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), fontSize: 16, fontFace: Fonts.DriveMonoExtraBold);
+            ridersLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(riderIconPath), null, 16, Fonts.DriveMonoExtraBold);
             ridersLabel.Image.Size = new Vector2(16, 16);
             ridersLabel.HorizontalAlignment = HorizontalAlignment.Right;
 
-            raceLengthLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(lengthIconPath), fontSize: 14, fontFace: Fonts.DriveMonoExtraBold);
+            raceLengthLabel = ImageLabelFactory.Create(transform, UnityEngine.Resources.Load<Sprite>(lengthIconPath), null, 14, Fonts.DriveMonoExtraBold);
             raceLengthLabel.Image.Size = raceLengthLabel.Image.NativeSize / 2;
             raceLengthLabel.HorizontalAlignment = HorizontalAlignment.Right;
 
@@ -105,11 +105,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             registeredIndicator.Layout(0, 0, 0, 0);
             raceNameLabel.Layout(0, 0, 0, 0, 18, 14);
             raceAuthorLabel.Layout(0, 0, 0, 0, 18, 40);
-            raceStartLabel.Layout(0.5f, 1, 0.5f, 1, yMax: 11);
-            ridersLabel.Layout(1, 0, 1, 0, yMin: 11, xMax: 18);
+            raceStartLabel.Layout(0.5f, 1, 0.5f, 1, bottomInset: 11);
+            ridersLabel.Layout(1, 0, 1, 0, topInset: 11, rightInset: 18);
             passwordIcon.Center = ridersLabel.Center;
             passwordIcon.Right = ridersLabel.Left - 10;
-            raceLengthLabel.Layout(1, 0, 1, 0, yMin: 37, xMax: 18);
+            raceLengthLabel.Layout(1, 0, 1, 0, topInset: 37, rightInset: 18);
         }
 
         public Color ProfileColor { get; set; } = Colors.Gray33;
