@@ -1,5 +1,6 @@
 using AiUnity.Common.InternalLog;
 using Caliburn.Micro;
+using Sydenor.Backend.Activity;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training.Riders;

@@ -115,7 +115,7 @@ namespace Sydenor.Backend.Updater
 
 
 
-            if (result.Status == DownloaderResultStatus.Ok || result.Status == DownloaderResultStatus.NotModified)
+            if (result.Status == DownloaderResultStatus.Downloaded || result.Status == DownloaderResultStatus.NotModified)
             {
                 InstallerDownloadStatus = InstallerFileDownloadStatus.Downloaded;
             }
@@ -132,7 +132,7 @@ namespace Sydenor.Backend.Updater
 
             DownloaderResult result = await loader.DownloadAsync();
 
-            if (result.Status != DownloaderResultStatus.Ok)
+            if (result.Status != DownloaderResultStatus.Downloaded)
             {
                 log.Warn("Update file info download failed");
                 return;

@@ -43,6 +43,7 @@ using Sydenor.UI.Video;
 using PeldaRia.AR;
 using PeldaRia.Maths;
 using PeldaRia.UI;
+using FlashMessage = PeldaRia.UI.FlashMessage;
 using UnityEngine;
 using UnityEngine.CrashReportHandler;
 

@@ -87,7 +87,7 @@ namespace Sydenor.UI.Device
             }
             else
             {
-                analytics.AutoStart(StartTrainingAction != null ? AutoSetupAnalytics.AutoStartType.Failed : AutoSetupAnalytics.AutoStartType.Error);
+                analytics.AutoStart(StartTrainingAction != null ? AutoSetupAnalytics.AutoStartType.Fail : AutoSetupAnalytics.AutoStartType.None);
                 NavigatePairedDevicesScreen();
             }
 

@@ -12,6 +12,7 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Messages;
 using PeldaRia.UI;
+using FlashMessage = PeldaRia.UI.FlashMessage;
 using PeldaRia.UI.Dialog;
 
 namespace Sydenor.UI.Video
