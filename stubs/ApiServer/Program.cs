@@ -33,6 +33,10 @@ namespace ApiServer
             var server = new HttpServer(port, tokens);
             server.Add("/oauth2/", new OAuthHandler(users, tokens));
             server.Add("/user/", new UserHandler(users));
+            var workouts = Workouts.Load(Path.Combine(dataDir, "workouts.json"));
+            server.Add("/workout/", new WorkoutHandler(workouts, users));
+            server.Add("/async/", new AsyncHandler(workouts));
+            server.Add("/update/", new UpdateHandler(Path.Combine(dataDir, "update.txt"), server.Url));
 
             using var stop = new CancellationTokenSource();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
