@@ -1,6 +1,7 @@
-// Stand-in of the app's REST API: the activities ("workouts") of data/workouts.json and those imported while the
-// server runs, with the asynchronous jobs of their imports. A workout of the data file is described by segments
-// of steady riding, expanded to per-second timeseries (distance summed from the speed).
+// Stand-in of the app's REST API: the activities ("workouts") of data/workouts.json (the rides of the route records,
+// i.e. the virtual partners, by their workoutid) and those imported while the server runs, with the asynchronous
+// jobs of their imports. A workout of the data file is described by segments of steady riding, expanded to
+// per-second timeseries (distance summed from the speed).
 using System;
 using System.Collections.Generic;
 using System.IO;
