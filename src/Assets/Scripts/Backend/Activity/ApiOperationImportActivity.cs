@@ -30,6 +30,7 @@ namespace Sydenor.Backend.Activity
 
         protected override void SetUpParameters(IDictionary<string, string> p)
         {
+            var json = fastJSONConfigurer.GetParameters(false);
             p["name"] = activity.Name ?? "";
             p["activitytype"] = ((int) activity.ActivityType).ToString();
             p["trainingtype"] = ((int) activity.TrainingType).ToString();
@@ -49,22 +50,22 @@ namespace Sydenor.Backend.Activity
                 ["endtime"] = l.EndTime,
                 ["startdistance"] = l.StartDistance,
                 ["enddistance"] = l.EndDistance,
-            }).ToList());
+            }).ToList(), json);
             p["pauses"] = JSON.ToJSON((activity.Pauses ?? new List<ActivityPauseData>()).Select(x => new Dictionary<string, object>
             {
                 ["starttime"] = x.StartTime,
                 ["duration"] = x.Duration,
-            }).ToList());
+            }).ToList(), json);
             p["splits"] = JSON.ToJSON((activity.Splits ?? new List<ActivitySplitData>()).Select(s => new Dictionary<string, object>
             {
                 ["distance"] = s.Distance,
                 ["time"] = s.Time,
-            }).ToList());
+            }).ToList(), json);
             if (activity.Statistic != null)
             {
-                p["statistic"] = JSON.ToJSON(activity.Statistic);
+                p["statistic"] = JSON.ToJSON(activity.Statistic, json);
             }
-            p["timeseries"] = Convert.ToBase64String(EncoderUtils.ToGzipBytes(JSON.ToJSON(FormatTimeseries())));
+            p["timeseries"] = Convert.ToBase64String(EncoderUtils.ToGzipBytes(JSON.ToJSON(FormatTimeseries(), json)));
         }
 
         protected override string ParseResultObject(IDictionary<string, object> json)

@@ -78,7 +78,7 @@ namespace Sydenor.Backend.Http {
               OutStream = outStream;
               using (var response = webResponse.GetResponseStream()) {
                 ContentLength = webResponse.ContentLength;
-                response.ReadTimeout = 20 * 1000;
+                if (response.CanTimeout) response.ReadTimeout = 20 * 1000;
                 
                 var buffer = new byte[1024];
                 int len;
