@@ -249,7 +249,7 @@ namespace Sydenor.UI
 
                 Logout();
                 FlashMessageFactory
-                    .CreateError(Other.Get("loginInvalidAppVersion"), location: FlashMessageLocation.Bottom, width: 6f)
+                    .CreateError(Other.Get("loginInvalidAppVersion"), location: FlashMessageLocation.Bottom, timeout: 6f)
                     .Show();
             }
             else
@@ -263,7 +263,7 @@ namespace Sydenor.UI
 
                 Logout();
                 FlashMessageFactory
-                    .CreateError(Other.Get("apiForceLogout"), location: FlashMessageLocation.Bottom, width: 6f)
+                    .CreateError(Other.Get("apiForceLogout"), location: FlashMessageLocation.Bottom, timeout: 6f)
                     .Show();
             }
         }
@@ -281,7 +281,7 @@ namespace Sydenor.UI
         void IHandle<UpdateAvailableMessage>.Handle(UpdateAvailableMessage message)
         {
             FlashMessageFactory
-                .CreateActionMessage($"{General.Get("updateAvailableMessage")} ({message.UpdateInfo.Version})", General.Get("updateButton"), ShowUpdateScreen, width: 30f)
+                .CreateActionMessage($"{General.Get("updateAvailableMessage")} ({message.UpdateInfo.Version})", General.Get("updateButton"), ShowUpdateScreen, timeout: 30f)
                 .Show();
         }
 
