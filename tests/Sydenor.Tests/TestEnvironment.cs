@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// The engine's frame loop and Caliburn's IoC are one for the whole process, as in Unity: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Sydenor.Tests
 {
