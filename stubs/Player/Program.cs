@@ -6,9 +6,11 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Headless;
@@ -24,6 +26,8 @@ namespace Player
   type PATH TEXT       type TEXT into a field (replacing its text) and end the edit
   key KEYCODE          press and release a key (e.g. key Escape)
   wait SECONDS         let the frames run
+  browser EMAIL PASSWORD  open the last URL the application opened as a browser would, logging in as EMAIL,
+                       follow its redirects (to the application's page on localhost) and print the page
   quit                 quit the application
 PATH: object names joined by '/', matched against the end of an object's path; quote it when it has spaces";
 
@@ -124,6 +128,9 @@ PATH: object names joined by '/', matched against the end of an object's path; q
                         return 0;
                     case "wait":
                         return double.Parse(Arg(words, 1), System.Globalization.CultureInfo.InvariantCulture);
+                    case "browser":
+                        Console.WriteLine(Browse(Arg(words, 1), Arg(words, 2)));
+                        return 0;
                     case "quit":
                         Application.Quit();
                         return 0;
@@ -137,6 +144,22 @@ PATH: object names joined by '/', matched against the end of an object's path; q
                 Console.WriteLine("error: " + e.Message);
                 return 0;
             }
+        }
+
+        /// <summary>Requests the last opened URL with the user's login in its query, following the redirects, while the
+        /// frames run (the application answers the redirect on the frame loop).</summary>
+        static string Browse(string email, string password)
+        {
+            string url = Application.OpenedUrls.LastOrDefault() ?? throw new ArgumentException("the application opened no URL");
+            url += (url.Contains('?') ? "&" : "?") + "username=" + Uri.EscapeDataString(email) + "&password=" + Uri.EscapeDataString(password);
+            var page = Task.Run(async () =>
+            {
+                using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+                using var response = await client.GetAsync(url);
+                return $"{(int)response.StatusCode} {response.RequestMessage.RequestUri}\n{await response.Content.ReadAsStringAsync()}";
+            });
+            while (!page.IsCompleted) { PlayerLoop.RunFrame(); Thread.Sleep(1000 / 30); }
+            return page.GetAwaiter().GetResult();
         }
 
         static string Arg(List<string> words, int index) =>
