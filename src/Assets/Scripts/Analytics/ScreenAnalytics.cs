@@ -19,7 +19,7 @@ namespace Sydenor.Backend.Analytics
         {
             var parameters = GetParameters();
             parameters.Add("time", (int) (Clock.Now - createTime).TotalSeconds);
-            Analytics.CustomEvent(GetScreenName(), parameters);
+            UnityEngine.Analytics.Analytics.CustomEvent(GetScreenName(), parameters);
             recordItems.Clear();
         }
 

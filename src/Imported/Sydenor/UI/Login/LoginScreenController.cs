@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Sydenor.Backend;
 using Sydenor.Backend.Analytics;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;

@@ -2,7 +2,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Common.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

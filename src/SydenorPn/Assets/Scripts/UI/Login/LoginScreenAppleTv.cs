@@ -37,13 +37,13 @@ namespace Sydenor.UI.Login
             UINavigation.Node manage = Navigation.Add(manageUsersButton.ButtonComponent);
             UINavigation.Node lang = Navigation.Add(languageDropdown.ButtonComponent);
             
-            username.Set(bottom: password);
-            password.Set(top: username, bottom: remember);
-            remember.Set(top: password, bottom: login);
-            login.Set(top: remember, bottom: firstUser ?? manage);
-            userListNodes.ForEach(node => node.Set(top: login, bottom: manage));
-            manage.Set(left: lang, right: lang, top: firstUser ?? login, bottom: username);
-            lang.Set(right: manage, left: manage, top: firstUser ?? login, bottom: username);
+            username.Set(down: password);
+            password.Set(up: username, down: remember);
+            remember.Set(up: password, down: login);
+            login.Set(up: remember, down: firstUser ?? manage);
+            userListNodes.ForEach(node => node.Set(up: login, down: manage));
+            manage.Set(left: lang, right: lang, up: firstUser ?? login, down: username);
+            lang.Set(right: manage, left: manage, up: firstUser ?? login, down: username);
 
             Navigation.Default = username;
 

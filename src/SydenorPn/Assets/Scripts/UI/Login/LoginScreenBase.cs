@@ -184,7 +184,7 @@ namespace Sydenor.UI.Login
             if (scrollView != null && selectedRect.TryGetPositionInParent(scrollView.Content, out Vector2 pos))
             {
                 Rect rect = new Rect(pos, selectedRect.Size);
-                scrollView.ScrollTo(rect, snapToTargets:false);
+                scrollView.ScrollTo(rect, false);
             }
         }
 
