@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
+// The tests share the engine stand-in's frame loop and IoC: one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Sydenor.Tests
 {
     static class TestEnvironment
