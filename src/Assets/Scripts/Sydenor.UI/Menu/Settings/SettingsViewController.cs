@@ -121,7 +121,7 @@ namespace Sydenor.UI.Menu.Settings {
             view.SetGraphicsQualitySelectedItem(Math.Max(0, Math.Min(appSettings.GraphicsQuality, GraphicsQuality.High)));
 
             videoQualities = RouteVideoData.StreamingQualities();
-            view.SetVideoQualityItems(videoQualities.Select(q => string.Format(I18n.Settings.Get("videoManagerQualityFormat"), q)).ToArray());
+            view.SetVideoQualityItems(videoQualities.Select(q => string.Format(I18n.Other.Get("videoManagerQualityFormat"), q)).ToArray());
             var videoQuality = Array.IndexOf(videoQualities, appSettings.VideoQuality);
             view.SetVideoQualitySelectedItem(videoQuality >= 0 ? videoQuality : Array.IndexOf(videoQualities, AppSettingsData.DefaultVideoQuality));
 
