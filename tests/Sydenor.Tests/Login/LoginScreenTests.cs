@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using PeldaRia.UI;
+using PeldaRia.UI.Controller;
+using PeldaRia.UI.FlashMessage;
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.Settings;
+using Sydenor.Backend.Storage;
+using Sydenor.Backend.User;
+using Sydenor.Tests.Api;
+using Sydenor.UI.Login;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Sydenor.Tests.Login
+{
+    /// <summary>The desktop login screen: its login box checked and answered on screen; the password goes to the
+    /// fake API server through ApiGetTokenPassword.</summary>
+    [Collection("IoC")]
+    public class LoginScreenTests : IDisposable
+    {
+        /// <summary>The login manager's password path only: the token asked for (no user to load here).</summary>
+        private sealed class PasswordLoginManager : ILoginManager
+        {
+            public bool IsLogged => false;
+            public int LoggedUserId => 0;
+            public void LoginLastLoggedUser() { }
+            public bool Login(int userId) => false;
+            public Task LoginByPassword(string username, string password, bool rememberMe) => new ApiGetTokenPassword(username, password).SendAsync();
+            public string GetLoginUrl(LoginHttpServer server, LoginByBrowserMethod loginMethod) => throw new NotSupportedException();
+            public Task LoginByBrowserAsync(LoginHttpServer server) => throw new NotSupportedException();
+            public void InitAfterLogin() { }
+            public void Logout() { }
+            public IReadOnlyList<UserData> GetRememberedUsers() => new List<UserData>();
+            public void RemoveRememberMe(int id) { }
+        }
+
+        private readonly FakeApiServer server = new FakeApiServer();
+        private readonly List<GameObject> shown = new List<GameObject>();
+        private readonly LoginBoxViewDesktop box;
+
+        static LoginScreenTests() => AppConfig.Load();
+
+        public LoginScreenTests()
+        {
+            PlayerLoop.BindToCurrentThread();
+            var messenger = new RecordingMessenger();
+            var config = new OAuth2Config { ServerUri = new Uri("http://api.test/"), AccessTokenUri = "oauth2/token", ClientId = "client", ClientSecret = "secret" };
+            var services = new Dictionary<Type, object>
+            {
+                { typeof(IEventAggregator), messenger },
+                { typeof(IStorageManager), new StorageManager() },
+                { typeof(ILoginManager), new PasswordLoginManager() },
+                { typeof(ApiManager), new ApiManager(messenger, new HttpClient(server), config) },
+            };
+            IoC.GetInstance = (type, key) => services.TryGetValue(type, out var service) ? service : null;
+            services[typeof(AppSettingsManager)] = new AppSettingsManager();
+
+            shown.Add(new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)));
+            var flashMessages = new GameObject("FlashMessages", typeof(RectTransform), typeof(FlashMessagesController));
+            shown.Add(flashMessages);
+            var screen = UIRect.Create<LoginScreenDesktop>();
+            shown.Add(screen.gameObject);
+            screen.Size = new Vector2(1024, 576);
+            RunFrames(3);
+            box = screen.GetComponentInChildren<LoginBoxViewDesktop>();
+        }
+
+        public void Dispose()
+        {
+            shown.ForEach(go => UnityEngine.Object.Destroy(go));
+            PlayerLoop.RunFrame();
+        }
+
+        private static void RunFrames(int count, Func<bool> until = null)
+        {
+            for (int i = 0; i < count && !(until?.Invoke() ?? false); i++)
+            {
+                PlayerLoop.RunFrame();
+                if (until != null) Thread.Sleep(10);
+            }
+        }
+
+        private void LogIn(string email, string password)
+        {
+            Assert.True(UserInput.Type(box.nameInput.gameObject, email));
+            Assert.True(UserInput.Type(box.passwordInput.gameObject, password));
+            Assert.True(UserInput.Click(box.loginButton.gameObject));
+            RunFrames(300, () => box.loginButton.Interactable);
+        }
+
+        [Fact]
+        public void EmptyFieldsAreAnsweredBesideThemAndNothingIsSent()
+        {
+            LogIn("", "");
+
+            Assert.Equal("Enter your e-mail", box.nameInput.ErrorLabel.Text);
+            Assert.Equal("Enter your password", box.passwordInput.ErrorLabel.Text);
+            Assert.Empty(server.Requests);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsAnsweredInAnErrorMessage()
+        {
+            LogIn("anna@example.com", "wrong");
+
+            var message = Assert.Single(UnityEngine.Object.FindObjectsOfType<UIFlashMessage>());
+            Assert.Equal("Wrong e-mail or password", message.MessageLabel.Text);
+            Assert.True(string.IsNullOrEmpty(box.nameInput.ErrorLabel.Text));
+            Assert.True(string.IsNullOrEmpty(box.passwordInput.ErrorLabel.Text));
+            Assert.Equal("POST /oauth2/token", Assert.Single(server.Requests));
+        }
+    }
+}
