@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Threading;
-using System.Threading.Tasks;
 using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
@@ -14,7 +11,6 @@ using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.User;
 using Sydenor.Tests.Api;
 using Sydenor.UI.Login;
 using UnityEngine;
@@ -28,22 +24,6 @@ namespace Sydenor.Tests.Login
     [Collection("IoC")]
     public class LoginScreenTests : IDisposable
     {
-        /// <summary>The login manager's password path only: the token asked for (no user to load here).</summary>
-        private sealed class PasswordLoginManager : ILoginManager
-        {
-            public bool IsLogged => false;
-            public int LoggedUserId => 0;
-            public void LoginLastLoggedUser() { }
-            public bool Login(int userId) => false;
-            public Task LoginByPassword(string username, string password, bool rememberMe) => new ApiGetTokenPassword(username, password).SendAsync();
-            public string GetLoginUrl(LoginHttpServer server, LoginByBrowserMethod loginMethod) => throw new NotSupportedException();
-            public Task LoginByBrowserAsync(LoginHttpServer server) => throw new NotSupportedException();
-            public void InitAfterLogin() { }
-            public void Logout() { }
-            public IReadOnlyList<UserData> GetRememberedUsers() => new List<UserData>();
-            public void RemoveRememberMe(int id) { }
-        }
-
         private readonly FakeApiServer server = new FakeApiServer();
         private readonly List<GameObject> shown = new List<GameObject>();
         private readonly LoginBoxViewDesktop box;
@@ -59,7 +39,7 @@ namespace Sydenor.Tests.Login
             {
                 { typeof(IEventAggregator), messenger },
                 { typeof(IStorageManager), new StorageManager() },
-                { typeof(ILoginManager), new PasswordLoginManager() },
+                { typeof(ILoginManager), new FakeLoginManager() },
                 { typeof(ApiManager), new ApiManager(messenger, new HttpClient(server), config) },
             };
             IoC.GetInstance = (type, key) => services.TryGetValue(type, out var service) ? service : null;
