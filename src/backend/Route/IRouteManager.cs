@@ -7,6 +7,12 @@ using System.Threading.Tasks;
 
 namespace Sydenor.Backend.Route
 {
+	public enum OperationFavouriteType
+	{
+		Add,
+		Remove
+	}
+
 	public interface IRouteManager
 	{
 		IReadOnlyList<CategoryData> GetCategories();
@@ -14,10 +20,11 @@ namespace Sydenor.Backend.Route
 		RouteInfoData GetRouteInfo(int routeId);
 		RouteDetailData GetRouteDetail(int routeId);
 		Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId);
+		Task<IReadOnlyList<RouteInfoData>> SearchRoutes(RouteSearchFilter filter);
 
 		Task<IReadOnlyList<RouteSplitResultData>> GetSplitResults(int id, bool currentFormula);
 
-		Task<IReadOnlyList<VirtualPartnerData>> GetVirtualPartners(int id, VirtualPartnerFilter filter, int offset, int limit);
+		Task<IReadOnlyList<VirtualPartnerData>> GetVirtualPartners(int id, VirtualPartnerFilter filter, int limit, int offset);
 		IReadOnlyList<VirtualPartnerData> LoadChosenVirtualPartners(int id);
 		void SaveChosenVirtualPartners(int id, IList<VirtualPartnerData> vps);
 		void RateRoute(int routeId, int rating);

@@ -2,7 +2,6 @@ using System;
 using RenderHeads.Media.AVProVideo;
 using PeldaRia.Logging;
 using PeldaRia.UI.Controller;
-using PeldaRia.Video.Telemetry;
 using UnityEngine;
 using UnityEngine.Video;
 

@@ -1,7 +1,6 @@
 using System;
 using PeldaRia.Logging;
 using PeldaRia.UI.Controller;
-using PeldaRia.Video.Telemetry;
 using UnityEngine;
 using UnityEngine.Video;
 

@@ -118,7 +118,7 @@ namespace Sydenor.Backend.Route
 
 		static RouteSplitResultData ParseSplitResult(IDictionary<string, object> json)
 		{
-			var results = json.GetValueOrDefault("results") as IList<object>;
+			var results = JsonConvertor.GetJsonArray(json, "results");
 
 			return (new RouteSplitResultData
 			{

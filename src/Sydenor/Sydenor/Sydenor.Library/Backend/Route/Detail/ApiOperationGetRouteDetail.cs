@@ -4,7 +4,6 @@ using PeldaRia.Logging;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.Route.Info;
-using Sydenor.Backend.Api.Factory;
 using Sydenor.Backend.Route.Detail;
 using System;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Api.Factory;
 
 namespace Sydenor.Backend.Route.Detail
 {

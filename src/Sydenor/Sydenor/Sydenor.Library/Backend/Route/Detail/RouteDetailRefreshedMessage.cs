@@ -1,4 +1,3 @@
-using Sydenor.Backend.ServerMessaging;
 
 namespace Sydenor.Backend.Route.Detail
 {

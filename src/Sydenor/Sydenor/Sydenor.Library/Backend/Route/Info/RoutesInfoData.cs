@@ -5,7 +5,6 @@ using Sydenor.Backend.Http;
 using Sydenor.Backend.Storage;
 using System;
 using System.Collections.Generic;
-using Sydenor.Backend.Api.Factory;
 
 namespace Sydenor.Backend.Route.Info
 {
