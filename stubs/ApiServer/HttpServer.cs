@@ -1,5 +1,5 @@
 // Stand-in of the app's REST API and OAuth2 sign-in server: the HttpListener on 127.0.0.1 that hands each request
-// to the handler of its path family (e.g. "/user/") and writes its answer.
+// to the handler of its longest matching path family (e.g. "/user/", "/user/route/") and writes its answer.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -20,12 +20,14 @@ namespace ApiServer
         Answer Handle(Request request);
     }
 
-    /// <summary>A request: method, path, parameters (query, and the form of a POST or PUT) and its bearer token's user.</summary>
+    /// <summary>A request: method, path, parameters (query, and the form of a POST or PUT), headers and its bearer
+    /// token's user.</summary>
     public sealed class Request
     {
         public string Method;
         public string Path;
         public NameValueCollection Params;
+        public NameValueCollection Headers;
         /// <summary>The user of a valid bearer token, 0 when there is none.</summary>
         public int UserId;
         /// <summary>Why there is no user: null, "missing" or "invalid".</summary>
@@ -34,11 +36,14 @@ namespace ApiServer
         public string this[string name] => Params[name];
     }
 
-    /// <summary>An answer: status, body and its content type, extra headers.</summary>
+    /// <summary>An answer: status, body (text, or Bytes when set, sent at most BytesPerSecond when that is set) and
+    /// its content type, extra headers.</summary>
     public sealed class Answer
     {
         public int Status = 200;
         public string Body = "";
+        public byte[] Bytes;
+        public int BytesPerSecond;
         public string ContentType = "application/json";
         public Dictionary<string, string> Headers = new Dictionary<string, string>();
 
@@ -103,7 +108,8 @@ namespace ApiServer
             try
             {
                 request = Read(context.Request);
-                var handler = handlers.FirstOrDefault(h => request.Path.StartsWith(h.Key, StringComparison.Ordinal)).Value;
+                var handler = handlers.Where(h => request.Path.StartsWith(h.Key, StringComparison.Ordinal))
+                    .OrderByDescending(h => h.Key.Length).FirstOrDefault().Value;
                 answer = handler == null ? Answer.NotFound(request) : handler.Handle(request);
             }
             catch (Exception e)
@@ -115,12 +121,17 @@ namespace ApiServer
             try
             {
                 response.StatusCode = answer.Status;
-                response.ContentType = answer.ContentType + "; charset=utf-8";
+                response.ContentType = answer.ContentType + (answer.Bytes == null ? "; charset=utf-8" : "");
                 foreach (var h in answer.Headers)
                     response.Headers[h.Key] = h.Value;
-                var bytes = Encoding.UTF8.GetBytes(answer.Body ?? "");
+                var bytes = answer.Bytes ?? Encoding.UTF8.GetBytes(answer.Body ?? "");
                 response.ContentLength64 = bytes.Length;
-                response.OutputStream.Write(bytes, 0, bytes.Length);
+                int chunk = answer.BytesPerSecond > 0 ? Math.Max(1, answer.BytesPerSecond / 10) : Math.Max(1, bytes.Length);
+                for (int sent = 0; sent < bytes.Length; sent += chunk)
+                {
+                    if (sent > 0) Thread.Sleep(100);
+                    response.OutputStream.Write(bytes, sent, Math.Min(chunk, bytes.Length - sent));
+                }
                 response.Close();
             }
             catch (Exception e)
@@ -137,7 +148,7 @@ namespace ApiServer
                 using var reader = new StreamReader(r.InputStream, Encoding.UTF8);
                 parameters.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
             }
-            var request = new Request { Method = r.HttpMethod, Path = r.Url.AbsolutePath, Params = parameters };
+            var request = new Request { Method = r.HttpMethod, Path = r.Url.AbsolutePath, Params = parameters, Headers = r.Headers };
             string auth = r.Headers["Authorization"];
             if (auth == null || !auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
                 request.TokenProblem = "missing";

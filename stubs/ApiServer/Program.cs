@@ -1,5 +1,5 @@
 // Stand-in of the app's REST API and OAuth2 sign-in server (AppConfig.ApiUrl): the entry point.
-// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS]
+// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND]
 // DIR defaults to the data folder beside this source; its JSON files are read at start, changes are kept in memory.
 using System;
 using System.IO;
@@ -15,6 +15,7 @@ namespace ApiServer
             int port = 0;
             string dataDir = Path.Combine(SourceDir(), "data");
             int tokenLifetime = 3600;
+            int videoRate = 1 << 20;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -22,6 +23,7 @@ namespace ApiServer
                     case "--port": port = int.Parse(args[i + 1]); break;
                     case "--data": dataDir = args[i + 1]; break;
                     case "--token-lifetime": tokenLifetime = int.Parse(args[i + 1]); break;
+                    case "--video-rate": videoRate = int.Parse(args[i + 1]); break;
                     default: return Usage();
                 }
             }
@@ -33,6 +35,16 @@ namespace ApiServer
             var server = new HttpServer(port, tokens);
             server.Add("/oauth2/", new OAuthHandler(users, tokens));
             server.Add("/user/", new UserHandler(users));
+            var cdn = new CdnHandler(server.Url, videoRate);
+            var routes = new RouteHandler(Path.Combine(dataDir, "routes.json"), cdn);
+            var races = new RaceHandler(Path.Combine(dataDir, "races.json"), users, cdn);
+            server.Add("/cdn/", cdn);
+            server.Add("/www/images/", cdn);
+            server.Add("/route/", routes);
+            server.Add("/user/route/", routes);
+            server.Add("/multiplayer/route/", routes);
+            server.Add("/multiplayer/", races);
+            server.Add("/challenges/", new ChallengeHandler(Path.Combine(dataDir, "challenges.json"), cdn));
 
             using var stop = new CancellationTokenSource();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
@@ -44,7 +56,7 @@ namespace ApiServer
 
         static int Usage()
         {
-            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS]");
+            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND]");
             return 2;
         }
 
