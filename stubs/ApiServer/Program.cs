@@ -30,8 +30,21 @@ namespace ApiServer
             if (port <= 0 || args.Length % 2 != 0)
                 return Usage();
 
+            var server = Create(port, dataDir, TimeSpan.FromSeconds(tokenLifetime), videoRate);
+
+            using var stop = new CancellationTokenSource();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
+            server.Start();
+            Console.WriteLine($"ApiServer listening on {server.Url} (data: {dataDir})");
+            server.RunAsync(stop.Token).GetAwaiter().GetResult();
+            return 0;
+        }
+
+        /// <summary>The server with its handlers and the data of dataDir, not started yet.</summary>
+        public static HttpServer Create(int port, string dataDir, TimeSpan tokenLifetime, int videoRate)
+        {
             var users = Users.Load(Path.Combine(dataDir, "users.json"));
-            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), TimeSpan.FromSeconds(tokenLifetime));
+            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), tokenLifetime);
             var server = new HttpServer(port, tokens);
             server.Add("/oauth2/", new OAuthHandler(users, tokens));
             server.Add("/user/", new UserHandler(users));
@@ -45,13 +58,7 @@ namespace ApiServer
             server.Add("/multiplayer/route/", routes);
             server.Add("/multiplayer/", races);
             server.Add("/challenges/", new ChallengeHandler(Path.Combine(dataDir, "challenges.json"), cdn));
-
-            using var stop = new CancellationTokenSource();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
-            server.Start();
-            Console.WriteLine($"ApiServer listening on {server.Url} (data: {dataDir})");
-            server.RunAsync(stop.Token).GetAwaiter().GetResult();
-            return 0;
+            return server;
         }
 
         static int Usage()

@@ -77,8 +77,10 @@ namespace Sydenor.Backend.Http {
             using (var outStream = CreateOutStream()) {
               OutStream = outStream;
               using (var response = webResponse.GetResponseStream()) {
-                ContentLength = webResponse.ContentLength;
-                response.ReadTimeout = 20 * 1000;
+                ContentLength = from + downloadedBytes + webResponse.ContentLength;
+                if (response.CanTimeout) {
+                  response.ReadTimeout = 20 * 1000;
+                }
                 
                 var buffer = new byte[1024];
                 int len;
