@@ -32,7 +32,7 @@ namespace Sydenor.Backend.OnlineRace
 				Capacity = json.GetInt("capacity"),
 				SmartTrainersOnly = json.GetBool("devicefilter"),
 				PasswordRequired = json.GetBool("passwordrequired"),
-				RacerIds = json.GetJsonArray("registeredusers").ParseList(JsonConvertor.ParseInt),
+				RacerIds = json.GetJsonArray("registeredusers").ParseList<object, int>(JsonConvertor.ParseInt),
 			};
 		}
 
