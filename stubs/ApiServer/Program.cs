@@ -1,5 +1,5 @@
 // Stand-in of the app's REST API and OAuth2 sign-in server (AppConfig.ApiUrl): the entry point.
-// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS]
+// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND]
 // DIR defaults to the data folder beside this source; its JSON files are read at start, changes are kept in memory.
 using System;
 using System.IO;
@@ -15,6 +15,7 @@ namespace ApiServer
             int port = 0;
             string dataDir = Path.Combine(SourceDir(), "data");
             int tokenLifetime = 3600;
+            int videoRate = 1 << 20;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -22,21 +23,14 @@ namespace ApiServer
                     case "--port": port = int.Parse(args[i + 1]); break;
                     case "--data": dataDir = args[i + 1]; break;
                     case "--token-lifetime": tokenLifetime = int.Parse(args[i + 1]); break;
+                    case "--video-rate": videoRate = int.Parse(args[i + 1]); break;
                     default: return Usage();
                 }
             }
             if (port <= 0 || args.Length % 2 != 0)
                 return Usage();
 
-            var users = Users.Load(Path.Combine(dataDir, "users.json"));
-            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), TimeSpan.FromSeconds(tokenLifetime));
-            var server = new HttpServer(port, tokens);
-            server.Add("/oauth2/", new OAuthHandler(users, tokens));
-            server.Add("/user/", new UserHandler(users));
-            var workouts = Workouts.Load(Path.Combine(dataDir, "workouts.json"));
-            server.Add("/workout/", new WorkoutHandler(workouts, users));
-            server.Add("/async/", new AsyncHandler(workouts));
-            server.Add("/update/", new UpdateHandler(Path.Combine(dataDir, "update.txt"), server.Url));
+            var server = Create(port, dataDir, TimeSpan.FromSeconds(tokenLifetime), videoRate);
 
             using var stop = new CancellationTokenSource();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
@@ -46,9 +40,34 @@ namespace ApiServer
             return 0;
         }
 
+        /// <summary>The server with its handlers and the data of dataDir, not started yet.</summary>
+        public static HttpServer Create(int port, string dataDir, TimeSpan tokenLifetime, int videoRate)
+        {
+            var users = Users.Load(Path.Combine(dataDir, "users.json"));
+            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), tokenLifetime);
+            var server = new HttpServer(port, tokens);
+            server.Add("/oauth2/", new OAuthHandler(users, tokens));
+            server.Add("/user/", new UserHandler(users));
+            var cdn = new CdnHandler(server.Url, videoRate);
+            var routes = new RouteHandler(Path.Combine(dataDir, "routes.json"), cdn);
+            var races = new RaceHandler(Path.Combine(dataDir, "races.json"), users, cdn);
+            server.Add("/cdn/", cdn);
+            server.Add("/www/images/", cdn);
+            server.Add("/route/", routes);
+            server.Add("/user/route/", routes);
+            server.Add("/multiplayer/route/", routes);
+            server.Add("/multiplayer/", races);
+            server.Add("/challenges/", new ChallengeHandler(Path.Combine(dataDir, "challenges.json"), cdn));
+            var workouts = Workouts.Load(Path.Combine(dataDir, "workouts.json"));
+            server.Add("/workout/", new WorkoutHandler(workouts, users));
+            server.Add("/async/", new AsyncHandler(workouts));
+            server.Add("/update/", new UpdateHandler(Path.Combine(dataDir, "update.txt"), server.Url));
+            return server;
+        }
+
         static int Usage()
         {
-            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS]");
+            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND]");
             return 2;
         }
 
