@@ -1,16 +1,10 @@
 using Sydenor.Backend;
-using Sydenor.Backend.ServerConfiguration;
-using Sydenor.UI.Activities;
-using Sydenor.UI.Challenges;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
 using Sydenor.UI.Menu.Activity;
 using Sydenor.UI.Menu.Settings;
-using Sydenor.UI.Profile;
 using PeldaRia.UI;
-using PeldaRia.UI.Components;
-using PeldaRia.UI.Dialogs;
 using PeldaRia.Scripts.Utils;
 using Sydenor.UI.Video;
 

@@ -1,4 +1,3 @@
-using Sydenor.UI.Button;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Title;
 using PeldaRia.UI;
