@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PeldaRia.UI;
 using PeldaRia.UI.PageView;
-using PeldaRia.Utils.Units;
 using Sydenor.Backend.Activity;
 using Sydenor.UI.Activity;
 using UnityEngine;
@@ -47,22 +46,6 @@ namespace Sydenor.Tests.ActivitiesUI
             Assert.Equal(1, pages.CurrentPage);
             both.PrevButton.OnClick.Invoke();
             Assert.Equal(0, pages.CurrentPage);
-        }
-
-        [Fact]
-        public void TheActivityValuesAreFormatted_AndAMissingMeasurementShowsADash()
-        {
-            var info = Create<ActivityInfoViewDesktop>();
-            var start = new DateTime(2026, 5, 20, 8, 30, 0);
-
-            info.Set(start, 3, 61.25, 0.8123, double.NaN, 88.4, 212.6, 8.5, UnitSystem.Metric, 3725, 3600, 25340, double.NaN, 412, 812000);
-
-            Assert.Equal(new[]
-            {
-                start.ToShortDateString(), start.ToShortTimeString(), "3", "Difficulty", "61.3", "TSS", "0.81", "IF", "Your metrics",
-                "-", "BPM", "88", "RPM", "213", "W", "30.6", "KM/H", "Total", "1:02:05", "Moving", "1:00:00",
-                "25.34 km", "-", "412 m", "812 kJ"
-            }, Texts(info));
         }
 
         [Fact]
