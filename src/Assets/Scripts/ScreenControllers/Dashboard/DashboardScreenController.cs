@@ -1,7 +1,7 @@
 using PeldaRia.AR;
 using PeldaRia.UI;
 using PeldaRia.UI.FlashMessage;
-using PeldaRia.UI.Menu;
+using Sydenor.UI.Menu;
 using PeldaRia.Utils.Clocks;
 using System;
 using System.Collections.Generic;
