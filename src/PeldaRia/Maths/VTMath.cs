@@ -8,7 +8,7 @@ namespace PeldaRia.Maths
     /// </summary>
     public static class VTMath
     {
-        public static T Clamp<T>(T value, T min, T max) where T : IComparable<T>
+        public static T Clamp<T>(this T value, T min, T max) where T : IComparable<T>
         {
             if (value.CompareTo(min) < 0)
                 return min;

@@ -7,12 +7,6 @@ using Sydenor.Backend.Utils;
 
 namespace Sydenor.Backend.Challenge
 {
-    public interface IChallengeManager
-    {
-        IReadOnlyList<ChallengeData> GetChallenges();
-        Task<IReadOnlyList<ChallengeData>> GetFreshChallengesAsync();
-    }
-    
     public class ChallengeManager : IChallengeManager
     {
         private readonly IEventAggregator messenger;

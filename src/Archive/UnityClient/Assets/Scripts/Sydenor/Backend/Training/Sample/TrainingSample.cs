@@ -1,5 +1,4 @@
 using System;
-using PeldaRia.Attributes;
 
 namespace Sydenor.Backend.Training.Sample {
     public class TrainingSample {
