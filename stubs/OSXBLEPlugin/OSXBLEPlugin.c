@@ -75,13 +75,15 @@ static double targetPower, slope, power = 120, startTime, lastTick;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t wake = PTHREAD_COND_INITIALIZER;
+static pthread_mutex_t delivering = PTHREAD_MUTEX_INITIALIZER; /* held while the callback runs */
 static pthread_t worker;
 static int workerStarted, initialized, scanning, allowDuplicates;
 static char scanFilter[1024];
 static double lastAdvertise;
 static SendMessageCallback callback;
 
-typedef struct Msg { struct Msg *next; char text[]; } Msg;
+typedef struct Msg { struct Msg *next; int session; char text[]; } Msg;
+static int session; /* a release ends a session: its messages not yet delivered are dropped */
 static Msg *head, *tail;
 
 static double now(void)
@@ -103,6 +105,7 @@ static void post(const char *fmt, ...)
     vsnprintf(m->text, n + 1, fmt, ap);
     va_end(ap);
     m->next = NULL;
+    m->session = session;
     if (tail) tail->next = m; else head = m;
     tail = m;
     pthread_cond_signal(&wake);
@@ -269,7 +272,12 @@ static void *run(void *arg)
             if (!head) tail = NULL;
             SendMessageCallback cb = callback;
             pthread_mutex_unlock(&lock);
-            if (cb) cb("BluetoothLEReceiver", "OnBluetoothMessage", m->text);
+            pthread_mutex_lock(&delivering);
+            pthread_mutex_lock(&lock);
+            int current = m->session == session;
+            pthread_mutex_unlock(&lock);
+            if (cb && current) cb("BluetoothLEReceiver", "OnBluetoothMessage", m->text);
+            pthread_mutex_unlock(&delivering);
             free(m);
             pthread_mutex_lock(&lock);
         }
@@ -325,14 +333,28 @@ void OSXBluetoothLEInitialize(void)
     pthread_mutex_unlock(&lock);
 }
 
+/* Drops what the released session still had to say, waits for a message being delivered, then answers
+ * HwInterfaceReleased before returning, so that nothing of this session reaches an interface made later. */
 void OSXBluetoothLERelease(void)
 {
     pthread_mutex_lock(&lock);
     scanning = 0;
     for (int i = 0; i < PERIPHERAL_COUNT; i++) disconnect(&peripherals[i], 0);
     initialized = 0;
-    post("HwInterfaceReleased");
+    session++;
+    while (head)
+    {
+        Msg *m = head;
+        head = m->next;
+        free(m);
+    }
+    tail = NULL;
+    SendMessageCallback cb = callback;
     pthread_mutex_unlock(&lock);
+    int onWorker = workerStarted && pthread_equal(pthread_self(), worker);
+    if (!onWorker) pthread_mutex_lock(&delivering);
+    if (cb) cb("BluetoothLEReceiver", "OnBluetoothMessage", "HwInterfaceReleased");
+    if (!onWorker) pthread_mutex_unlock(&delivering);
 }
 
 void OSXBluetoothLEScanForPeripheralsWithServices(const char *serviceUuids, int duplicates)
