@@ -1,0 +1,121 @@
+using System;
+using Sydenor.Backend.Device.Ble.Ftms;
+using Sydenor.Backend.Device.Ble.HeartRate;
+using Sydenor.Backend.Device.Ble.HwInterface;
+using Xunit;
+using CscMeasurement = Sydenor.Backend.Device.Ble.Csc.MeasurementValue;
+using PowerMeasurement = Sydenor.Backend.Device.Ble.CyclingPower.MeasurementValue;
+
+namespace Sydenor.Tests.Device.Ble
+{
+    /// <summary>The profiles' parsers and packets: flags, offsets, sums over wrap-around, bad or short payloads.</summary>
+    public class ProfileValueTests
+    {
+        [Fact]
+        public void IndoorBikeDataReadsEachFieldAfterTheOnesItsFlagsSkip()
+        {
+            // flags: average speed, cadence, total distance, power, heart rate; speed 36.00 km/h
+            var value = new IndoorBikeDataValue(new byte[]
+            {
+                0x56, 0x02, 0x10, 0x0E, 0xFF, 0xFF, 0xAA, 0x00, 0x01, 0x02, 0x03, 0xFA, 0x00, 0x8C
+            });
+            Assert.Equal(10.0, value.InstantSpeed.Value, 6);
+            Assert.Equal(85, value.InstantCadence);
+            Assert.Equal(250, value.InstantPower);
+            Assert.Equal(140, value.HeartRate);
+
+            // "more data": no speed, the power comes first
+            var noSpeed = new IndoorBikeDataValue(new byte[] { 0x41, 0x00, 0x2C, 0x01 });
+            Assert.Null(noSpeed.InstantSpeed);
+            Assert.Equal(300, noSpeed.InstantPower);
+            Assert.Null(noSpeed.InstantCadence);
+
+            Assert.Throws<ArgumentException>(() => new IndoorBikeDataValue(new byte[] { 0x44 }));
+        }
+
+        [Fact]
+        public void CyclingPowerCadenceCountsOverTheCountersWrapAround()
+        {
+            // flags: crank data; power -5 W (signed); count 65535 at 65000/1024 s, then 1 at 864 (1400 ticks later)
+            var last = new PowerMeasurement(new byte[] { 0x20, 0x00, 0xFB, 0xFF, 0xFF, 0xFF, 0xE8, 0xFD });
+            var now = new PowerMeasurement(new byte[] { 0x20, 0x00, 0xC8, 0x00, 0x01, 0x00, 0x60, 0x03 });
+            Assert.Equal(-5, last.Power);
+            Assert.Equal(200, now.Power);
+            Assert.Equal(2 / (1400 / 1024.0) * 60, now.CrankFrequency(last) * 60, 6);
+            Assert.True(double.IsNaN(now.WheelFrequency(last)));
+
+            Assert.Throws<ArgumentException>(() => new PowerMeasurement(new byte[] { 0x20, 0x00, 0xC8 }));
+        }
+
+        [Fact]
+        public void CscSpeedAndCadenceCountOverWrapAroundAndRejectOddLengths()
+        {
+            // wheel count 4294967294 at 65500, crank 100 at 65000; then wheel 2 (4 later), crank 101 at 24 (560 ticks)
+            var last = new CscMeasurement(new byte[] { 0x03, 0xFE, 0xFF, 0xFF, 0xFF, 0xDC, 0xFF, 0x64, 0x00, 0xE8, 0xFD });
+            var now = new CscMeasurement(new byte[] { 0x03, 0x02, 0x00, 0x00, 0x00, 0x3C, 0x04, 0x65, 0x00, 0x18, 0x00 });
+            Assert.Equal(4 / (1120 / 1024.0), now.WheelFrequency(last), 6);
+            Assert.Equal(1 / (560 / 1024.0), now.CrankFrequency(last), 6);
+            Assert.True(double.IsNaN(last.CrankFrequency(last)), "no new event, no frequency");
+
+            var crankOnly = new CscMeasurement(new byte[] { 0x02, 0x65, 0x00, 0x18, 0x00 });
+            Assert.Null(crankOnly.WheelRevolution);
+            Assert.Equal((ushort)101, crankOnly.CrankRevolution.Value.Count);
+
+            Assert.Throws<ArgumentException>(() => new CscMeasurement(new byte[] { 0x03, 0x01, 0x00, 0x00, 0x00, 0x10 }));
+        }
+
+        [Fact]
+        public void HeartRateReadsTheShortOrLongFormatItsFlagSays()
+        {
+            Assert.Equal(140, new HeartRateMeasurementValue(new byte[] { 0x06, 0x8C }).BeatsPerMinute);
+            Assert.Equal(300, new HeartRateMeasurementValue(new byte[] { 0x01, 0x2C, 0x01 }).BeatsPerMinute);
+            Assert.Throws<ArgumentException>(() => new HeartRateMeasurementValue(new byte[] { 0x01, 0x2C }));
+            Assert.Throws<ArgumentException>(() => new HeartRateMeasurementValue(new byte[] { 0x00 }));
+        }
+
+        [Fact]
+        public void FtmsFeatureTakesEightBytesOrSevenPadded()
+        {
+            // features: cadence, power; targets: power, simulation parameters
+            var feature = new FeatureValue(new byte[] { 0x02, 0x40, 0x00, 0x00, 0x08, 0x20, 0x00, 0x00 });
+            Assert.True(feature.SupportsCadence && feature.SupportsPower && feature.SupportsTargetPower && feature.SupportsTargetSlope);
+            Assert.False(feature.SupportsHeartRate || feature.SupportsCalibration);
+
+            Assert.True(new FeatureValue(new byte[] { 0x02, 0x40, 0x00, 0x00, 0x08, 0x00, 0x00 }).SupportsTargetPower);
+            Assert.Throws<ArgumentException>(() => new FeatureValue(new byte[] { 0x02, 0x40, 0x00, 0x00 }));
+        }
+
+        [Fact]
+        public void FtmsControlPointPacketsAndResponses()
+        {
+            Assert.Equal(new byte[] { 0x05, 0xFA, 0x00 }, FtmsFactory.SetPowerPacket(new PowerParams(250)));
+            // wind 0, grade 5 % (500 in 0.01 %), crr 0.004 (40), cw 0.51 (51)
+            Assert.Equal(new byte[] { 0x11, 0x00, 0x00, 0xF4, 0x01, 0x28, 0x33 },
+                FtmsFactory.SetSlopePacket(new SlopeParams(0, 0.05, 0.004, 0.51)));
+
+            var granted = new ControlPointValue(new byte[] { 0x80, 0x00, 0x01 });
+            Assert.Equal(ControlPointOpCode.RequestControl, granted.RequestCode);
+            Assert.Equal(ControlPointResponseValue.Success, granted.Result);
+
+            var power = new ControlPointValue(new byte[] { 0x80, 0x05, 0x01, 0xFA, 0x00 });
+            Assert.Equal((short)250, power.Power);
+
+            Assert.Equal(ControlPointResponseValue.Reserved, new ControlPointValue(new byte[] { 0x80, 0x05, 0x09 }).Result);
+            Assert.Equal(ControlPointResponseValue.ControlNotPermitted, new ControlPointValue(new byte[] { 0x80, 0x05, 0x05 }).Result);
+            Assert.Throws<ArgumentException>(() => new ControlPointValue(new byte[] { 0x05, 0x00, 0x01 }));
+            Assert.Throws<ArgumentException>(() => new ControlPointValue(new byte[] { 0x80, 0x05 }));
+        }
+
+        [Fact]
+        public void PluginMessagesSplitIntoTypeAndContent()
+        {
+            var message = BleBaseMessage.ParseStringMessage("CharacteristicWrote~16|id|service~BleMessageStatusSuccess~0");
+            Assert.Equal(BleMessageType.CharacteristicWrote, message.Type);
+            Assert.Equal(new[] { "16|id|service", "BleMessageStatusSuccess", "0" }, message.Content);
+
+            Assert.Equal(BleMessageType.HwInterfaceDeInitialized, BleBaseMessage.ParseStringMessage("HwInterfaceReleased").Type);
+            Assert.Throws<ArgumentOutOfRangeException>(() => BleBaseMessage.ParseStringMessage("Nonsense~x"));
+            Assert.Throws<ArgumentNullException>(() => BleBaseMessage.ParseStringMessage(""));
+        }
+    }
+}
