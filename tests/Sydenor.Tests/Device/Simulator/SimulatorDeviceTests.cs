@@ -46,6 +46,22 @@ namespace Sydenor.Tests.Device.Simulator
             return true;
         }
 
+        /// <summary>Creates the device outside xunit's synchronization context, which would make the test wait for
+        /// the device's own hardware information sequence (async void, 17 s).</summary>
+        private BaseDevice Create(DeviceInfo info)
+        {
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return adapter.CreateDevice(info);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
         [Fact]
         public void ScannedSuperDeviceConnectsAndGivesValuesAroundItsPower()
         {
@@ -56,7 +72,7 @@ namespace Sydenor.Tests.Device.Simulator
             Assert.Equal("SuperDevice 1", info.Name);
             Assert.True(info.SupportsResistanceControl);
 
-            var device = adapter.CreateDevice(info);
+            var device = Create(info);
             Assert.Same(device, adapter.CreateDevice(info));
             Assert.True(Wait(() => device.ConnectionStatus == DeviceConnectionStatus.Connected
                                    && !double.IsNaN(device.CurrentValue(SydenorAttribute.Power)?.Value ?? double.NaN), 6),
