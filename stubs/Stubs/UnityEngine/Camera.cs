@@ -46,7 +46,14 @@ namespace UnityEngine
             return m;
         }
 
-        public float aspect => Screen.height == 0 ? 1f : Screen.width * rect.width / (Screen.height * rect.height);
+        /// <summary>The width over the height: the one set, else the screen's part the camera covers.</summary>
+        public float aspect
+        {
+            get => customAspect ?? (Screen.height == 0 ? 1f : Screen.width * rect.width / (Screen.height * rect.height));
+            set => customAspect = value;
+        }
+
+        float? customAspect;
 
         /// <summary>The point in viewport space (0..1 across the camera's view, z = distance in front).</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
