@@ -4,7 +4,6 @@ using Sydenor.UI.ChangeRoute;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.RouteDetail;
-using Sydenor.UI.Dashboard.ToggleBar;
 using Sydenor.UI.Dashboard.VirtualPartners;
 using Sydenor.UI.Messages;
 using Sydenor.Backend.Route.VirtualPartner;

@@ -45,7 +45,7 @@ namespace Sydenor.UI.Dashboard.Challenge
             var challenges = challengeManager.GetChallenges().ToList();
             var visibleChallenges = challenges
                 .Where(c => c.Status == ChallengeStatus.Actual ||
-                    (c.Status == ChallengeStatus.Upcoming && DateTime.Now.Add(UpcomingChallengeDisplayLimit) > c.DateFrom))
+                    (c.Status == ChallengeStatus.Planned && DateTime.Now.Add(UpcomingChallengeDisplayLimit) > c.DateFrom))
                 .OrderByDescending(c => c.Status)
                 .ThenBy(c => c.DateTo)
                 .ToList();

@@ -274,10 +274,10 @@ namespace Sydenor.UI.Dashboard
 
             if (AppConfig.CheckSubscription)
             {
-                LimitedAccessType accessType = user.Subscription.GetLimitedAccessType();
+                LimitedAccessType accessType = UserSubscriptionHelper.GetLimitedAccessType(user.Subscription);
                 if (accessType != LimitedAccessType.None)
                 {
-                    string errorMessage = accessType.GetLimitedAccessMessage();
+                    string errorMessage = UserSubscriptionHelper.GetLimitedAccessMessage(accessType);
                     ExitStartWithError(errorMessage);
                     return;
                 }
@@ -360,7 +360,7 @@ namespace Sydenor.UI.Dashboard
 
                 if (RaceMode && onlineRace == null)
                 {
-                    var _splitResults = await routeManager.GetSplitResults(routeId, includeMiniSplits: true);
+                    var _splitResults = await routeManager.GetSplitResults(routeId, true);
                     cancelTokenInternal.ThrowIfCancellationRequested();
                     splitResults = _splitResults?.ToList();
                 }

@@ -1,7 +1,6 @@
 using PeldaRia.UI.Controller;
 using Caliburn.Micro;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Code;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
@@ -9,7 +8,6 @@ using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.User;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Factories;
-using Sydenor.UI.HUD.Multiplayer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -278,12 +276,12 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
         private List<OnlineRaceData> OrderList(List<OnlineRaceData> list)
         {
-            if (order == OnlineRaceOrder.DESCENDING)
+            if (order == OnlineRaceOrder.Descending)
             {
-                return list.OrderByDescending(r => orderType == OnlineRaceOrderType.DATE ? r.StartTimeUtc.Ticks : r.Distance).ToList();
+                return list.OrderByDescending(r => orderType == OnlineRaceOrderType.StartTime ? r.StartTimeUtc.Ticks : r.Distance).ToList();
             }
 
-            return list.OrderBy(r => orderType == OnlineRaceOrderType.DATE ? r.StartTimeUtc.Ticks : r.Distance).ToList();
+            return list.OrderBy(r => orderType == OnlineRaceOrderType.StartTime ? r.StartTimeUtc.Ticks : r.Distance).ToList();
         }
 
         public void SetOrder(OnlineRaceOrder order)

@@ -59,7 +59,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
 			view.SetCareerLevel(virtualPartner.UserCareerLevelName);
 			view.SetTime(virtualPartner.Duration.TotalSeconds);
 			view.SetDeviceName(virtualPartner.DeviceName);
-			if (powerUnit == PowerUnit.WattPerKilogram)
+			if (powerUnit == PowerUnit.WattPerKg)
 			{
 				view.SetPower(virtualPartner.AveragePowerPerKg);
 			}

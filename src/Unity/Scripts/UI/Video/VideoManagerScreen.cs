@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using Sydenor.Backend;
-using Sydenor.Backend.Rendering;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common;
@@ -14,7 +13,6 @@ using Sydenor.UI.Messages;
 using Sydenor.UI.Training.Dialog;
 using Sydenor.Utils;
 using PeldaRia.UI;
-using PeldaRia.UI.Dialog;
 using PeldaRia.UI.ListView;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Analytics;
-using Sydenor.Backend.Input;
-using Sydenor.Backend.Rendering;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Video;
@@ -13,7 +11,6 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Messages;
 using PeldaRia.UI;
 using FlashMessage = PeldaRia.UI.FlashMessage;
-using PeldaRia.UI.Dialog;
 
 namespace Sydenor.UI.Video
 {

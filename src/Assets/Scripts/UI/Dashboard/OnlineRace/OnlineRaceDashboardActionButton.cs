@@ -1,4 +1,3 @@
-using Sydenor.Common.Utils;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;

@@ -73,7 +73,7 @@ namespace Sydenor.UI.Dashboard.Challenge
             logoImage.Url = challenge.LogoUrl;
             registeredUsersLabel.Text = string.Format(I18n.Dashboard.Get(challenge.RacersCount == 1 ?  "challengesRider" : "challengesRiders"), challenge.RacersCount);
             titleLabel.Text = challenge.Title;
-            if (challenge.Status == Backend.Challenge.ChallengeStatus.BeforeActivity) {
+            if (challenge.Status == Backend.Challenge.ChallengeStatus.Planned) {
                 int daysToGo = challenge.DateFrom.Subtract(DateTime.Now).Days;
                 timeInfoLabel.Text = string.Format(I18n.Dashboard.Get(daysToGo > 1 ? "challengesStartInDays" : "challengesStartInDay"), daysToGo);
             } else {

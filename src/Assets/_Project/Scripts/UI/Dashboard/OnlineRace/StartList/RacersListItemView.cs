@@ -70,7 +70,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 
             NeedsLayoutChildren = true;
 
-            genderImage.Sprite = Resources.Load<Sprite>(data.Gender == Gender.Male ? maleIconPath : femaleIconPath);
+            genderImage.Sprite = Resources.Load<Sprite>(data.Gender == Backend.User.UserGender.Male ? maleIconPath : femaleIconPath);
         }
 
         protected override void Initialize()

@@ -2,7 +2,6 @@ namespace Sydenor.UI.Dashboard
 {
     using Sydenor.Backend.OnlineRace;
     using Sydenor.Backend.User.Subscription;
-    using Sydenor.DataModel;
     using Sydenor.UI.Factories;
     using Sydenor.UI.Common.Navigation;
     using Sydenor.UI.Dashboard.Challenge;
