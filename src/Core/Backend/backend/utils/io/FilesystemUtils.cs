@@ -89,9 +89,17 @@ namespace Sydenor.Backend.Utils.IO
             FileUtils.WriteAllText(path, json);
         }
 
+        // The free bytes the native FileSystem plugin reports; -1 where the plugin is missing (read as an error)
         public static long GetFreeSpace()
         {
-            return _getAvailableDiskSpace();
+            try
+            {
+                return _getAvailableDiskSpace();
+            }
+            catch (DllNotFoundException)
+            {
+                return -1;
+            }
         }
     }
 }

@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using PeldaRia.UI;
+using PeldaRia.UI.Controller;
+using PeldaRia.Utils.Units;
+using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Info;
+using Sydenor.Backend.Route.Video;
+using Sydenor.Tests.Routes.Managers;
+using Sydenor.UI.Dashboard.RouteDetail;
+using Sydenor.UI.Video;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Sydenor.Tests.Dashboard
+{
+    /// <summary>
+    /// The route video's download from the dashboard's route detail (quality chosen, progress, cancel, a failed
+    /// download) and the video manager screen (cancel and delete asked in their dialogs), in the engine stand-in
+    /// against the API stand-in's CDN.
+    /// </summary>
+    [Collection("IoC")]
+    public sealed class RouteVideoScreensTests : IDisposable
+    {
+        private readonly GameObject root = new GameObject("UI");
+        private LoggedIn context;
+        private RouteVideoManager videoManager;
+
+        private async Task<RouteInfoData> StartAsync(int routeId, int videoRate)
+        {
+            context = await LoggedIn.StartAsync(videoRate);
+            Sydenor.Backend.Http.MediaCache.Init();
+            videoManager = new RouteVideoManager();
+            videoManager.Init();
+            var inner = IoC.GetInstance;
+            IoC.GetInstance = (type, key) => type == typeof(RouteVideoManager) ? videoManager : inner(type, key);
+            root.AddComponent<RectTransform>().sizeDelta = new Vector2(1280, 720);
+            root.AddComponent<ScreensController>();
+            var routes = await new RouteManager(LoggedIn.UserId).SearchRoutes(new RouteSearchFilter());
+            return routes.Single(r => r.Id == routeId);
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Object.Destroy(root);
+            PlayerLoop.RunFrame();
+            videoManager?.Dispose();
+            context?.Dispose();
+        }
+
+        private static void RunFramesUntil(Func<bool> condition)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            do
+            {
+                PlayerLoop.RunFrame();
+                Thread.Sleep(10);
+            } while (!condition() && DateTime.UtcNow < until);
+            Assert.True(condition());
+        }
+
+        private static bool Shows(Component view, string text) =>
+            view.GetComponentsInChildren<UILabel>().Any(l => l.Text == text && l.gameObject.activeInHierarchy);
+
+        private RouteDetailViewDesktop CreateRouteDetail(RouteInfoData route)
+        {
+            var view = UIRect.Create<RouteDetailViewDesktop>(root.transform);
+            PlayerLoop.RunFrame();
+            view.Controller.SetInfoData(route, UnitSystem.Metric);
+            PlayerLoop.RunFrame();
+            return view;
+        }
+
+        /// <summary>Clicks the route detail's download button and the first quality of the screen it opens.</summary>
+        private void DownloadLowestQuality(RouteDetailViewDesktop view)
+        {
+            view.DownloadButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            var qualities = root.GetComponentInChildren<VideoQualityScreen>();
+            Assert.NotNull(qualities);
+            qualities.GetComponentsInChildren<VideoQualityButtonView>().First().Button.OnClick.Invoke();
+        }
+
+        [Fact]
+        public async Task RouteDetail_DownloadsTheChosenQuality_WithProgress_ThenOpensTheVideoManager()
+        {
+            var route = await StartAsync(2, 2 << 20);
+            var view = CreateRouteDetail(route);
+            Assert.Equal("Download video", view.DownloadButton.Text);
+
+            DownloadLowestQuality(view);
+            RunFramesUntil(() => videoManager.GetVideoDownloadProgress(2).DownloadedBytes > 0);
+            RunFramesUntil(() => view.DownloadButton.Text == "Cancel download" && Shows(view, "Downloading…"));
+            var bar = view.GetComponentsInChildren<UIProgressBar>().Single();
+            Assert.True(bar.gameObject.activeInHierarchy);
+
+            RunFramesUntil(() => view.DownloadButton.Text == "Videos");
+            Assert.True(Shows(view, "Downloaded"));
+            Assert.Equal(route.Videos.Min(v => v.Quality), videoManager.GetVideoInfo(2).Quality);
+            Assert.Equal(videoManager.GetVideoInfo(2).Size, new FileInfo(videoManager.GetVideoFilePath(2)).Length);
+
+            view.DownloadButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            Assert.NotNull(root.GetComponentInChildren<VideoManagerScreenBase>());
+        }
+
+        [Fact]
+        public async Task RouteDetail_CancelsARunningDownload_AndShowsAFailedOne()
+        {
+            var route = await StartAsync(3, 256 << 10);
+            var view = CreateRouteDetail(route);
+
+            DownloadLowestQuality(view);
+            RunFramesUntil(() => view.DownloadButton.Text == "Cancel download");
+            view.DownloadButton.OnClick.Invoke();
+            RunFramesUntil(() => Shows(view, "Cancelled") && view.DownloadButton.Text == "Download video");
+            Assert.False(videoManager.ContainsVideoFile(3));
+
+            var missing = new RouteVideoData { Quality = 720, Size = 1000, Url = context.Server.Url + "/cdn/videos/3/missing.mp4" };
+            route.Videos = new System.Collections.Generic.List<RouteVideoData> { missing };
+            videoManager.DeleteVideo(3);
+            view.Controller.SetInfoData(route, UnitSystem.Metric);
+            DownloadLowestQuality(view);
+            RunFramesUntil(() => Shows(view, "Failed"));
+            Assert.Equal("Resume download", view.DownloadButton.Text);
+        }
+
+        private VideoManagerScreenBase PushVideoManager()
+        {
+            var screen = VideoManagerScreenBase.CreateScreen();
+            root.GetComponent<ScreensController>().Push(screen);
+            PlayerLoop.RunFrame();
+            PlayerLoop.RunFrame();
+            return screen;
+        }
+
+        private static VideoListViewItem Item(VideoManagerScreenBase screen) =>
+            screen.GetComponentsInChildren<VideoListViewItem>().Single(i => i.gameObject.activeInHierarchy);
+
+        [Fact]
+        public async Task VideoManager_CancelsADownload_OnlyOnceConfirmed()
+        {
+            var route = await StartAsync(1, 256 << 10);
+            videoManager.StartVideoDownloadAsync(1, route.Videos.First(), route.Name);
+            var screen = PushVideoManager();
+            RunFramesUntil(() => Shows(screen, "Downloading…"));
+
+            Item(screen).rightButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            var dialog = screen.GetComponentInChildren<CancelVideoDownloadDialog>();
+            dialog.MainButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            Assert.Equal(RouteVideoDownloadStatus.Running, videoManager.GetVideoDownloadStatus(1));
+
+            Item(screen).rightButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            screen.GetComponentsInChildren<CancelVideoDownloadDialog>().Last().RightButton.OnClick.Invoke();
+            RunFramesUntil(() => Shows(screen, "No videos downloaded"));
+            Assert.False(videoManager.ContainsVideoFile(1));
+        }
+
+        [Fact]
+        public async Task VideoManager_DeletesADownloadedVideo_OnlyOnceConfirmed()
+        {
+            var route = await StartAsync(2, 0);
+            var video = route.Videos.First();
+            videoManager.StartVideoDownloadAsync(2, video, route.Name);
+            RunFramesUntil(() => videoManager.GetVideoDownloadStatus(2) == RouteVideoDownloadStatus.Done);
+            var screen = PushVideoManager();
+            Assert.True(Shows(screen, "Downloaded"));
+            Assert.True(Shows(screen, route.Name));
+
+            Item(screen).rightButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            screen.GetComponentInChildren<DeleteVideoDialog>().MainButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            Assert.True(videoManager.ContainsVideoFile(2));
+
+            Item(screen).rightButton.OnClick.Invoke();
+            PlayerLoop.RunFrame();
+            screen.GetComponentsInChildren<DeleteVideoDialog>().Last().RightButton.OnClick.Invoke();
+            RunFramesUntil(() => Shows(screen, "No videos downloaded"));
+            Assert.False(videoManager.ContainsVideoFile(2));
+        }
+    }
+}
