@@ -6,6 +6,7 @@ using Sydenor.Backend;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Simulator;
 using Sydenor.Backend.DeviceSet;
+using Sydenor.Backend.DeviceSet.Simulator;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
@@ -28,21 +29,23 @@ namespace Sydenor.Tests.Device.DeviceSet
 
         public void Dispose() => adapter.Dispose();
 
-        /// <summary>Creates the device outside xunit's synchronization context, which would make the test wait for
-        /// the device's own hardware information sequence (async void, 17 s).</summary>
-        private BaseDevice Create(DeviceInfo info)
+        /// <summary>Runs what creates simulated devices outside xunit's synchronization context, which would make the
+        /// test wait for each device's own hardware information sequence (async void, 17 s).</summary>
+        private static T OutsideTestContext<T>(Func<T> create)
         {
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             try
             {
-                return adapter.CreateDevice(info);
+                return create();
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(context);
             }
         }
+
+        private BaseDevice Create(DeviceInfo info) => OutsideTestContext(() => adapter.CreateDevice(info));
 
         [Fact]
         public void DeviceSetIsStoredAsDataAndCreatedAgainFromIt()
@@ -83,6 +86,20 @@ namespace Sydenor.Tests.Device.DeviceSet
             }
             Assert.InRange(set.CurrentValue(SydenorAttribute.Power).Value, 120, 180);
             Assert.Null(set.CurrentValue(SydenorAttribute.HeartRate));
+        }
+
+        [Fact]
+        public void SimulatorBikeHasTheSuperDeviceForItsSourcesAndResistance()
+        {
+            var data = new SimulatorBikeDao(1).LoadBike().BikeDeviceSet;
+
+            var set = Assert.IsType<BikeDeviceSet>(OutsideTestContext(() => SampleSourceFactory.CreateSource(data, adapter)));
+            Assert.True(set.ReadyForTraining);
+            var device = Assert.Single(set.SourceDevices);
+            Assert.Equal("SuperDevice 1", device.Name);
+            Assert.Same(device, set.HeartRateSource);
+            Assert.Same(device, set.CadenceSource);
+            Assert.True(set.ResistanceController.SupportTargetPowerMode);
         }
     }
 }
