@@ -333,8 +333,9 @@ void OSXBluetoothLEInitialize(void)
     pthread_mutex_unlock(&lock);
 }
 
-/* Drops what the released session still had to say, waits for a message being delivered, then answers
- * HwInterfaceReleased before returning, so that nothing of this session reaches an interface made later. */
+/* Drops what the released session still had to say, waits a little for a message being delivered (not for
+ * ever: that callback may itself wait for the caller's thread), then answers HwInterfaceReleased on the caller's
+ * thread before returning, so that nothing of this session reaches an interface made later. */
 void OSXBluetoothLERelease(void)
 {
     pthread_mutex_lock(&lock);
@@ -351,10 +352,17 @@ void OSXBluetoothLERelease(void)
     tail = NULL;
     SendMessageCallback cb = callback;
     pthread_mutex_unlock(&lock);
-    int onWorker = workerStarted && pthread_equal(pthread_self(), worker);
-    if (!onWorker) pthread_mutex_lock(&delivering);
+    int waited = 0;
+    if (!(workerStarted && pthread_equal(pthread_self(), worker)))
+    {
+        struct timespec until;
+        clock_gettime(CLOCK_REALTIME, &until);
+        until.tv_nsec += 250 * 1000 * 1000;
+        if (until.tv_nsec >= 1000000000) { until.tv_sec++; until.tv_nsec -= 1000000000; }
+        waited = pthread_mutex_timedlock(&delivering, &until) == 0;
+    }
     if (cb) cb("BluetoothLEReceiver", "OnBluetoothMessage", "HwInterfaceReleased");
-    if (!onWorker) pthread_mutex_unlock(&delivering);
+    if (waited) pthread_mutex_unlock(&delivering);
 }
 
 void OSXBluetoothLEScanForPeripheralsWithServices(const char *serviceUuids, int duplicates)
