@@ -55,6 +55,7 @@ typedef struct {
     char subscribed[MAX_SUBS][40]; /* characteristic uuids with notifications on */
     int subCount;
     int advertised;                /* matches the current scan's services */
+    int reported;                  /* advertised to this scan already */
     double crankRevs, wheelRevs;   /* fractional revolutions done */
     double crankTime, wheelTime;   /* seconds of the last whole revolution */
 } Peripheral;
@@ -247,7 +248,8 @@ static void advertise(void)
     for (int i = 0; i < PERIPHERAL_COUNT; i++)
     {
         Peripheral *p = &peripherals[i];
-        if (p->connected || !p->advertised) continue;
+        if (p->connected || !p->advertised || (p->reported && !allowDuplicates)) continue;
+        p->reported = 1;
         char services[512] = "";
         for (int s = 0; s < p->svcCount; s++)
         {
@@ -373,6 +375,7 @@ void OSXBluetoothLEScanForPeripheralsWithServices(const char *serviceUuids, int 
     {
         Peripheral *p = &peripherals[i];
         p->advertised = scanFilter[0] == 0;
+        p->reported = 0;
         for (int s = 0; !p->advertised && s < p->svcCount; s++)
             p->advertised = strcasestr(scanFilter, p->svcs[s].uuid) != NULL;
     }

@@ -85,6 +85,14 @@ namespace Sydenor.Tests.Device.Ble
         }
 
         [Fact]
+        public void PeripheralUnknownToThePluginGivesNoDevice()
+        {
+            var info = new DeviceInfo.DeviceInfoBuilder(ConnectionInterface.BLE, "5D1E00FF-0000-4000-8000-53494D554C41").Build();
+            Assert.Null(adapter.CreateDevice(info));
+            Assert.Empty(adapter.GetDevices());
+        }
+
+        [Fact]
         public void TrainerReportsPowerCadenceSpeedAndDeviceInformation()
         {
             var trainer = Connect(Trainer);
