@@ -152,6 +152,12 @@ namespace UnityEngine
         /// <summary>Calls the method of that name on every MonoBehaviour of this object, as Unity's SendMessage.</summary>
         public void SendMessage(string methodName, object value = null)
         {
+            // From another thread (a native plugin's), the message waits for the frame loop, as UnitySendMessage does.
+            if (!Headless.PlayerLoop.IsMainThread)
+            {
+                Headless.PlayerLoop.Post(() => SendMessage(methodName, value));
+                return;
+            }
             if (!activeInHierarchy) return;
             bool received = false;
             foreach (Component c in components.ToArray())

@@ -49,7 +49,9 @@ namespace UnityEngine.Headless
         /// Application.quitting if Quit() was called.</summary>
         public static void RunFrame()
         {
+            // the thread that runs the frames is the main thread (always the same one in the player)
             if (mainThreadId < 0) BindToCurrentThread();
+            else mainThreadId = Thread.CurrentThread.ManagedThreadId;
             Time.BeginFrame();
             Input.BeginFrame();
             RunPosted();
