@@ -53,7 +53,7 @@ namespace Sydenor.UI.Device
                     bleImage.Color = Colors.White;
                     break;
                 case DeviceAdapterState.Off:
-                case DeviceAdapterState.Scanning:
+                case DeviceAdapterState.Unavailable:
                     bleImage.Color = Colors.White25;
                     break;
                 default:

@@ -8,7 +8,6 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.DeviceSet;
-using Sydenor.Backend.Logging;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.Screens;
 

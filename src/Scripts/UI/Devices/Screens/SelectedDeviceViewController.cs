@@ -195,6 +195,12 @@ namespace Sydenor.UI.Device
         
         public void NavigateToCalibrationScreen()
         {
+            BaseDevice baseDevice = ((device as ResistanceController)?.Device) ?? device as BaseDevice;
+            if (baseDevice?.IsConnected == true)
+            {
+                ShowCalibrationScreenAction?.Invoke(baseDevice);
+                return;
+            }
             log.Warn($"Trying to navigate to calibration screen with {device} that does not support calibration");
         }
         

@@ -98,7 +98,7 @@ namespace Sydenor.UI.Device
 			{
 				if (type == DeviceSourceType.Speed)
 				{
-					deviceSourceViewBase.SetConnectionStatus();
+					deviceSourceViewBase.SetConnectionStatus(null);
 					return;
 				}
 				object device = bikeManager.GetDevice(type);
@@ -123,7 +123,7 @@ namespace Sydenor.UI.Device
 					TrainingSample trainingSample = sampleSource.CurrentValue(attribute);
 					if (trainingSample == null)
 					{
-						deviceSourceViewBase.SetValueUnits();
+						deviceSourceViewBase.SetValueUnits(null, null);
 					}
 					else if (double.IsNaN(trainingSample.Value))
 					{
