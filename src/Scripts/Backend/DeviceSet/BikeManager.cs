@@ -190,7 +190,7 @@ namespace Sydenor.Backend.DeviceSet
 			{
 				log.Warn($"{GetType().Name} disposed, but IHandle got called");
 			}
-			else if(BikeData.BikeDeviceSet.Devices.Any(d=> d.Address.Equals(message.DeviceInfo.Address)))
+			else if(BikeData.BikeDeviceSet?.Devices?.Any(d=> d.Address.Equals(message.DeviceInfo.Address)) == true)
 			{
 				UpdateBikeDeviceSet();
 			}
