@@ -70,11 +70,11 @@ namespace Sydenor.Tests.DeviceUI
                 "Hardware revision", "A1", "Serial number", "C-0003", "Model number", "SIM-C1", "Sensor location", "Rear wheel" }, texts.SkipWhile(t => t != "Disconnect"));
 
             DeviceScreens.Named<UIButton>(selected, "DisconnectButton").OnClick.Invoke();
-            DeviceScreens.Wait(() => false, 0.3);
+            var cadence = DeviceScreens.Named<DeviceSourceViewBase>(paired, "cadenceSourceView");
+            Assert.True(DeviceScreens.Wait(() => DeviceScreens.Texts(cadence).SequenceEqual(new[] { "Cadence", "Connect" })), "unpaired on the paired devices screen");
 
             Assert.Null(app.BikeManager.DeviceSet.CadenceSource);
             Assert.Same(paired, app.Screens.Top);
-            Assert.Equal(new[] { "Cadence", "Connect" }, DeviceScreens.Texts(DeviceScreens.Named<DeviceSourceViewBase>(paired, "cadenceSourceView")));
         }
 
         [Fact]
@@ -85,10 +85,8 @@ namespace Sydenor.Tests.DeviceUI
             Assert.True(DeviceScreens.Wait(() => Items(scan).Length == 3), "all devices");
 
             Choose(scan, "Sydenor Sim HRM");
-            Assert.True(DeviceScreens.Wait(() => app.FlashTexts().Length > 0), "refused");
-
-            // "cannot be used as the Cadence source", or "could not be connected" when the device's release reaches the list first
-            Assert.Single(app.FlashTexts());
+            // the device's release may first bring "could not be connected", hidden at once by this one
+            Assert.True(DeviceScreens.Wait(() => app.FlashTexts().SequenceEqual(new[] { "This device cannot be used as the Cadence source" })), "refused");
             Assert.Null(app.BikeManager.DeviceSet.CadenceSource);
         }
     }
