@@ -42,7 +42,8 @@ namespace Sydenor.Tests.DeviceUI
         [Fact]
         public void WithoutAConnectedDeviceTheScreenCloses()
         {
-            var trainer = app.Adapter.CreateDevice(new DeviceInfo.DeviceInfoBuilder(ConnectionInterface.BLE, DeviceScreens.Trainer).Build());
+            var trainer = app.Connect(DeviceScreens.Trainer);
+            app.Adapter.ReleaseDevice(trainer);
             var screen = UIRect.Create<DebugScreen>();
             screen.Controller.SetDevice(trainer);
             app.Open(screen);
