@@ -29,11 +29,10 @@ namespace Sydenor.Tests.DeviceUI
             return scan;
         }
 
+        /// <summary>Clicks the listed device.</summary>
         private static void Choose(ScanDevicesScreenBase scan, string name)
         {
-            var items = scan.GetComponentsInChildren<ScannedDeviceItemView>();
-            var item = items.Single(i => DeviceScreens.Texts(i).Contains(name));
-            DeviceScreens.Named<ScanListView>(scan, "ScannedDevicesListView").OnItemSelected.Invoke(0, Array.IndexOf(items, item));
+            scan.GetComponentsInChildren<ScannedDeviceItemView>().Single(i => DeviceScreens.Texts(i).Contains(name)).OnPointerClick(null);
         }
 
         [Fact]
