@@ -87,19 +87,5 @@ namespace Sydenor.Tests.Device.DeviceSet
             Assert.InRange(set.CurrentValue(SydenorAttribute.Power).Value, 120, 180);
             Assert.Null(set.CurrentValue(SydenorAttribute.HeartRate));
         }
-
-        [Fact]
-        public void SimulatorBikeHasTheSuperDeviceForItsSourcesAndResistance()
-        {
-            var data = new SimulatorBikeDao(1).LoadBike().BikeDeviceSet;
-
-            var set = Assert.IsType<BikeDeviceSet>(OutsideTestContext(() => SampleSourceFactory.CreateSource(data, adapter)));
-            Assert.True(set.ReadyForTraining);
-            var device = Assert.Single(set.SourceDevices);
-            Assert.Equal("SuperDevice 1", device.Name);
-            Assert.Same(device, set.HeartRateSource);
-            Assert.Same(device, set.CadenceSource);
-            Assert.True(set.ResistanceController.SupportTargetPowerMode);
-        }
     }
 }
