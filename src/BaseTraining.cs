@@ -35,7 +35,7 @@ namespace Sydenor.Backend.Training
 
         public DateTime StartTimeUtc { get; protected set; }
 
-        public Timer Timer { get; private set; }
+        public Timer.TrainingTimer Timer { get; private set; }
 
         public double Time
         {
@@ -72,7 +72,7 @@ namespace Sydenor.Backend.Training
             activityManager = IoC.Get<IActivityManager>();
             messenger.SubscribeBeginOnUIThread(this);
             Pauses = new List<Pause>();
-            Timer = new Timer();
+            Timer = new Timer.TrainingTimer();
             State = TrainingState.Prepared;
         }
 

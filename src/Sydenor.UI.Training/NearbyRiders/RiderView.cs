@@ -129,7 +129,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             {
                 riderPowerValueIcon.Sprite = iconFtp;
             }
-            else if (powerUnit == PowerUnit.Watt && riderPowerValueIcon.Sprite != iconWkg)
+            else if (powerUnit == PowerUnit.WattPerKg && riderPowerValueIcon.Sprite != iconWkg)
             {
                 riderPowerValueIcon.Sprite = iconWkg;
             }

@@ -102,7 +102,7 @@ namespace Sydenor.UI.Training.NearbyRiders
 
             switch (PowerUnit)
             {
-                case PowerUnit.Watt:
+                case PowerUnit.WattPerKg:
                     return powerRaw / rider.Weight;
                 case PowerUnit.Ftp:
                     return (powerRaw / rider.Ftp) * 100;

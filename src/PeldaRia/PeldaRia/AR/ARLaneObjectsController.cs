@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PeldaRia.API;
 using UnityEngine;
 
 namespace PeldaRia.AR

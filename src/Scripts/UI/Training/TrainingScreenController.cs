@@ -8,12 +8,10 @@ using Sydenor.Backend;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Analytics;
 using Sydenor.Backend.AR;
-using Sydenor.Backend.Content.Resource;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Network;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Platform;
-using Sydenor.Backend.Recording;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Video;
@@ -32,7 +30,6 @@ using Sydenor.UI.Device;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Map;
 using Sydenor.UI.Menu.Settings;
-using Sydenor.UI.Settings;
 using Sydenor.UI.Training.AltitudeChart;
 using Sydenor.UI.Training.Dialog;
 using Sydenor.UI.Training.Menu;
@@ -279,7 +276,7 @@ namespace Sydenor.UI.Training
 					{
 						videoQuality = 720;
 					}
-					string url = routeData.RouteInfo.GetVideoForQuality(videoQuality)?.Url;
+					string url = RouteUtils.GetVideoForQuality(routeData.RouteInfo, videoQuality)?.Url;
 					video.SetVideoUrl(url, VideoSource.Stream);
 					log.Info($"Setup video player videourl:{url} quality:{videoQuality}");
 				}
@@ -1175,7 +1172,7 @@ namespace Sydenor.UI.Training
 		{
 			if (video != null && video.VideoSource == VideoSource.Stream)
 			{
-				string url = routeData.RouteInfo.GetVideoForQuality(quality)?.Url;
+				string url = RouteUtils.GetVideoForQuality(routeData.RouteInfo, quality)?.Url;
 				video.SetVideoUrl(url, VideoSource.Stream);
 				log.Info($"Setup video player videourl:{url} quality:{quality}");
 			}

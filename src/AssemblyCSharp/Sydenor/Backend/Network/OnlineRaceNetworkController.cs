@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training;
+using Sydenor.Backend.Training.Riders;
 using UnityEngine;
 using PeldaRia.Logging;
 

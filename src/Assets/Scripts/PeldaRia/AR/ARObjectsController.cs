@@ -216,7 +216,7 @@ namespace PeldaRia.AR
 				obj.Route = route;
 			}
 
-			testTraj = ARMeshFactory.CreateTrajectory(Route, ARMeshFactory.TrajectoryType.Line, 5f, 5, Route.CameraHeight);
+			testTraj = ARMeshFactory.CreateTrajectory(Route, 5, 5f, 5f, Route.CameraHeight);
 			testTraj.transform.parent = this.transform;
 			testTraj.layer = ARObject.Layer;
 			testTraj.GetComponent<MeshRenderer>().material = matShadow;

@@ -4,9 +4,6 @@ using MPCommon.Messages;
 using PeldaRia.Utils;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
-using RouteProjection = Sydenor.Backend.Route.Projection;
-using TrainingPoints = Sydenor.Backend.Route.TrainingPoints;
-using Route = Sydenor.Backend.Route.Route;
 using System.Collections.Generic;
 using Sydenor.Backend.Route;
 

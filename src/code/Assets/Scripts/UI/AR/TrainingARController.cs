@@ -496,7 +496,7 @@ namespace Sydenor.UI.AR
                         string ftpString = Sydenor.Utils.Units.PercentFormatter.FormatValue(ftpPercent);
                         valueView.SetValue(ftpString);
                     }
-                    else if (PowerUnit == Backend.User.Settings.PowerUnit.Wkg)
+                    else if (PowerUnit == Backend.User.Settings.PowerUnit.WattPerKg)
                     {
                         double powerPerKg = 0;
                         if (rider.Weight > 0)

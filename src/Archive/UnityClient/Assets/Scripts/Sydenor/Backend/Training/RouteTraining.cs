@@ -6,7 +6,6 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using PeldaRia.GeoMaths;
-using PeldaRia.Networking.Commands;
 using PeldaRia.Trajectories;
 
 namespace Sydenor.Backend.Training {

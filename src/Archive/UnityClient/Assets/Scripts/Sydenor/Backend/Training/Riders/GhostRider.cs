@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
-using PeldaRia.Attributes;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
 using UnityEngine;

@@ -31,18 +31,18 @@ namespace Sydenor.Backend.Training.Riders {
         public void BackToStart() {
         }
 
-        public override double GetCurrentValue(PeldaRia.Attributes.SydenorAttribute attribute) {
+        public override double GetCurrentValue(SydenorAttribute attribute) {
             switch (attribute) {
-                case PeldaRia.Attributes.SydenorAttribute.Cadence:
+                case SydenorAttribute.Cadence:
                     if (cadence == 255) {
                         return double.NaN;
                     }
                     return cadence;
-                case PeldaRia.Attributes.SydenorAttribute.Speed:
+                case SydenorAttribute.Speed:
                     return Speed;
-                case PeldaRia.Attributes.SydenorAttribute.Power:
+                case SydenorAttribute.Power:
                     return power;
-                case PeldaRia.Attributes.SydenorAttribute.Distance:
+                case SydenorAttribute.Distance:
                     return RouteDistance;
             }
             return double.NaN;
@@ -161,10 +161,10 @@ namespace Sydenor.Backend.Training.Riders {
             RouteDistance = Math.Min(RouteDistance, Route.Length);
         }
 
-        public override bool SupportAttribute(PeldaRia.Attributes.SydenorAttribute attribute) {
-            return attribute == PeldaRia.Attributes.SydenorAttribute.Speed ||
-                   attribute == PeldaRia.Attributes.SydenorAttribute.Power ||
-                   attribute == PeldaRia.Attributes.SydenorAttribute.Cadence;
+        public override bool SupportAttribute(SydenorAttribute attribute) {
+            return attribute == SydenorAttribute.Speed ||
+                   attribute == SydenorAttribute.Power ||
+                   attribute == SydenorAttribute.Cadence;
         }
     }
 }
