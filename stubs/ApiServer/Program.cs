@@ -1,6 +1,7 @@
 // Stand-in of the app's REST API and OAuth2 sign-in server (AppConfig.ApiUrl): the entry point.
-// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND]
+// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND] [--race-server HOST:PORT]
 // DIR defaults to the data folder beside this source; its JSON files are read at start, changes are kept in memory.
+// HOST:PORT is the race server stand-in's address, given out at /multiplayer/server (else the data file's).
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -16,6 +17,7 @@ namespace ApiServer
             string dataDir = Path.Combine(SourceDir(), "data");
             int tokenLifetime = 3600;
             int videoRate = 1 << 20;
+            string raceServer = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -24,13 +26,14 @@ namespace ApiServer
                     case "--data": dataDir = args[i + 1]; break;
                     case "--token-lifetime": tokenLifetime = int.Parse(args[i + 1]); break;
                     case "--video-rate": videoRate = int.Parse(args[i + 1]); break;
+                    case "--race-server": raceServer = args[i + 1]; break;
                     default: return Usage();
                 }
             }
             if (port <= 0 || args.Length % 2 != 0)
                 return Usage();
 
-            var server = Create(port, dataDir, TimeSpan.FromSeconds(tokenLifetime), videoRate);
+            var server = Create(port, dataDir, TimeSpan.FromSeconds(tokenLifetime), videoRate, raceServer);
 
             using var stop = new CancellationTokenSource();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
@@ -41,7 +44,7 @@ namespace ApiServer
         }
 
         /// <summary>The server with its handlers and the data of dataDir, not started yet.</summary>
-        public static HttpServer Create(int port, string dataDir, TimeSpan tokenLifetime, int videoRate)
+        public static HttpServer Create(int port, string dataDir, TimeSpan tokenLifetime, int videoRate, string raceServer = null)
         {
             var users = Users.Load(Path.Combine(dataDir, "users.json"));
             var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), tokenLifetime);
@@ -50,7 +53,7 @@ namespace ApiServer
             server.Add("/user/", new UserHandler(users));
             var cdn = new CdnHandler(server.Url, videoRate);
             var routes = new RouteHandler(Path.Combine(dataDir, "routes.json"), cdn);
-            var races = new RaceHandler(Path.Combine(dataDir, "races.json"), users, cdn);
+            var races = new RaceHandler(Path.Combine(dataDir, "races.json"), users, cdn, raceServer);
             server.Add("/cdn/", cdn);
             server.Add("/www/images/", cdn);
             server.Add("/route/", routes);
@@ -67,7 +70,7 @@ namespace ApiServer
 
         static int Usage()
         {
-            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND]");
+            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND] [--race-server HOST:PORT]");
             return 2;
         }
 

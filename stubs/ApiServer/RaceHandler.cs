@@ -2,7 +2,7 @@
 // start. /multiplayer/onlinerace/list, /multiplayer/onlinerace/detail (the race and its racers: the data file's
 // riders and the registered users' profiles), /multiplayer/onlinerace/register (POST registers, checking the
 // password, the capacity and that the race has not started; DELETE unregisters), kept in memory while the server
-// runs; and /multiplayer/server, where the race server stand-in listens.
+// runs; and /multiplayer/server, where the race server stand-in listens (the address it is given, else the data file's).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,10 +22,12 @@ namespace ApiServer
         readonly CdnHandler cdn;
         readonly object gate = new object();
 
-        public RaceHandler(string file, Users users, CdnHandler cdn)
+        public RaceHandler(string file, Users users, CdnHandler cdn, string raceServer = null)
         {
             var data = JsonNode.Parse(File.ReadAllText(file)).AsObject();
             server = data["server"].AsObject();
+            if (raceServer != null)
+                server["connectionstring"] = raceServer;
             riders = data["riders"].AsArray().Select(n => n.AsObject()).ToList();
             races = data["races"].AsArray().Select(n => n.AsObject()).ToList();
             var now = DateTime.UtcNow;

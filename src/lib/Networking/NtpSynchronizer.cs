@@ -5,7 +5,7 @@ using LiteNetLib.Utils;
 
 namespace MPCommon
 {
-    // Asks an NTP server how far the local clock is off, through LiteNetLib's NTP request. The request is
+    // Asks an NTP server ("host" or "host:port") how far the local clock is off, through LiteNetLib's NTP request. The request is
     // repeated until the server answers or Stop is called; Finished is raised once, with the offset to add
     // to DateTime.UtcNow, on LiteNetLib's thread.
     public class NtpSynchronizer
@@ -54,7 +54,12 @@ namespace MPCommon
             {
                 try
                 {
-                    this.manager?.CreateNtpRequest(this.server);
+                    // "host" asks NTP's port, "host:port" another one
+                    var colon = this.server.LastIndexOf(':');
+                    if (colon > 0 && int.TryParse(this.server.Substring(colon + 1), out var port))
+                        this.manager?.CreateNtpRequest(this.server.Substring(0, colon), port);
+                    else
+                        this.manager?.CreateNtpRequest(this.server);
                 }
                 catch (Exception)
                 {

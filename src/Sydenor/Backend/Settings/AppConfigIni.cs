@@ -11,6 +11,7 @@ CdnUrl = https://cdn.trainer.example
 CheckSubscription = false
 UpdaterUrlDesktop = https://cdn.trainer.example/update/app_ar_desktop_update.txt
 UpdaterUrlMac = https://cdn.trainer.example/update/app_ar_mac_update.txt
+NtpServer = time.google.com
 ";
 
         public const string Debug = @"";

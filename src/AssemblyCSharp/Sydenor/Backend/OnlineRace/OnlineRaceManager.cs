@@ -11,8 +11,6 @@ namespace Sydenor.Backend.OnlineRace
 {
     public class OnlineRaceManager : IOnlineRaceManager, IDisposable
     {
-        private const string NtpServer = "time.google.com";
-
         private readonly int userId;
         private List<OnlineRaceData> onlineRaces;
 
@@ -128,7 +126,7 @@ namespace Sydenor.Backend.OnlineRace
                 return;
             }
 
-            ntpSynchronizer = new NtpSynchronizer(NtpServer);
+            ntpSynchronizer = new NtpSynchronizer(Settings.AppConfig.NtpServer);
             ntpSynchronizer.Finished +=
                 (s, offset) =>
                     Execute.BeginOnUIThread(() =>

@@ -51,6 +51,9 @@ namespace Sydenor.Backend.Settings
 
         public static UIScreen.PlatformType? EditorPlatformType => GetPlatformEnumValue();
 
+        // the time server the online races are synchronized with: "host" (NTP's port 123) or "host:port"
+        public static string NtpServer => GetValue();
+
         public static int BleScanTimeoutSeconds(int defaultValue) => GetIntValue(defaultValue: defaultValue);
 
         public static void Load()
