@@ -1,7 +1,8 @@
 // Stand-in of the app's REST API and OAuth2 sign-in server (AppConfig.ApiUrl): the entry point.
-// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND] [--race-server HOST:PORT]
+// Usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND] [--race-server HOST:PORT] [--tokens FILE]
 // DIR defaults to the data folder beside this source; its JSON files are read at start, changes are kept in memory.
 // HOST:PORT is the race server stand-in's address, given out at /multiplayer/server (else the data file's).
+// FILE keeps the refresh tokens given, so that remembered users stay signed in when the server starts again.
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -18,6 +19,7 @@ namespace ApiServer
             int tokenLifetime = 3600;
             int videoRate = 1 << 20;
             string raceServer = null;
+            string tokensFile = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -27,13 +29,14 @@ namespace ApiServer
                     case "--token-lifetime": tokenLifetime = int.Parse(args[i + 1]); break;
                     case "--video-rate": videoRate = int.Parse(args[i + 1]); break;
                     case "--race-server": raceServer = args[i + 1]; break;
+                    case "--tokens": tokensFile = args[i + 1]; break;
                     default: return Usage();
                 }
             }
             if (port <= 0 || args.Length % 2 != 0)
                 return Usage();
 
-            var server = Create(port, dataDir, TimeSpan.FromSeconds(tokenLifetime), videoRate, raceServer);
+            var server = Create(port, dataDir, TimeSpan.FromSeconds(tokenLifetime), videoRate, raceServer, tokensFile);
 
             using var stop = new CancellationTokenSource();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Cancel(); };
@@ -44,10 +47,10 @@ namespace ApiServer
         }
 
         /// <summary>The server with its handlers and the data of dataDir, not started yet.</summary>
-        public static HttpServer Create(int port, string dataDir, TimeSpan tokenLifetime, int videoRate, string raceServer = null)
+        public static HttpServer Create(int port, string dataDir, TimeSpan tokenLifetime, int videoRate, string raceServer = null, string tokensFile = null)
         {
             var users = Users.Load(Path.Combine(dataDir, "users.json"));
-            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), tokenLifetime);
+            var tokens = new Tokens(Clients.Load(Path.Combine(dataDir, "clients.json")), tokenLifetime, tokensFile);
             var server = new HttpServer(port, tokens);
             server.Add("/oauth2/", new OAuthHandler(users, tokens));
             server.Add("/user/", new UserHandler(users));
@@ -70,7 +73,7 @@ namespace ApiServer
 
         static int Usage()
         {
-            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND] [--race-server HOST:PORT]");
+            Console.Error.WriteLine("usage: ApiServer --port N [--data DIR] [--token-lifetime SECONDS] [--video-rate BYTES_PER_SECOND] [--race-server HOST:PORT] [--tokens FILE]");
             return 2;
         }
 

@@ -1,8 +1,11 @@
 // Stand-in of the app's REST API and OAuth2 sign-in server: the tokens it has given (access tokens that expire,
-// refresh tokens replaced at each refresh, authorization codes used once).
+// refresh tokens replaced at each refresh and kept in a file when one is given, so that a user who asked to be
+// remembered stays signed in when the server starts again; authorization codes used once).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
+using System.Text.Json;
 
 namespace ApiServer
 {
@@ -18,16 +21,25 @@ namespace ApiServer
 
         readonly Dictionary<string, (int userId, DateTime expires)> access = new Dictionary<string, (int, DateTime)>();
         readonly Dictionary<string, int> refresh = new Dictionary<string, int>();
+        readonly string refreshFile;
         readonly Dictionary<string, Code> codes = new Dictionary<string, Code>();
         readonly object gate = new object();
 
         public Clients Clients { get; }
         public TimeSpan AccessLifetime { get; }
 
-        public Tokens(Clients clients, TimeSpan accessLifetime)
+        public Tokens(Clients clients, TimeSpan accessLifetime, string refreshFile = null)
         {
             Clients = clients;
             AccessLifetime = accessLifetime;
+            this.refreshFile = refreshFile;
+            if (refreshFile != null && File.Exists(refreshFile))
+                refresh = JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(refreshFile));
+        }
+
+        void SaveRefreshTokens()
+        {
+            if (refreshFile != null) File.WriteAllText(refreshFile, JsonSerializer.Serialize(refresh));
         }
 
         /// <summary>A new access token and refresh token of the user.</summary>
@@ -38,6 +50,7 @@ namespace ApiServer
                 string a = NewToken(), r = NewToken();
                 access[a] = (userId, DateTime.UtcNow + AccessLifetime);
                 refresh[r] = userId;
+                SaveRefreshTokens();
                 return (a, r);
             }
         }
@@ -58,7 +71,11 @@ namespace ApiServer
         public int UseRefreshToken(string token)
         {
             lock (gate)
-                return token != null && refresh.Remove(token, out int userId) ? userId : 0;
+            {
+                if (token == null || !refresh.Remove(token, out int userId)) return 0;
+                SaveRefreshTokens();
+                return userId;
+            }
         }
 
         /// <summary>A new authorization code for the user, valid 10 minutes for this client and redirect URI.</summary>
