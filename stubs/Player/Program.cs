@@ -29,7 +29,8 @@ namespace Player
   browser EMAIL PASSWORD  open the last URL the application opened as a browser would, logging in as EMAIL,
                        follow its redirects (to the application's page on localhost) and print the page
   quit                 quit the application
-PATH: object names joined by '/', matched against the end of an object's path; quote it when it has spaces";
+PATH: object names joined by '/', matched against the end of an object's path (PATH#N: the N-th match, from 0);
+      quote it when it has spaces";
 
         static readonly BlockingCollection<string> commands = new BlockingCollection<string>();
 
@@ -202,11 +203,14 @@ PATH: object names joined by '/', matched against the end of an object's path; q
         static string PathOf(GameObject go) =>
             go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
 
-        /// <summary>The first visible object, in tree order, whose path ends with the given names.</summary>
+        /// <summary>The first visible object, in tree order, whose path ends with the given names
+        /// (PATH#N: the N-th of them, from 0).</summary>
         static GameObject Find(string path)
         {
+            int index = 0, hash = path.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out index)) path = path.Substring(0, hash);
             var found = SceneObjects.GetRootGameObjects().SelectMany(Visible)
-                .FirstOrDefault(go => ("/" + PathOf(go)).EndsWith("/" + path, StringComparison.Ordinal));
+                .Where(go => ("/" + PathOf(go)).EndsWith("/" + path, StringComparison.Ordinal)).Skip(index).FirstOrDefault();
             return found ?? throw new ArgumentException($"no visible object '{path}'");
         }
 
