@@ -1,4 +1,5 @@
 using Sydenor.Backend.Route.Info;
+using Sydenor.Backend.Settings;
 
 namespace Sydenor.Backend.Route
 {
@@ -7,7 +8,7 @@ namespace Sydenor.Backend.Route
         public const int RouteId = 25416;
 
         private const string RouteName = "AR - North Applegate";
-        private const string VideoScreenUrl = "https://cdn.trainer.example/routes/18413/video/thumbnail_313x147.png";
+        private static string VideoScreenUrl => AppConfig.CdnUrl + "/routes/18413/video/thumbnail_313x147.png";
         private const double RouteLength = 19452.546875;
         private const double VideoSize = 490560096;
         private const int RouteClimb = 194;

@@ -339,7 +339,7 @@ namespace Sydenor.UI
 
         public static string GetAvatarUrl(int userId)
         {
-            return $"https://cdn.example/useravatar/{userId}/avatar_mobile.jpg";
+            return $"{AppConfig.AvatarCdnUrl}/useravatar/{userId}/avatar_mobile.jpg";
         }
 
         public static void SetImageSizeToFill(UIRawImage image, float targetWidth, float targetHeight)

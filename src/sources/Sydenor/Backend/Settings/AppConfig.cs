@@ -17,6 +17,8 @@ namespace Sydenor.Backend.Settings
         
         public static string CdnUrl => GetValue();
 
+        public static string AvatarCdnUrl => GetValue();
+
         public static string MyWeb => GetValue();
         
         public static bool CheckSubscription => GetBoolValue();
