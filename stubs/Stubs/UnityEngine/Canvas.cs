@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's Canvas and CanvasGroup (headless): the settings the UI code sets and reads; a root
-// screen-space Canvas makes its RectTransform span the Screen (see RectTransform.cs). Nothing is drawn.
+// screen-space Canvas makes its RectTransform span the Screen from the frame's canvas update on (see
+// RectTransform.cs). Nothing is drawn.
 namespace UnityEngine
 {
     public enum RenderMode
@@ -15,6 +16,8 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
         public float scaleFactor { get; set; } = 1f;
+        /// <summary>Set by the frame's canvas update: from then on a root canvas spans the screen.</summary>
+        internal bool placed;
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
     }
 

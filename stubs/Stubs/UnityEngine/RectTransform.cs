@@ -95,15 +95,14 @@ namespace UnityEngine
             get
             {
                 if (parent is RectTransform p) return p.rect;
-                if (parent == null && gameObject != null && gameObject.GetComponent<Canvas>() is Canvas canvas
-                    && canvas.renderMode != RenderMode.WorldSpace)
+                if (SpansScreen)
                     return new Rect(0f, 0f, Screen.width, Screen.height);
                 return new Rect(0f, 0f, 0f, 0f);
             }
         }
 
         bool SpansScreen => parent == null && gameObject != null && gameObject.GetComponent<Canvas>() is Canvas canvas
-                            && canvas.renderMode != RenderMode.WorldSpace;
+                            && canvas.renderMode != RenderMode.WorldSpace && canvas.placed;
 
         public Rect rect
         {
@@ -171,6 +170,18 @@ namespace UnityEngine
             Lifecycle.SendToObject(gameObject, "OnRectTransformDimensionsChange");
             foreach (Transform child in ChildrenSnapshot())
                 if (child is RectTransform rt) rt.Changed();
+        }
+
+        /// <summary>Called by each frame after LateUpdate, where Unity updates its canvases: a root canvas added since
+        /// the last frame comes to span the screen (until then it keeps its own rectangle, as in Unity).</summary>
+        internal static void PlaceRootCanvases()
+        {
+            foreach (GameObject go in SceneObjects.GetRootGameObjects())
+                if (go.transform is RectTransform rt && go.GetComponent<Canvas>() is Canvas canvas && !canvas.placed)
+                {
+                    canvas.placed = true;
+                    rt.Changed();
+                }
         }
 
         /// <summary>Called when the screen's size changes: the root canvases follow it.</summary>

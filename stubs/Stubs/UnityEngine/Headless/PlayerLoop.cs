@@ -66,6 +66,7 @@ namespace UnityEngine.Headless
             Invokes.RunDue();
             Coroutines.RunAfterUpdate();
             Lifecycle.RunUpdates("LateUpdate");
+            RectTransform.PlaceRootCanvases();
             Coroutines.RunEndOfFrame();
             SceneObjects.RunDueDestroys();
             Application.RaiseQuittingIfAsked();
