@@ -31,9 +31,11 @@ namespace Sydenor.Tests.Dashboard
         private LoggedIn context;
         private RouteVideoManager videoManager;
 
-        private async Task<RouteInfoData> StartAsync(int routeId, int videoRate)
+        private RouteInfoData Start(int routeId, int videoRate)
         {
-            context = await LoggedIn.StartAsync(videoRate);
+            // The test's thread runs the frames: what the screens send to the UI thread runs in them
+            PlayerLoop.BindToCurrentThread();
+            context = Task.Run(() => LoggedIn.StartAsync(videoRate)).GetAwaiter().GetResult();
             Sydenor.Backend.Http.MediaCache.Init();
             videoManager = new RouteVideoManager();
             videoManager.Init();
@@ -41,7 +43,7 @@ namespace Sydenor.Tests.Dashboard
             IoC.GetInstance = (type, key) => type == typeof(RouteVideoManager) ? videoManager : inner(type, key);
             root.AddComponent<RectTransform>().sizeDelta = new Vector2(1280, 720);
             root.AddComponent<ScreensController>();
-            var routes = await new RouteManager(LoggedIn.UserId).SearchRoutes(new RouteSearchFilter());
+            var routes = Task.Run(() => new RouteManager(LoggedIn.UserId).SearchRoutes(new RouteSearchFilter())).GetAwaiter().GetResult();
             return routes.Single(r => r.Id == routeId);
         }
 
@@ -87,9 +89,9 @@ namespace Sydenor.Tests.Dashboard
         }
 
         [Fact]
-        public async Task RouteDetail_DownloadsTheChosenQuality_WithProgress_ThenOpensTheVideoManager()
+        public void RouteDetail_DownloadsTheChosenQuality_WithProgress_ThenOpensTheVideoManager()
         {
-            var route = await StartAsync(2, 2 << 20);
+            var route = Start(2, 2 << 20);
             var view = CreateRouteDetail(route);
             Assert.Equal("Download video", view.DownloadButton.Text);
 
@@ -110,9 +112,9 @@ namespace Sydenor.Tests.Dashboard
         }
 
         [Fact]
-        public async Task RouteDetail_CancelsARunningDownload_AndShowsAFailedOne()
+        public void RouteDetail_CancelsARunningDownload_AndShowsAFailedOne()
         {
-            var route = await StartAsync(3, 256 << 10);
+            var route = Start(3, 256 << 10);
             var view = CreateRouteDetail(route);
 
             DownloadLowestQuality(view);
@@ -143,9 +145,9 @@ namespace Sydenor.Tests.Dashboard
             screen.GetComponentsInChildren<VideoListViewItem>().Single(i => i.gameObject.activeInHierarchy);
 
         [Fact]
-        public async Task VideoManager_CancelsADownload_OnlyOnceConfirmed()
+        public void VideoManager_CancelsADownload_OnlyOnceConfirmed()
         {
-            var route = await StartAsync(1, 256 << 10);
+            var route = Start(1, 256 << 10);
             videoManager.StartVideoDownloadAsync(1, route.Videos.First(), route.Name);
             var screen = PushVideoManager();
             RunFramesUntil(() => Shows(screen, "Downloading…"));
@@ -165,9 +167,9 @@ namespace Sydenor.Tests.Dashboard
         }
 
         [Fact]
-        public async Task VideoManager_DeletesADownloadedVideo_OnlyOnceConfirmed()
+        public void VideoManager_DeletesADownloadedVideo_OnlyOnceConfirmed()
         {
-            var route = await StartAsync(2, 0);
+            var route = Start(2, 0);
             var video = route.Videos.First();
             videoManager.StartVideoDownloadAsync(2, video, route.Name);
             RunFramesUntil(() => videoManager.GetVideoDownloadStatus(2) == RouteVideoDownloadStatus.Done);
