@@ -30,6 +30,7 @@ namespace Sydenor.Tests.Dashboard
         private readonly GameObject root = new GameObject("UI");
         private readonly List<object> selected = new List<object>();
         private LoggedIn context;
+        private Recorder recorder; // the messenger holds its subscribers weakly
 
         public void Dispose()
         {
@@ -45,7 +46,8 @@ namespace Sydenor.Tests.Dashboard
             context = Task.Run(() => LoggedIn.StartAsync()).GetAwaiter().GetResult();
             Sydenor.Backend.Http.MediaCache.Init();
             var messenger = new EventAggregator();
-            messenger.Subscribe(new Recorder(selected));
+            recorder = new Recorder(selected);
+            messenger.Subscribe(recorder);
             var inner = IoC.GetInstance;
             var services = new Dictionary<Type, object> { { typeof(IEventAggregator), messenger } };
             IoC.GetInstance = (type, key) => services.TryGetValue(type, out var service) ? service : inner(type, key);

@@ -129,6 +129,7 @@ namespace Sydenor.UI.Common.Dashboard
 
             hasVideo = routeInfo.HasVideo;
             downloadStatus = null;
+            Controller.SetShownRoute(routeInfo);
             UpdateDownloadStatus(Controller.GetVideoDownloadStatus());
             NeedsLayoutChildren = true;
         }

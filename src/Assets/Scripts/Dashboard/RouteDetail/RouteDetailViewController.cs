@@ -65,6 +65,14 @@ namespace Sydenor.UI.Dashboard.RouteDetail
             view.UpdateView(routeDetail, unitSystem);
         }
 
+        // The route the view shows when it is given to the view itself (the online races dashboard does so): the
+        // video's download acts on it
+        public void SetShownRoute(RouteInfoData routeInfo)
+        {
+            if (routeInfo != null)
+                this.routeInfo = routeInfo;
+        }
+
         public void ChangeRoute()
         {
             ChangeRouteAction?.Invoke();
