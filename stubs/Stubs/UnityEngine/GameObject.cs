@@ -29,7 +29,16 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab: an object outside the scene, never awoken, that Instantiate copies into it.</summary>
-        internal static GameObject CreateAsset(string name) => new GameObject(name, false);
+        /// <summary>A blank model prefab standing for missing art: an empty mesh, its renderer, a LOD group, an animator.</summary>
+        internal static GameObject CreateAsset(string name)
+        {
+            var asset = new GameObject(name, false);
+            asset.AddComponent<MeshFilter>();
+            asset.AddComponent<MeshRenderer>();
+            asset.AddComponent<LODGroup>();
+            asset.AddComponent<Animator>();
+            return asset;
+        }
 
         internal bool isAsset;
 
