@@ -83,7 +83,7 @@ namespace Sydenor.Backend.Network
             {
 				// its main rider
 				var realRider = GetOnlineRaceTraining().MainRider;
-				if (realRider.Id == data.Id)
+				if (realRider.UserId == data.Id)
 				{
 					return false;
 				}
