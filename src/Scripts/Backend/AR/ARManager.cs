@@ -34,8 +34,9 @@ namespace Sydenor.Backend.AR
             cache.Load();
         }
 
+        // The route's AR file, downloaded; null for a route without AR data.
         public Task<string> GetARFileAsync(RouteInfoData route) =>
-            cache.GetRefreshedAsync("route_" + route.Id, route.ARFileUrl);
+            route.IsAr ? cache.GetRefreshedAsync("route_" + route.Id, route.ARFileUrl) : Task.FromResult<string>(null);
 
         public Task<string> GetModelFileAsync(string url) =>
             cache.GetRefreshedAsync(Hash(url), url);
