@@ -89,7 +89,7 @@ PATH: object names joined by '/', matched against the end of an object's path (P
             }
             // As the scene held it: a screen canvas scaled to the reference height, its raycaster, an event system.
             new GameObject("EventSystem", typeof(EventSystem));
-            var root = new GameObject("UIController", typeof(Canvas));
+            var root = new GameObject("UIController", typeof(RectTransform), typeof(Canvas));
             root.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
             var scaler = (CanvasScaler)root.AddComponent(assembly.GetType("Sydenor.UI.Common.MyCanvasScaler") ?? typeof(CanvasScaler));
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
