@@ -11,6 +11,7 @@ using Caliburn.Micro;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Updater;
 using Sydenor.Tests.Activities;
+using UnityEngine.Headless;
 using Xunit;
 
 namespace Sydenor.Tests.Updater
@@ -73,7 +74,10 @@ namespace Sydenor.Tests.Updater
         {
             var until = DateTime.UtcNow.AddSeconds(15);
             while (!condition() && DateTime.UtcNow < until)
+            {
+                PlayerLoop.RunFrame();
                 Thread.Sleep(50);
+            }
             Assert.True(condition());
         }
 
