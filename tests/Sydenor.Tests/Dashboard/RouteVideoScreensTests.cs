@@ -167,12 +167,14 @@ namespace Sydenor.Tests.Dashboard
         }
 
         [Fact]
-        public void VideoManager_DeletesADownloadedVideo_OnlyOnceConfirmed()
+        public void VideoManager_DeletesAVideoDownloadedBeforeTheStart_OnlyOnceConfirmed()
         {
             var route = Start(2, 0);
             var video = route.Videos.First();
             videoManager.StartVideoDownloadAsync(2, video, route.Name);
             RunFramesUntil(() => videoManager.GetVideoDownloadStatus(2) == RouteVideoDownloadStatus.Done);
+            videoManager = new RouteVideoManager(); // as at the next start: the video known from its folder
+            videoManager.Init();
             var screen = PushVideoManager();
             Assert.True(Shows(screen, "Downloaded"));
             Assert.True(Shows(screen, route.Name));

@@ -32,7 +32,7 @@ namespace Sydenor.Backend.Route.Video
 		{
 			var key = GetVideosDirKey();
 			var result = new List<RouteVideoInfo>();
-			foreach (var subkey in storage.GetSubKeys(key))
+			foreach (var subkey in storage.GetSubKeys(key, false))
 			{
 				int id;
 				if (int.TryParse(subkey, out id))
