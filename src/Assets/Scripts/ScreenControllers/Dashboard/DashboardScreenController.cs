@@ -588,13 +588,16 @@ namespace Sydenor.UI.Dashboard
 
         void IHandle<UserRefreshedMessage>.Handle(UserRefreshedMessage message)
         {
-            user = message.User;
-            View.SetUserData(message.User);
+            Execute.BeginOnUIThread(() =>
+            {
+                user = message.User;
+                View.SetUserData(message.User);
+            });
         }
 
         void IHandle<UserSubscriptionRefreshedMessage>.Handle(UserSubscriptionRefreshedMessage message)
         {
-            View.SetSubscription(message.Subscription);
+            Execute.BeginOnUIThread(() => View.SetSubscription(message.Subscription));
         }
 
         public void Handle(RouteDetailRefreshedMessage message)
