@@ -5,6 +5,8 @@ using Sydenor.Backend.Device.Ble.HwInterface;
 using Xunit;
 using CscMeasurement = Sydenor.Backend.Device.Ble.Csc.MeasurementValue;
 using PowerMeasurement = Sydenor.Backend.Device.Ble.CyclingPower.MeasurementValue;
+using Tacx = Sydenor.Backend.Device.Tacx;
+using Wahoo = Sydenor.Backend.Device.Ble.Wahoo;
 
 namespace Sydenor.Tests.Device.Ble
 {
@@ -104,6 +106,25 @@ namespace Sydenor.Tests.Device.Ble
             Assert.Equal(ControlPointResponseValue.ControlNotPermitted, new ControlPointValue(new byte[] { 0x80, 0x05, 0x05 }).Result);
             Assert.Throws<ArgumentException>(() => new ControlPointValue(new byte[] { 0x05, 0x00, 0x01 }));
             Assert.Throws<ArgumentException>(() => new ControlPointValue(new byte[] { 0x80, 0x05 }));
+        }
+
+        [Fact]
+        public void TacxFecAndWahooControlPacketsAndResponses()
+        {
+            // FE-C page 0x31 (target power, 0.25 W units) and 0x33 (grade + 200 % in 0.01 %, crr in 5e-5), XOR checksum last
+            Assert.Equal(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03, 0xC2 },
+                Tacx.TacxFactory.SetPowerPacket(new Tacx.PowerParams(250)));
+            Assert.Equal(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x33, 0xFF, 0xFF, 0xFF, 0xFF, 0x14, 0x50, 0x50, 0xC0 },
+                Tacx.TacxFactory.SetSlopePacket(new Tacx.SlopeParams(0.05, 0.004)));
+
+            // Wahoo: ERG 250 W; grade 5 % as (grade + 1) * 32768
+            Assert.Equal(new byte[] { 0x42, 0xFA, 0x00 }, Wahoo.WahooFactory.SetPowerPacket(new Wahoo.PowerParams(250)));
+            Assert.Equal(new byte[] { 0x46, 0x66, 0x86 }, Wahoo.WahooFactory.SetSlopePacket(new Wahoo.SlopeParams(0.05)));
+            var echoed = new Wahoo.ControlPointValue(new byte[] { 0x01, 0x42, 0x01, 0x00, 0xFA, 0x00 });
+            Assert.Equal(Wahoo.ControlPointOpCode.SetErgMode, echoed.RequestCode);
+            Assert.Equal((ushort)250, echoed.TargetPower);
+            Assert.Equal(Wahoo.ControlPointOpCode.None, new Wahoo.ControlPointValue(new byte[] { 0x42, 0xFA, 0x00 }).RequestCode);
+            Assert.Throws<ArgumentException>(() => new Wahoo.ControlPointValue(new byte[] { 0x01, 0x42 }));
         }
 
         [Fact]
