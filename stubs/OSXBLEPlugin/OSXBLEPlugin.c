@@ -330,8 +330,12 @@ void OSXBluetoothLEInitialize(void)
         startTime = lastTick = now();
         workerStarted = pthread_create(&worker, NULL, run, NULL) == 0;
     }
-    initialized = 1;
-    post("ManagerStateUpdated~BLEStatePowerOn");
+    /* the machine's Bluetooth as its settings leave it: on, unless OSXBLEPLUGIN_STATE names another CoreBluetooth
+     * state (BLEStatePowerOff, BLEStateNotSupported…), in which the plugin neither scans nor connects */
+    const char *state = getenv("OSXBLEPLUGIN_STATE");
+    if (!state || !*state) state = "BLEStatePowerOn";
+    initialized = strcmp(state, "BLEStatePowerOn") == 0;
+    post("ManagerStateUpdated~%s", state);
     pthread_mutex_unlock(&lock);
 }
 
