@@ -2,6 +2,7 @@ using System;
 using Sydenor.Backend.Device.Ble.Ftms;
 using Sydenor.Backend.Device.Ble.HeartRate;
 using Sydenor.Backend.Device.Ble.HwInterface;
+using Sydenor.Backend.Device.Ble.Tacx;
 using Xunit;
 using CscMeasurement = Sydenor.Backend.Device.Ble.Csc.MeasurementValue;
 using PowerMeasurement = Sydenor.Backend.Device.Ble.CyclingPower.MeasurementValue;
@@ -109,13 +110,21 @@ namespace Sydenor.Tests.Device.Ble
         }
 
         [Fact]
-        public void TacxFecAndWahooControlPacketsAndResponses()
+        public void TacxFecAndWahooControlPacketsAndAnswers()
         {
             // FE-C page 0x31 (target power, 0.25 W units) and 0x33 (grade + 200 % in 0.01 %, crr in 5e-5), XOR checksum last
             Assert.Equal(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03, 0xC2 },
                 Tacx.TacxFactory.SetPowerPacket(new Tacx.PowerParams(250)));
             Assert.Equal(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x33, 0xFF, 0xFF, 0xFF, 0xFF, 0x14, 0x50, 0x50, 0xC0 },
                 Tacx.TacxFactory.SetSlopePacket(new Tacx.SlopeParams(0.05, 0.004)));
+            // trainer page: cadence 90, power 300 in 12 bits under the trainer status nibble; general page: speed 0xFFFF is none, HR 140
+            var trainer = new TacxValue(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x19, 0x01, 0x5A, 0x34, 0x12, 0x2C, 0x31, 0x30, 0xAE });
+            Assert.Equal(300, trainer.Power);
+            Assert.Equal((byte)90, trainer.Cadence);
+            var general = new TacxValue(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x10, 0x19, 0x08, 0x00, 0xFF, 0xFF, 0x8C, 0x30, 0x5A });
+            Assert.Null(general.Speed);
+            Assert.Equal((byte)140, general.HeartRate);
+            Assert.Throws<ArgumentException>(() => new TacxValue(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x10, 0x19, 0x08, 0x00, 0xFF, 0xFF, 0x8C, 0x30, 0x5B }));
 
             // Wahoo: ERG 250 W; grade 5 % as (grade + 1) * 32768
             Assert.Equal(new byte[] { 0x42, 0xFA, 0x00 }, Wahoo.WahooFactory.SetPowerPacket(new Wahoo.PowerParams(250)));
