@@ -191,9 +191,13 @@ PATH: object names joined by '/', matched against the end of an object's path (P
             return words;
         }
 
+        /// <summary>Active and not parked off screen (a list's recycled rows are moved to int.MaxValue).</summary>
+        static bool Shown(GameObject go) =>
+            go.activeInHierarchy && !(go.transform is RectTransform rt && Math.Abs(rt.anchoredPosition.x) >= int.MaxValue);
+
         static IEnumerable<GameObject> Visible(GameObject go)
         {
-            if (!go.activeInHierarchy) yield break;
+            if (!Shown(go)) yield break;
             yield return go;
             for (int i = 0; i < go.transform.childCount; i++)
                 foreach (var child in Visible(go.transform.GetChild(i).gameObject))
@@ -216,7 +220,7 @@ PATH: object names joined by '/', matched against the end of an object's path (P
 
         static void Print(GameObject go, int depth, StringBuilder text)
         {
-            if (!go.activeInHierarchy) return;
+            if (!Shown(go)) return;
             var components = go.GetComponents<Component>();
             string shown = components.Select(UserInput.Describe).FirstOrDefault(s => s != null);
             bool clickable = components.Any(c => c is IPointerClickHandler && (!(c is Behaviour b) || b.enabled));
