@@ -9,6 +9,7 @@ using PeldaRia.Utils.Units;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
+using Sydenor.UI.Activity;
 using Sydenor.UI.Menu.Activity;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -127,6 +128,18 @@ namespace Sydenor.Tests.ActivitiesUI
 
             Assert.Contains(screen.GetComponentsInChildren<UILabel>(), l => l.Text == "All your activities are uploaded");
             Assert.Null(screen.GetComponentsInChildren<UIButton>().FirstOrDefault(b => b.name == "trainingDiaryButton"));
+        }
+
+        [Fact]
+        public void TheActivityDetailScreenHoldsItsViews()
+        {
+            var screen = UIScreen.CreateScreen<ActivityDetailScreenBase, ActivityDetailScreenDekstop, ActivityDetailScreenMobile, ActivityDetailScreenAppleTv>();
+            screens.Push(screen);
+            PlayerLoop.RunFrame();
+
+            Assert.All(new Component[] { screen.GetComponentInChildren<ActivityInfoViewBase>(), screen.GetComponentInChildren<ActivityZonesViewBase>(),
+                screen.GetComponentInChildren<ActivityRatingViewBase>(), screen.GetComponentInChildren<ActivityImportStateViewBase>() },
+                view => Assert.Same(screen.transform, view.transform.parent));
         }
 
         private sealed class FakeActivityManager : IActivityManager

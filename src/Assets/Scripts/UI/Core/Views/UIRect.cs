@@ -341,6 +341,11 @@ namespace PeldaRia.UI
             return rect;
         }
 
+        protected T Create<T>() where T : UIRect
+        {
+            return Create<T>(transform);
+        }
+
         protected virtual void Initialize()
         {
             RectTransform = AddComponent<RectTransform>();
