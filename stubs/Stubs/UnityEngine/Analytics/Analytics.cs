@@ -1,7 +1,8 @@
 // Stand-in for Unity Analytics (headless): the events sent are recorded in memory, in order, readable by the
-// start program and by tests; nothing leaves the machine.
+// start program and by tests, and each is written as a line to the standard error; nothing leaves the machine.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Analytics
 {
@@ -36,6 +37,7 @@ namespace UnityEngine.Analytics
         {
             var copy = eventData == null ? null : new Dictionary<string, object>(eventData);
             lock (events) events.Add(new RecordedEvent { Name = customEventName, Parameters = copy, UserId = UserId, Time = DateTime.UtcNow });
+            Console.Error.WriteLine("Analytics.CustomEvent: " + customEventName + (copy == null ? "" : " " + string.Join(", ", copy.Select(p => p.Key + "=" + p.Value))));
             return AnalyticsResult.Ok;
         }
 

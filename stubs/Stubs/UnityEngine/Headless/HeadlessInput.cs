@@ -4,7 +4,14 @@ namespace UnityEngine.Headless
 {
     public static partial class HeadlessInput
     {
-        public static void SetKey(KeyCode key, bool pressed) => Input.keys.Set(key, pressed);
+        /// <summary>A key, with the virtual button that Unity's default input manager binds to it (Return: "Submit",
+        /// Escape: "Cancel").</summary>
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            Input.keys.Set(key, pressed);
+            string button = key == KeyCode.Return ? "Submit" : key == KeyCode.Escape ? "Cancel" : null;
+            if (button != null) Input.buttons.Set(button, pressed);
+        }
 
         /// <summary>A virtual button of Unity's input manager, e.g. "Submit" or "Cancel".</summary>
         public static void SetButton(string buttonName, bool pressed) => Input.buttons.Set(buttonName, pressed);
