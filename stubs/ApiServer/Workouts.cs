@@ -1,7 +1,8 @@
 // Stand-in of the app's REST API: the activities ("workouts") of data/workouts.json (the rides of the route records,
 // i.e. the virtual partners, by their workoutid) and those imported while the server runs, with the asynchronous
 // jobs of their imports. A workout of the data file is described by segments of steady riding, expanded to
-// per-second timeseries (distance summed from the speed).
+// per-second timeseries (distance summed from the speed). The import jobs (with the workouts they keep) are also
+// written to a file when one is given, so that they are still known when the server starts again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +10,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace ApiServer
@@ -37,13 +39,21 @@ namespace ApiServer
         readonly Dictionary<int, JsonObject> workouts = new Dictionary<int, JsonObject>();
         readonly Dictionary<string, Job> jobs = new Dictionary<string, Job>();
         readonly object gate = new object();
+        static readonly JsonSerializerOptions JobsJson = new JsonSerializerOptions { IncludeFields = true };
+        string jobsFile;
         int nextId;
 
         Workouts() { }
 
-        public static Workouts Load(string file)
+        public static Workouts Load(string file, string jobsFile = null)
         {
-            var store = new Workouts();
+            var store = new Workouts { jobsFile = jobsFile };
+            if (jobsFile != null && File.Exists(jobsFile))
+                foreach (var job in JsonSerializer.Deserialize<List<Job>>(File.ReadAllText(jobsFile), JobsJson))
+                {
+                    store.jobs[job.Id] = job;
+                    if (job.WorkoutId > 0) store.workouts[job.WorkoutId] = job.Workout;
+                }
             foreach (var node in JsonNode.Parse(File.ReadAllText(file)).AsArray())
             {
                 var w = node.AsObject().DeepClone().AsObject();
@@ -109,6 +119,7 @@ namespace ApiServer
                     error = "The activity is already imported.";
                 var job = new Job { Id = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(8)), UserId = userId, Started = DateTime.UtcNow, Error = error, Workout = workout };
                 jobs[job.Id] = job;
+                SaveJobs();
                 return job.Id;
             }
         }
@@ -128,6 +139,7 @@ namespace ApiServer
                     job.WorkoutId = nextId++;
                     job.Workout["workoutid"] = job.WorkoutId;
                     workouts[job.WorkoutId] = job.Workout;
+                    SaveJobs();
                 }
                 return new JsonObject
                 {
@@ -137,6 +149,12 @@ namespace ApiServer
                     ["workoutid"] = job.WorkoutId,
                 };
             }
+        }
+
+        void SaveJobs()
+        {
+            if (jobsFile != null)
+                File.WriteAllText(jobsFile, JsonSerializer.Serialize(jobs.Values.ToList(), JobsJson));
         }
 
         public static string ToBase64Zlib(string text)
