@@ -217,7 +217,7 @@ namespace Sydenor.UI.Dashboard
 
         public virtual void ShowStartProgress(bool starting)
         {
-            UIButton mainActionButton = this.Content.GetComponentInChildren<IDashboardContentView>().GetMainActionButton();
+            UIButton mainActionButton = this.Content.GetComponentInChildren<IDashboardContentView>(true).GetMainActionButton();
 
             if (starting)
             {
