@@ -21,7 +21,7 @@ namespace Sydenor.Tests.Routes.Managers
             Assert.True(await manager.RefreshOnlineRacesFromApi());
             var detail = await manager.GetOnlineRaceDetailFromApi(1);
 
-            Assert.Equal(4, manager.OnlineRaces.Count);
+            Assert.Equal(5, manager.OnlineRaces.Count);
             Assert.True(manager.GetOnlineRace(2).PasswordRequired);
             Assert.Equal(OnlineRaceStatus.Entering, manager.GetOnlineRace(3).Status);
             Assert.True(manager.GetOnlineRace(1).StartTimeUtc > DateTime.UtcNow);
