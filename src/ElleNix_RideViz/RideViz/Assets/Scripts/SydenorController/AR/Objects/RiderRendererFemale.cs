@@ -12,25 +12,27 @@ namespace PeldaRia.AR.Objects
         private SkinnedMeshRenderer[] bodyRenderers;
         private SkinnedMeshRenderer[] StuffRenderers;
 
+        protected virtual string Body => "female";
+
         protected override void Start()
         {
             base.Start();
 
-            matSkin = UnityEngine.Object.Instantiate(Resources.Load<Material>("Models/Biker/baked_female/female_sydenor_skin"));
-            matSkinAlpha = UnityEngine.Object.Instantiate(Resources.Load<Material>("Models/Biker/baked_female/female_sydenor_skin_alpha"));
-            matStuff = UnityEngine.Object.Instantiate(Resources.Load<Material>("Models/Biker/baked_female/female_stuff_baked-mat"));
-            matStuffAlpha = UnityEngine.Object.Instantiate(Resources.Load<Material>("Models/Biker/baked_female/female_stuff_baked-mat_alpha"));
+            matSkin = UnityEngine.Object.Instantiate(Resources.Load<Material>($"Models/Biker/baked_{Body}/{Body}_sydenor_skin"));
+            matSkinAlpha = UnityEngine.Object.Instantiate(Resources.Load<Material>($"Models/Biker/baked_{Body}/{Body}_sydenor_skin_alpha"));
+            matStuff = UnityEngine.Object.Instantiate(Resources.Load<Material>($"Models/Biker/baked_{Body}/{Body}_stuff_baked-mat"));
+            matStuffAlpha = UnityEngine.Object.Instantiate(Resources.Load<Material>($"Models/Biker/baked_{Body}/{Body}_stuff_baked-mat_alpha"));
 
             bodyRenderers = new SkinnedMeshRenderer[4];
             for (int i = 0; i < 4; ++i)
             {
-                bodyRenderers[i] = transform.Find($"FEMALE_LOD{i}").gameObject.GetComponent<SkinnedMeshRenderer>();
+                bodyRenderers[i] = transform.Find($"{Body.ToUpper()}_LOD{i}").gameObject.GetComponent<SkinnedMeshRenderer>();
             }
 
             StuffRenderers = new SkinnedMeshRenderer[3];
             for (int i = 0; i < 3; ++i)
             {
-                StuffRenderers[i] = transform.Find($"female_stuff_LOD{i + 1}").gameObject.GetComponent<SkinnedMeshRenderer>();
+                StuffRenderers[i] = transform.Find($"{Body}_stuff_LOD{i + 1}").gameObject.GetComponent<SkinnedMeshRenderer>();
             }
 
             allRenderers.AddRange(bodyRenderers);
