@@ -1,15 +1,23 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
+using Sydenor.Backend;
+using Sydenor.Backend.Activity;
 using Sydenor.Backend.OnlineRace;
+using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.UI.Map;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.Dialog;
+using Sydenor.UI.Training.Dialog.Results;
+using Sydenor.UI.Training.NearbyRiders;
+using Sydenor.UI.Training.Splits;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Headless;
@@ -17,7 +25,8 @@ using Xunit;
 
 namespace Sydenor.Tests.Training
 {
-    /// <summary>A route ride on the training screen, as the dashboard hands it on: its dialogs from the start to the end.</summary>
+    /// <summary>A route ride on the training screen, as the dashboard hands it on: its dialogs from the start to the end,
+    /// a virtual partner among the nearby riders, a time trial's splits and results.</summary>
     [Collection("IoC")]
     public class TrainingScreenTests : IDisposable
     {
@@ -39,8 +48,10 @@ namespace Sydenor.Tests.Training
             return screen.GetComponentInChildren<T>();
         }
 
-        [Fact]
-        public void ARideGoesThroughWarmUpPauseEndAndCoolDown()
+        private ScreensController screens;
+
+        /// <summary>The training screen of the route, initialized as the dashboard does (pushed by the caller).</summary>
+        private TrainingScreenBase Create(bool race)
         {
             var services = IoC.GetInstance;
             var settings = new AppSettingsManager();
@@ -51,12 +62,20 @@ namespace Sydenor.Tests.Training
             IoC.GetInstance = (type, key) => type == typeof(AppSettingsManager) ? settings : type == typeof(RouteVideoManager) ? videos :
                 type == typeof(IOnlineRaceManager) ? races : type == typeof(UserDao) ? users : type == typeof(IUserManager) && user != null ? user : services(type, key);
             user = new UserManager(TrainingFixture.User(7, "anna"), true);
+            Sydenor.Backend.Http.MediaCache.Init();
             map.AddComponent<RouteMapController>();
             root.AddComponent<RectTransform>().sizeDelta = new Vector2(1280, 720);
             root.AddComponent<EventSystem>();
-            var screens = root.AddComponent<ScreensController>();
+            screens = root.AddComponent<ScreensController>();
             var screen = UIScreen.CreateScreen<TrainingScreenBase, TrainingScreenDesktop, TrainingScreenMobile, TrainingScreenDesktop>();
-            screen.Controller.Initialize(TrainingFixture.Route(), null, false);
+            screen.Controller.Initialize(TrainingFixture.Route(), null, race);
+            return screen;
+        }
+
+        [Fact]
+        public void ARideGoesThroughWarmUpPauseEndAndCoolDown()
+        {
+            var screen = Create(false);
             screens.Push(screen);
 
             Dialog<StartTrainingDialog>(screen).RightButton.OnClick.Invoke();
@@ -78,5 +97,53 @@ namespace Sydenor.Tests.Training
 
             Assert.True(TrainingFixture.RunUntil(() => !screens.Screens.Contains(screen), 3));
         }
+    
+        [Fact]
+        public void AVirtualPartnerRidesAmongTheNearbyRiders()
+        {
+            var screen = Create(false);
+            var activity = new ActivityApiData
+            {
+                UserWeight = 60,
+                Timeseries = new Dictionary<SydenorAttribute, List<double>>
+                {
+                    [SydenorAttribute.Speed] = Enumerable.Repeat(8.0, 120).ToList(),
+                    [SydenorAttribute.Distance] = Enumerable.Range(0, 120).Select(i => 8.0 * i).ToList(),
+                },
+            };
+            screen.Controller.SetVirtualPartners(new[] { new VirtualPartnerData { UserName = "gina" } }, new[] { activity });
+            screens.Push(screen);
+            Dialog<StartTrainingDialog>(screen).MainButton.OnClick.Invoke();
+
+            var nearby = screen.GetComponentInChildren<NearbyRidersViewBase>();
+            Assert.True(TrainingFixture.RunUntil(() => Texts(nearby).Contains("gina") && Texts(nearby).Contains("anna"), 5));
+        }
+
+        [Fact]
+        public void ATimeTrialShowsTheSplitsAndTheResultsAtTheFinish()
+        {
+            var screen = Create(true);
+            var best = new UserSplitResultData { UserId = 9, UserName = "filip", Time = TimeSpan.FromSeconds(60) };
+            screen.Controller.SetSplitResults(new List<RouteSplitResultData>
+            {
+                new RouteSplitResultData { Distance = 400, UserResults = new List<UserSplitResultData> { best } },
+                new RouteSplitResultData { Distance = 1000, UserResults = new List<UserSplitResultData> { best } },
+            });
+            screens.Push(screen);
+            Dialog<StartTrainingDialog>(screen).MainButton.OnClick.Invoke();
+            Assert.True(TrainingFixture.RunUntil(() => Texts(screen.GetComponentInChildren<TrainingTimeView>()).Contains("0:00:01"), 8));
+
+            var moveTo = screen.Controller.AltitudeChartController.MainRiderPositionChangedAction;
+            moveTo(395);
+            Assert.True(TrainingFixture.RunUntil(() => screen.GetComponentInChildren<SplitResultsView>()?.DisplayedResults == 2, 5));
+            moveTo(995);
+            var results = Dialog<ResultsDialog>(screen);
+            Assert.Contains("filip", Texts(results));
+            Assert.Contains("anna", Texts(results));
+            Assert.NotNull(Dialog<CoolDownDialog>(screen));
+        }
+
+        private static List<string> Texts(Component view) =>
+            view.GetComponentsInChildren<UILabel>().Where(l => !l.Hidden).Select(l => l.Text).ToList();
     }
 }
