@@ -36,7 +36,7 @@ namespace Sydenor.Tests.Training
             fixture.Dispose();
         }
 
-        private static string DataDir([CallerFilePath] string path = null) =>
+        internal static string DataDir([CallerFilePath] string path = null) =>
             Path.Combine(Path.GetDirectoryName(path), "..", "..", "..", "stubs", "ApiServer", "data");
 
         private NetworkController Join(RouteTraining ride, Func<NetworkController> create = null)

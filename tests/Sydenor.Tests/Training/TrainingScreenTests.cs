@@ -1,3 +1,5 @@
+extern alias RaceServer;
+
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +7,10 @@ using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using Sydenor.Backend;
+using Sydenor.Backend.AR;
 using Sydenor.Backend.Activity;
+using Sydenor.Backend.Network;
+using Sydenor.Backend.Training;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.VirtualPartner;
@@ -22,6 +27,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Headless;
 using Xunit;
+using RaceServerProgram = RaceServer::RaceServer.Program;
+using NtpResponder = RaceServer::RaceServer.NtpResponder;
 
 namespace Sydenor.Tests.Training
 {
@@ -51,12 +58,12 @@ namespace Sydenor.Tests.Training
         private ScreensController screens;
 
         /// <summary>The training screen of the route, initialized as the dashboard does (pushed by the caller).</summary>
-        private TrainingScreenBase Create(bool race)
+        private TrainingScreenBase Create(bool race, IOnlineRaceManager races = null, OnlineRaceData onlineRace = null)
         {
             var services = IoC.GetInstance;
             var settings = new AppSettingsManager();
             var videos = new RouteVideoManager();
-            var races = new OnlineRaceManager(7);
+            races ??= new OnlineRaceManager(7);
             var users = new UserDao();
             UserManager user = null;
             IoC.GetInstance = (type, key) => type == typeof(AppSettingsManager) ? settings : type == typeof(RouteVideoManager) ? videos :
@@ -68,7 +75,10 @@ namespace Sydenor.Tests.Training
             root.AddComponent<EventSystem>();
             screens = root.AddComponent<ScreensController>();
             var screen = UIScreen.CreateScreen<TrainingScreenBase, TrainingScreenDesktop, TrainingScreenMobile, TrainingScreenDesktop>();
-            screen.Controller.Initialize(TrainingFixture.Route(), null, race);
+            if (onlineRace == null)
+                screen.Controller.Initialize(TrainingFixture.Route(), null, race);
+            else
+                screen.Controller.Initialize(TrainingFixture.Route(onlineRace.RouteId), null, onlineRace);
             return screen;
         }
 
@@ -141,6 +151,43 @@ namespace Sydenor.Tests.Training
             Assert.Contains("filip", Texts(results));
             Assert.Contains("anna", Texts(results));
             Assert.NotNull(Dialog<CoolDownDialog>(screen));
+        }
+
+        [Fact]
+        public void AnOnlineRaceWarmsUpUntilItsStartAndMeetsTheOtherRider()
+        {
+            using var server = RaceServerProgram.Create(RaceServerTests.DataDir());
+            server.Start(0);
+            using var ntp = new NtpResponder(0);
+            AppConfig.LoadForTests("NtpServer = 127.0.0.1:" + ntp.Port);
+            var races = new OnlineRaceManager(7);
+            races.StartServerTimeSynchronization();
+            Assert.True(TrainingFixture.RunUntil(() => races.ServerTimeSynchronized, 10));
+            var race = new OnlineRaceData
+            {
+                Id = 1, RouteId = 1, Distance = 1000, StartTimeUtc = races.ServerTimeUtc.AddSeconds(7),
+                Racers = new List<OnlineRaceRiderData> { new OnlineRaceRiderData { UserId = 7 }, new OnlineRaceRiderData { UserId = 8 } },
+            };
+            var screen = Create(true, races, race);
+            screen.Controller.SetMultiplayer(new MultiplayerServerInfo { ConnectionString = "127.0.0.1:" + server.Port });
+            screens.Push(screen);
+            var route = TrainingFixture.Route(1);
+            var ben = new OnlineRaceTraining(route, TrainingFixture.User(8, "ben"), race);
+            var benClient = new OnlineRaceNetworkController(route.Splits.ToArray(), ben, "127.0.0.1:" + server.Port, "tests//1.0");
+            benClient.OnRiderConnected += ben.AddNetRider;
+            ben.Start();
+
+            var warmUp = Dialog<WarmUpDialog>(screen);
+            Assert.False(warmUp.MainButton.Active);
+            Assert.True(TrainingFixture.RunUntil(() => screen.GetComponentInChildren<WarmUpDialog>() == null, 10, () => { ben.Update(); benClient.Update(); }));
+            var nearby = screen.GetComponentInChildren<NearbyRidersViewBase>();
+            Assert.True(TrainingFixture.RunUntil(() => Texts(nearby).Contains("ben"), 10, () => { ben.Update(); benClient.Update(); }));
+            var time = screen.GetComponentInChildren<TrainingTimeView>();
+            Assert.True(TrainingFixture.RunUntil(() => Texts(time).Contains("0:00:01"), 8, () => { ben.Update(); benClient.Update(); }));
+
+            screen.Controller.PauseOrResume();
+            Dialog<EndRaceConfirmationDialog>(screen).MainButton.OnClick.Invoke();
+            benClient.EndClient();
         }
 
         private static List<string> Texts(Component view) =>
