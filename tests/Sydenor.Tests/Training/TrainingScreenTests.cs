@@ -33,7 +33,7 @@ using NtpResponder = RaceServer::RaceServer.NtpResponder;
 namespace Sydenor.Tests.Training
 {
     /// <summary>A route ride on the training screen, as the dashboard hands it on: its dialogs from the start to the end,
-    /// a virtual partner among the nearby riders, a time trial's splits and results.</summary>
+    /// a virtual partner among the nearby riders, a time trial's splits and results, an online race's start.</summary>
     [Collection("IoC")]
     public class TrainingScreenTests : IDisposable
     {
