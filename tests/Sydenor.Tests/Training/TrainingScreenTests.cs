@@ -33,7 +33,7 @@ using NtpResponder = RaceServer::RaceServer.NtpResponder;
 namespace Sydenor.Tests.Training
 {
     /// <summary>A route ride on the training screen, as the dashboard hands it on: its dialogs from the start to the end,
-    /// a virtual partner among the nearby riders, a time trial's splits and results, an online race's start.</summary>
+    /// a virtual partner among the nearby riders, a time trial's splits and results, an online race from its start to its end.</summary>
     [Collection("IoC")]
     public class TrainingScreenTests : IDisposable
     {
@@ -154,13 +154,13 @@ namespace Sydenor.Tests.Training
         }
 
         [Fact]
-        public void AnOnlineRaceWarmsUpUntilItsStartAndMeetsTheOtherRider()
+        public void AnOnlineRaceWarmsUpUntilItsStartMeetsTheOtherRiderAndEnds()
         {
             using var server = RaceServerProgram.Create(RaceServerTests.DataDir());
             server.Start(0);
             using var ntp = new NtpResponder(0);
             AppConfig.LoadForTests("NtpServer = 127.0.0.1:" + ntp.Port);
-            var races = new OnlineRaceManager(7);
+            using var races = new OnlineRaceManager(7);
             races.StartServerTimeSynchronization();
             Assert.True(TrainingFixture.RunUntil(() => races.ServerTimeSynchronized, 10));
             var race = new OnlineRaceData
@@ -186,7 +186,9 @@ namespace Sydenor.Tests.Training
             Assert.True(TrainingFixture.RunUntil(() => Texts(time).Contains("0:00:01"), 8, () => { ben.Update(); benClient.Update(); }));
 
             screen.Controller.PauseOrResume();
-            Dialog<EndRaceConfirmationDialog>(screen).MainButton.OnClick.Invoke();
+            Dialog<EndRaceConfirmationDialog>(screen).RightButton.OnClick.Invoke();
+            Dialog<CoolDownDialog>(screen).MainButton.OnClick.Invoke();
+            Assert.True(TrainingFixture.RunUntil(() => !screens.Screens.Contains(screen), 3));
             benClient.EndClient();
         }
 
