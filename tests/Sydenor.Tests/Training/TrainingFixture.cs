@@ -33,7 +33,10 @@ namespace Sydenor.Tests.Training
         public TrainingFixture(UserData user = null)
         {
             Application.platform = RuntimePlatform.OSXPlayer;
+            // xunit's synchronization context stays: its own awaits after the test would wait for frames
+            var xunitContext = SynchronizationContext.Current;
             PlayerLoop.BindToCurrentThread();
+            SynchronizationContext.SetSynchronizationContext(xunitContext);
             var messenger = new EventAggregator();
             var services = new Dictionary<Type, object>
             {
