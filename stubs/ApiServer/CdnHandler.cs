@@ -1,7 +1,8 @@
 // Stand-in of the app's CDN (AppConfig.CdnUrl): /cdn/videos/{route}/{quality}.mp4, the route videos made at start
 // by Mp4 (frames for the route's video time at 29.97 per second, padded to a size that grows with the quality),
 // answering byte ranges (Range: bytes=N-) for resumed downloads and sent at a limited rate so that progress and
-// cancelling can be seen; and any image under /cdn/images/ or /www/images/ as a 1x1 PNG.
+// cancelling can be seen; the routes' AR files (data/ar-{route}.json.gz); and any image under /cdn/images/,
+// /cdn/jerseys/ (the AR riders' jersey textures) or /www/images/ as a 1x1 PNG.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,6 +16,7 @@ namespace ApiServer
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
 
         readonly Dictionary<string, byte[]> videos = new Dictionary<string, byte[]>();
+        readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         readonly int bytesPerSecond;
 
         public string BaseUrl { get; }
@@ -42,14 +44,18 @@ namespace ApiServer
             return (BaseUrl + path, bytes.Length);
         }
 
+        /// <summary>Serves a file's bytes at a path starting by "/".</summary>
+        public void AddFile(string path, byte[] bytes) => files[path] = bytes;
+
         /// <summary>An absolute URL on this server for a path starting by "/"; other URLs as they are.</summary>
         public string Absolute(string url) => url != null && url.StartsWith("/") ? BaseUrl + url : url;
 
         public Answer Handle(Request r)
         {
             if (r.Method != "GET") return Answer.NotFound(r);
-            if (r.Path.StartsWith("/cdn/images/") || r.Path.StartsWith("/www/images/"))
+            if (r.Path.StartsWith("/cdn/images/") || r.Path.StartsWith("/cdn/jerseys/") || r.Path.StartsWith("/www/images/"))
                 return new Answer { Bytes = Png, ContentType = "image/png" };
+            if (files.TryGetValue(r.Path, out var file)) return new Answer { Bytes = file, ContentType = "application/octet-stream" };
             if (!videos.TryGetValue(r.Path, out var video)) return Answer.NotFound(r);
 
             var answer = new Answer { Bytes = video, ContentType = "video/mp4", BytesPerSecond = bytesPerSecond };

@@ -2,7 +2,8 @@
 // the favourites category, or a part of the name), /route/detail (geometry, video points, splits), /route/split/
 // results, /route/records (the virtual partners: filtered by user name, ordered, paged), /multiplayer/route/
 // riderscount, and the user's /user/route/favourite (PUT adds, DELETE removes) and /user/route/rate (POST, 1 to 5),
-// which are kept in memory while the server runs. Relative picture URLs and the videos are served by the CdnHandler.
+// which are kept in memory while the server runs. Relative picture and AR file URLs and the videos are served by the
+// CdnHandler.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +39,8 @@ namespace ApiServer
                     set.Add(new JsonObject { ["isoflow"] = (bool)video["isoflow"], ["quality"] = (int)video["quality"], ["url"] = url, ["size"] = size });
                 }
                 videoSets[(int)route["id"]] = set;
+                string ar = (string)route["arfileurl"];
+                if (ar.StartsWith("/")) cdn.AddFile(ar, File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(file), Path.GetFileName(ar))));
             }
         }
 
@@ -93,8 +96,9 @@ namespace ApiServer
         {
             int id = (int)route["id"];
             var info = new JsonObject();
-            foreach (var key in new[] { "id", "name", "countrycode", "version", "certification", "length", "upclimb", "maxslope", "avgslope", "arfileurl" })
+            foreach (var key in new[] { "id", "name", "countrycode", "version", "certification", "length", "upclimb", "maxslope", "avgslope" })
                 info[key] = route[key].DeepClone();
+            info["arfileurl"] = cdn.Absolute((string)route["arfileurl"]);
             info["videoscreen"] = cdn.Absolute((string)route["videoscreen"]);
             info["profile"] = cdn.Absolute((string)route["profile"]);
             info["videoset"] = videoSets[id].DeepClone();

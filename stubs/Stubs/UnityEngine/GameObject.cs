@@ -29,7 +29,9 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab: an object outside the scene, never awoken, that Instantiate copies into it.</summary>
-        /// <summary>A blank model prefab standing for missing art: an empty mesh, its renderer, a LOD group, an animator.</summary>
+        /// <summary>A blank model prefab standing for missing art: an empty mesh, its renderer, a LOD group, an animator;
+        /// the biker models (Models/Biker/SydenorFemale, SydenorMale) with the blank parts the rider renderers look up
+        /// by name (the body's and kit's LODs, the bike's LODs, saddle and wheels).</summary>
         internal static GameObject CreateAsset(string name)
         {
             var asset = new GameObject(name, false);
@@ -37,7 +39,35 @@ namespace UnityEngine
             asset.AddComponent<MeshRenderer>();
             asset.AddComponent<LODGroup>();
             asset.AddComponent<Animator>();
+            if (name == "SydenorFemale" || name == "SydenorMale")
+            {
+                string body = name == "SydenorFemale" ? "female" : "male";
+                for (int i = 0; i < 4; i++) asset.AddPart($"{body.ToUpper()}_LOD{i}", typeof(SkinnedMeshRenderer));
+                for (int i = 1; i < 4; i++) asset.AddPart($"{body}_stuff_LOD{i}", typeof(SkinnedMeshRenderer));
+                for (int i = 0; i < 4; i++) asset.AddPart($"bike/lod{i}", typeof(MeshRenderer));
+                for (int i = 0; i < 3; i++) asset.AddPart($"bike/lod{i}-skin", typeof(SkinnedMeshRenderer));
+                foreach (string part in new[] { "saddle", "handleset/wheel_front", "wheel_back" })
+                    asset.AddPart("bike/Armature_L_Lib/FRAME/" + part, null);
+            }
             return asset;
+        }
+
+        /// <summary>Adds the blank part at a path of names under this prefab (with the parts on the way), with a renderer
+        /// of that type and its blank material.</summary>
+        void AddPart(string path, Type component)
+        {
+            Transform t = transform;
+            foreach (string part in path.Split('/'))
+            {
+                Transform next = t.Find(part);
+                if (next == null)
+                {
+                    next = new GameObject(part, false).transform;
+                    next.SetParent(t, false);
+                }
+                t = next;
+            }
+            if (component != null) ((Renderer)t.gameObject.AddComponent(component)).material = new Material(Shader.Find("Standard")) { name = t.name };
         }
 
         internal bool isAsset;
