@@ -13,6 +13,7 @@ using Sydenor.Backend.Network;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
@@ -58,7 +59,8 @@ namespace Sydenor.Tests.Training
         private ScreensController screens;
 
         /// <summary>The training screen of the route, initialized as the dashboard does (pushed by the caller).</summary>
-        private TrainingScreenBase Create(bool race, IOnlineRaceManager races = null, OnlineRaceData onlineRace = null)
+        private TrainingScreenBase Create(bool race, IOnlineRaceManager races = null, OnlineRaceData onlineRace = null,
+            RouteDetailData route = null, PeldaRia.AR.ARData arData = null)
         {
             var services = IoC.GetInstance;
             var settings = new AppSettingsManager();
@@ -67,7 +69,8 @@ namespace Sydenor.Tests.Training
             var users = new UserDao();
             UserManager user = null;
             IoC.GetInstance = (type, key) => type == typeof(AppSettingsManager) ? settings : type == typeof(RouteVideoManager) ? videos :
-                type == typeof(IOnlineRaceManager) ? races : type == typeof(UserDao) ? users : type == typeof(IUserManager) && user != null ? user : services(type, key);
+                type == typeof(IOnlineRaceManager) ? races : type == typeof(UserDao) ? users : type == typeof(IUserManager) && user != null ? user :
+                type == typeof(ARManager) ? new ARManager() : services(type, key);
             user = new UserManager(TrainingFixture.User(7, "anna"), true);
             Sydenor.Backend.Http.MediaCache.Init();
             map.AddComponent<RouteMapController>();
@@ -76,7 +79,7 @@ namespace Sydenor.Tests.Training
             screens = root.AddComponent<ScreensController>();
             var screen = UIScreen.CreateScreen<TrainingScreenBase, TrainingScreenDesktop, TrainingScreenMobile, TrainingScreenDesktop>();
             if (onlineRace == null)
-                screen.Controller.Initialize(TrainingFixture.Route(), null, race);
+                screen.Controller.Initialize(route ?? TrainingFixture.Route(), arData, race);
             else
                 screen.Controller.Initialize(TrainingFixture.Route(onlineRace.RouteId), null, onlineRace);
             return screen;
@@ -127,6 +130,22 @@ namespace Sydenor.Tests.Training
 
             var nearby = screen.GetComponentInChildren<NearbyRidersViewBase>();
             Assert.True(TrainingFixture.RunUntil(() => Texts(nearby).Contains("gina") && Texts(nearby).Contains("anna"), 5));
+        }
+
+        [Fact]
+        public void ARouteRideWithARDataShowsTheRidersAndTheObjectsOnTheRoute()
+        {
+            using var standIn = new Routes.StandIn();
+            var route = TrainingFixture.Route(25416);
+            route.RouteInfo.Videos = new List<RouteVideoData> { new RouteVideoData { Quality = 720, Url = standIn.Url + "/cdn/videos/25416/720.mp4" } };
+            route.VideoPoints = new List<RouteVideoPointData> { new RouteVideoPointData(), new RouteVideoPointData { Distance = 1000, VideoTime = 110 } };
+            var file = new System.Net.Http.HttpClient().GetByteArrayAsync(standIn.Url + "/cdn/ar-25416.json.gz").Result;
+            var screen = Create(false, route: route, arData: PeldaRia.AR.ARData.LoadFromByteData(file));
+            screens.Push(screen);
+            Dialog<StartTrainingDialog>(screen).MainButton.OnClick.Invoke();
+
+            Assert.True(TrainingFixture.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PeldaRia.AR.Objects.RiderRendererFemale>().Length == 1, 5));
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<PeldaRia.AR.Objects.SimpleRendererObject>(), o => o.ObjectType == PeldaRia.AR.ARObjectType.Sign);
         }
 
         [Fact]
