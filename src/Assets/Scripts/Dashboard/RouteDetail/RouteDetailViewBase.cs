@@ -5,6 +5,7 @@ using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.Rating;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Factories;
+using Sydenor.UI.Video;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
@@ -149,7 +150,7 @@ namespace Sydenor.UI.Common.Dashboard
             DownloadButton.Hidden = !hasVideo;
             DownloadButton.Text = GetDownloadButtonText(status);
             DownloadButton.Interactable = status != RouteVideoDownloadStatus.Pausing && status != RouteVideoDownloadStatus.Cancelling;
-            videoStatusLabel.Text = status == RouteVideoDownloadStatus.None ? string.Empty : GetDownloadStatusText(status);
+            videoStatusLabel.Text = status == RouteVideoDownloadStatus.None ? string.Empty : VideoManagerScreenBase.GetDownloadStatusString(status);
             videoDownloadProgressBar.Active = hasVideo && (status == RouteVideoDownloadStatus.Running ||
                                                            status == RouteVideoDownloadStatus.Pausing ||
                                                            status == RouteVideoDownloadStatus.Paused);
@@ -200,29 +201,6 @@ namespace Sydenor.UI.Common.Dashboard
                     return I18n.Dashboard.Get("videoManagerButton");
                 default:
                     return I18n.Dashboard.Get("videoDownloadButton");
-            }
-        }
-
-        private static string GetDownloadStatusText(RouteVideoDownloadStatus status)
-        {
-            switch (status)
-            {
-                case RouteVideoDownloadStatus.Running:
-                    return I18n.Other.Get("videoManagerDownloading");
-                case RouteVideoDownloadStatus.Pausing:
-                    return I18n.Other.Get("videoManagerPausing");
-                case RouteVideoDownloadStatus.Paused:
-                    return I18n.Other.Get("videoManagerPaused");
-                case RouteVideoDownloadStatus.Cancelling:
-                    return I18n.Other.Get("videoManagerCancelling");
-                case RouteVideoDownloadStatus.Cancelled:
-                    return I18n.Other.Get("videoManagerCancelled");
-                case RouteVideoDownloadStatus.Failed:
-                    return I18n.Other.Get("videoManagerFailed");
-                case RouteVideoDownloadStatus.Done:
-                    return I18n.Other.Get("videoManagerDownloaded");
-                default:
-                    return string.Empty;
             }
         }
 

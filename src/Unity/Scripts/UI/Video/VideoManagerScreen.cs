@@ -216,7 +216,7 @@ namespace Sydenor.UI.Video
             return videoListView.GetVisibleItem(path) as VideoListViewItem;
         }
 
-        private string GetDownloadStatusString(RouteVideoDownloadStatus status)
+        internal static string GetDownloadStatusString(RouteVideoDownloadStatus status)
         {
             switch (status)
             {
