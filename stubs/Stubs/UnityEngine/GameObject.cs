@@ -28,8 +28,8 @@ namespace UnityEngine
             if (inScene) SceneObjects.Register(this);
         }
 
-        /// <summary>A prefab: an object outside the scene, never awoken, that Instantiate copies into it.</summary>
-        /// <summary>A blank model prefab standing for missing art: an empty mesh, its renderer, a LOD group, an animator;
+        /// <summary>A prefab (an object outside the scene, never awoken, that Instantiate copies into it): a blank model
+        /// standing for missing art, with an empty mesh, its renderer, a LOD group, an animator;
         /// the biker models (Models/Biker/SydenorFemale, SydenorMale) with the blank parts the rider renderers look up
         /// by name (the body's and kit's LODs, the bike's LODs, saddle and wheels).</summary>
         internal static GameObject CreateAsset(string name)

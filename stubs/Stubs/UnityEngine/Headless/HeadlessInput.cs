@@ -10,7 +10,7 @@ namespace UnityEngine.Headless
         {
             Input.keys.Set(key, pressed);
             string button = key == KeyCode.Return ? "Submit" : key == KeyCode.Escape ? "Cancel" : null;
-            if (button != null) Input.buttons.Set(button, pressed);
+            if (button != null) SetButton(button, pressed);
         }
 
         /// <summary>A virtual button of Unity's input manager, e.g. "Submit" or "Cancel".</summary>
