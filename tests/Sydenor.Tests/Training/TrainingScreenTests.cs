@@ -24,6 +24,7 @@ using Sydenor.UI.Training.Dialog;
 using Sydenor.UI.Training.Dialog.Results;
 using Sydenor.UI.Training.NearbyRiders;
 using Sydenor.UI.Training.Splits;
+using Sydenor.Tests.DeviceUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Headless;
@@ -129,7 +130,7 @@ namespace Sydenor.Tests.Training
             Dialog<StartTrainingDialog>(screen).MainButton.OnClick.Invoke();
 
             var nearby = screen.GetComponentInChildren<NearbyRidersViewBase>();
-            Assert.True(TrainingFixture.RunUntil(() => Texts(nearby).Contains("gina") && Texts(nearby).Contains("anna"), 5));
+            Assert.True(TrainingFixture.RunUntil(() => DeviceScreens.Texts(nearby).Contains("gina") && DeviceScreens.Texts(nearby).Contains("anna"), 5));
         }
 
         [Fact]
@@ -160,15 +161,15 @@ namespace Sydenor.Tests.Training
             });
             screens.Push(screen);
             Dialog<StartTrainingDialog>(screen).MainButton.OnClick.Invoke();
-            Assert.True(TrainingFixture.RunUntil(() => Texts(screen.GetComponentInChildren<TrainingTimeView>()).Contains("0:00:01"), 8));
+            Assert.True(TrainingFixture.RunUntil(() => DeviceScreens.Texts(screen.GetComponentInChildren<TrainingTimeView>()).Contains("0:00:01"), 8));
 
             var moveTo = screen.Controller.AltitudeChartController.MainRiderPositionChangedAction;
             moveTo(395);
             Assert.True(TrainingFixture.RunUntil(() => screen.GetComponentInChildren<SplitResultsView>()?.DisplayedResults == 2, 5));
             moveTo(995);
             var results = Dialog<ResultsDialog>(screen);
-            Assert.Contains("filip", Texts(results));
-            Assert.Contains("anna", Texts(results));
+            Assert.Contains("filip", DeviceScreens.Texts(results));
+            Assert.Contains("anna", DeviceScreens.Texts(results));
             Assert.NotNull(Dialog<CoolDownDialog>(screen));
         }
 
@@ -200,9 +201,9 @@ namespace Sydenor.Tests.Training
             Assert.False(warmUp.MainButton.Active);
             Assert.True(TrainingFixture.RunUntil(() => screen.GetComponentInChildren<WarmUpDialog>() == null, 10, () => { ben.Update(); benClient.Update(); }));
             var nearby = screen.GetComponentInChildren<NearbyRidersViewBase>();
-            Assert.True(TrainingFixture.RunUntil(() => Texts(nearby).Contains("ben"), 10, () => { ben.Update(); benClient.Update(); }));
+            Assert.True(TrainingFixture.RunUntil(() => DeviceScreens.Texts(nearby).Contains("ben"), 10, () => { ben.Update(); benClient.Update(); }));
             var time = screen.GetComponentInChildren<TrainingTimeView>();
-            Assert.True(TrainingFixture.RunUntil(() => Texts(time).Contains("0:00:01"), 8, () => { ben.Update(); benClient.Update(); }));
+            Assert.True(TrainingFixture.RunUntil(() => DeviceScreens.Texts(time).Contains("0:00:01"), 8, () => { ben.Update(); benClient.Update(); }));
 
             screen.Controller.PauseOrResume();
             Dialog<EndRaceConfirmationDialog>(screen).RightButton.OnClick.Invoke();
@@ -210,8 +211,5 @@ namespace Sydenor.Tests.Training
             Assert.True(TrainingFixture.RunUntil(() => !screens.Screens.Contains(screen), 3));
             benClient.EndClient();
         }
-
-        private static List<string> Texts(Component view) =>
-            view.GetComponentsInChildren<UILabel>().Where(l => !l.Hidden).Select(l => l.Text).ToList();
     }
 }
