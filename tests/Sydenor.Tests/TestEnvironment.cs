@@ -15,6 +15,18 @@ namespace Sydenor.Tests
 {
     static class TestEnvironment
     {
+        /// <summary>Runs frames until the condition holds, failing the test after the given seconds.</summary>
+        internal static void RunFramesUntil(Func<bool> condition, double seconds = 15)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            do
+            {
+                PlayerLoop.RunFrame();
+                Thread.Sleep(10);
+            } while (!condition() && DateTime.UtcNow < until);
+            Assert.True(condition(), "not reached");
+        }
+
         /// <summary>Gives the tests a data folder of their own, not the user's, on the platform of the build (macOS).</summary>
         [ModuleInitializer]
         internal static void Init()

@@ -16,6 +16,7 @@ using Sydenor.UI.Update;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.ActivitiesUI
 {
@@ -95,17 +96,6 @@ namespace Sydenor.Tests.ActivitiesUI
 
         private void ServeVersion(string version, string installer) =>
             files["/version.txt"] = Encoding.UTF8.GetBytes($"Version: {version}\nUrl: {url}{installer}\nDescription:\n# en\nFaster imports.\n");
-
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            do
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(10);
-            } while (!condition() && DateTime.UtcNow < until);
-            Assert.True(condition());
-        }
 
         private static bool Shows(Component screen, string text) =>
             screen.GetComponentsInChildren<UILabel>().Any(l => l.Text == text && l.gameObject.activeInHierarchy);

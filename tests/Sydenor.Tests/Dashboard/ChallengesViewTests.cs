@@ -12,6 +12,7 @@ using Sydenor.UI.Dashboard.Challenge;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.Dashboard
 {
@@ -47,17 +48,6 @@ namespace Sydenor.Tests.Dashboard
             var view = UIRect.Create<ChallengesViewDesktop>(root.transform);
             view.Size = new Vector2(447, 224);
             return view;
-        }
-
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            do
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(10);
-            } while (!condition() && DateTime.UtcNow < until);
-            Assert.True(condition(), "not reached");
         }
 
         private static ChallengeView Page(ChallengesViewDesktop view, int index) => (ChallengeView)view.PageView.GetPage(index);

@@ -17,6 +17,7 @@ using Sydenor.UI.Messages;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.Dashboard
 {
@@ -67,17 +68,6 @@ namespace Sydenor.Tests.Dashboard
             private readonly List<object> selected;
             public Recorder(List<object> selected) => this.selected = selected;
             public void Handle(RouteSelectedMessage message) => selected.Add(message);
-        }
-
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            do
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(10);
-            } while (!condition() && DateTime.UtcNow < until);
-            Assert.True(condition(), "not reached");
         }
 
         /// <summary>The names of the routes the list shows, in its order.</summary>

@@ -16,6 +16,7 @@ using Sydenor.UI.Video;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.Dashboard
 {
@@ -55,17 +56,6 @@ namespace Sydenor.Tests.Dashboard
             context?.Dispose();
         }
 
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            do
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(10);
-            } while (!condition() && DateTime.UtcNow < until);
-            Assert.True(condition());
-        }
-
         private static bool Shows(Component view, string text) =>
             view.GetComponentsInChildren<UILabel>().Any(l => l.Text == text && l.gameObject.activeInHierarchy);
 
@@ -96,12 +86,12 @@ namespace Sydenor.Tests.Dashboard
             Assert.Equal("Download video", view.DownloadButton.Text);
 
             DownloadLowestQuality(view);
-            RunFramesUntil(() => videoManager.GetVideoDownloadProgress(2).DownloadedBytes > 0);
-            RunFramesUntil(() => view.DownloadButton.Text == "Cancel download" && Shows(view, "Downloading…"));
+            RunFramesUntil(() => videoManager.GetVideoDownloadProgress(2).DownloadedBytes > 0, 20);
+            RunFramesUntil(() => view.DownloadButton.Text == "Cancel download" && Shows(view, "Downloading…"), 20);
             var bar = view.GetComponentsInChildren<UIProgressBar>().Single();
             Assert.True(bar.gameObject.activeInHierarchy);
 
-            RunFramesUntil(() => view.DownloadButton.Text == "Videos");
+            RunFramesUntil(() => view.DownloadButton.Text == "Videos", 20);
             Assert.True(Shows(view, "Downloaded"));
             Assert.Equal(route.Videos.Min(v => v.Quality), videoManager.GetVideoInfo(2).Quality);
             Assert.Equal(videoManager.GetVideoInfo(2).Size, new FileInfo(videoManager.GetVideoFilePath(2)).Length);
@@ -118,9 +108,9 @@ namespace Sydenor.Tests.Dashboard
             var view = CreateRouteDetail(route);
 
             DownloadLowestQuality(view);
-            RunFramesUntil(() => view.DownloadButton.Text == "Cancel download");
+            RunFramesUntil(() => view.DownloadButton.Text == "Cancel download", 20);
             view.DownloadButton.OnClick.Invoke();
-            RunFramesUntil(() => Shows(view, "Cancelled") && view.DownloadButton.Text == "Download video");
+            RunFramesUntil(() => Shows(view, "Cancelled") && view.DownloadButton.Text == "Download video", 20);
             Assert.False(videoManager.ContainsVideoFile(3));
 
             var missing = new RouteVideoData { Quality = 720, Size = 1000, Url = context.Server.Url + "/cdn/videos/3/missing.mp4" };
@@ -128,7 +118,7 @@ namespace Sydenor.Tests.Dashboard
             videoManager.DeleteVideo(3);
             view.Controller.SetInfoData(route, UnitSystem.Metric);
             DownloadLowestQuality(view);
-            RunFramesUntil(() => Shows(view, "Failed"));
+            RunFramesUntil(() => Shows(view, "Failed"), 20);
             Assert.Equal("Resume download", view.DownloadButton.Text);
         }
 
@@ -150,7 +140,7 @@ namespace Sydenor.Tests.Dashboard
             var route = Start(1, 256 << 10);
             videoManager.StartVideoDownloadAsync(1, route.Videos.First(), route.Name);
             var screen = PushVideoManager();
-            RunFramesUntil(() => Shows(screen, "Downloading…"));
+            RunFramesUntil(() => Shows(screen, "Downloading…"), 20);
 
             Item(screen).rightButton.OnClick.Invoke();
             PlayerLoop.RunFrame();
@@ -162,7 +152,7 @@ namespace Sydenor.Tests.Dashboard
             Item(screen).rightButton.OnClick.Invoke();
             PlayerLoop.RunFrame();
             screen.GetComponentsInChildren<CancelVideoDownloadDialog>().Last().RightButton.OnClick.Invoke();
-            RunFramesUntil(() => Shows(screen, "No videos downloaded"));
+            RunFramesUntil(() => Shows(screen, "No videos downloaded"), 20);
             Assert.False(videoManager.ContainsVideoFile(1));
         }
 
@@ -172,7 +162,7 @@ namespace Sydenor.Tests.Dashboard
             var route = Start(2, 0);
             var video = route.Videos.First();
             videoManager.StartVideoDownloadAsync(2, video, route.Name);
-            RunFramesUntil(() => videoManager.GetVideoDownloadStatus(2) == RouteVideoDownloadStatus.Done);
+            RunFramesUntil(() => videoManager.GetVideoDownloadStatus(2) == RouteVideoDownloadStatus.Done, 20);
             videoManager = new RouteVideoManager(); // as at the next start: the video known from its folder
             videoManager.Init();
             var screen = PushVideoManager();
@@ -188,7 +178,7 @@ namespace Sydenor.Tests.Dashboard
             Item(screen).rightButton.OnClick.Invoke();
             PlayerLoop.RunFrame();
             screen.GetComponentsInChildren<DeleteVideoDialog>().Last().RightButton.OnClick.Invoke();
-            RunFramesUntil(() => Shows(screen, "No videos downloaded"));
+            RunFramesUntil(() => Shows(screen, "No videos downloaded"), 20);
             Assert.False(videoManager.ContainsVideoFile(2));
         }
     }

@@ -13,6 +13,7 @@ using Sydenor.UI.Dashboard.OnlineRace.StartList;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.Dashboard
 {
@@ -49,17 +50,6 @@ namespace Sydenor.Tests.Dashboard
             screen.Controller.RaceId = raceId;
             screens.Push(screen);
             return screen;
-        }
-
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            do
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(10);
-            } while (!condition() && DateTime.UtcNow < until);
-            Assert.True(condition(), "not reached");
         }
 
         private static string[] Riders(StartListScreenBase screen) =>

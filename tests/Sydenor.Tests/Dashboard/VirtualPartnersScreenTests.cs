@@ -12,6 +12,7 @@ using Sydenor.UI.Dashboard.VirtualPartners;
 using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.Dashboard
 {
@@ -29,17 +30,6 @@ namespace Sydenor.Tests.Dashboard
             UnityEngine.Object.Destroy(root);
             PlayerLoop.RunFrame();
             context?.Dispose();
-        }
-
-        private static void RunFramesUntil(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            do
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(10);
-            } while (!condition() && DateTime.UtcNow < until);
-            Assert.True(condition(), "not reached");
         }
 
         /// <summary>The available partner of that name, as the list shows it.</summary>
