@@ -102,7 +102,7 @@ namespace Sydenor.Tests.Dashboard
         }
 
         [Fact]
-        public void RouteDetail_CancelsARunningDownload_AndShowsAFailedOne()
+        public void RouteDetail_CancelsARunningDownload_ThenStartsItAgain_AndShowsAFailedOne()
         {
             var route = Start(3, 256 << 10);
             var view = CreateRouteDetail(route);
@@ -115,7 +115,6 @@ namespace Sydenor.Tests.Dashboard
 
             var missing = new RouteVideoData { Quality = 720, Size = 1000, Url = context.Server.Url + "/cdn/videos/3/missing.mp4" };
             route.Videos = new System.Collections.Generic.List<RouteVideoData> { missing };
-            videoManager.DeleteVideo(3);
             view.Controller.SetInfoData(route, UnitSystem.Metric);
             DownloadLowestQuality(view);
             RunFramesUntil(() => Shows(view, "Failed"), 20);

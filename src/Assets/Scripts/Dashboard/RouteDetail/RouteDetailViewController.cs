@@ -93,6 +93,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
             if (!CheckFreeSpaceForVideoDownload(videoData.Size))
                 return;
             
+            DeleteVideo();
             videoManager.StartVideoDownloadAsync(routeInfo.Id, videoData, routeInfo.Name);
         }
         
