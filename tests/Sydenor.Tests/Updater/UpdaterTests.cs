@@ -11,8 +11,8 @@ using Caliburn.Micro;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Updater;
 using Sydenor.Tests.Activities;
-using UnityEngine.Headless;
 using Xunit;
+using static Sydenor.Tests.TestEnvironment;
 
 namespace Sydenor.Tests.Updater
 {
@@ -70,17 +70,6 @@ namespace Sydenor.Tests.Updater
             files["/update/app_ar_mac_update.txt"] = Encoding.UTF8.GetBytes(
                 $"Version: {version}\nUrl: {url}{installerPath}\nDescription:\n# en\nFaster imports.\nSmoother partners.\n");
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(15);
-            while (!condition() && DateTime.UtcNow < until)
-            {
-                PlayerLoop.RunFrame();
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
         [Fact]
         public void ANewerVersionOnTheServerIsOfferedWithItsInstallerAndDescription()
         {
@@ -88,7 +77,7 @@ namespace Sydenor.Tests.Updater
             var updater = new Sydenor.Backend.Updater.Updater();
 
             updater.CheckForUpdate();
-            WaitFor(() => messenger.Published<UpdateAvailableMessage>().Any());
+            RunFramesUntil(() => messenger.Published<UpdateAvailableMessage>().Any());
 
             var info = messenger.Published<UpdateAvailableMessage>()[0].UpdateInfo;
             Assert.True(updater.IsNewVersionAvailable);
@@ -104,7 +93,7 @@ namespace Sydenor.Tests.Updater
             var updater = new Sydenor.Backend.Updater.Updater();
 
             updater.CheckForUpdate();
-            WaitFor(() => updater.IsUpdateInfoDownloaded);
+            RunFramesUntil(() => updater.IsUpdateInfoDownloaded);
 
             Assert.False(updater.IsNewVersionAvailable);
             Assert.Empty(messenger.Published<UpdateAvailableMessage>());
@@ -117,10 +106,10 @@ namespace Sydenor.Tests.Updater
             ServeVersion("2.0");
             var updater = new Sydenor.Backend.Updater.Updater();
             updater.CheckForUpdate();
-            WaitFor(() => updater.IsUpdateInfoDownloaded);
+            RunFramesUntil(() => updater.IsUpdateInfoDownloaded);
 
             updater.DownloadInstaller();
-            WaitFor(() => updater.InstallerDownloadStatus != InstallerFileDownloadStatus.DownloadInProgress);
+            RunFramesUntil(() => updater.InstallerDownloadStatus != InstallerFileDownloadStatus.DownloadInProgress);
 
             Assert.Equal(InstallerFileDownloadStatus.Downloaded, updater.InstallerDownloadStatus);
             Assert.Equal(installer, File.ReadAllBytes(Path.Combine(AppConfig.DataDir, "SydenorInstaller.dmg")));
@@ -128,9 +117,9 @@ namespace Sydenor.Tests.Updater
             ServeVersion("2.0", "update/missing.dmg");
             var failing = new Sydenor.Backend.Updater.Updater();
             failing.CheckForUpdate();
-            WaitFor(() => failing.IsUpdateInfoDownloaded);
+            RunFramesUntil(() => failing.IsUpdateInfoDownloaded);
             failing.DownloadInstaller();
-            WaitFor(() => failing.InstallerDownloadStatus != InstallerFileDownloadStatus.DownloadInProgress);
+            RunFramesUntil(() => failing.InstallerDownloadStatus != InstallerFileDownloadStatus.DownloadInProgress);
 
             Assert.Equal(InstallerFileDownloadStatus.Failed, failing.InstallerDownloadStatus);
         }
