@@ -139,10 +139,10 @@ namespace Sydenor.Backend.Training.Riders {
                 correctedDistanceGap += diff * (deltaTime / fixTimeSec);
                 //Clamp to distanceGap before gap fix
                 if (diff < 0.0 && correctedDistanceGap < distanceGapOnRecive) {
-                    diff += ((correctedDistanceGap - distanceGapOnRecive) / (deltaTime * fixTimeSec));
+                    diff -= ((correctedDistanceGap - distanceGapOnRecive) * fixTimeSec / deltaTime);
                     correctedDistanceGap = distanceGapOnRecive;
                 } else if (diff > 0.0 && correctedDistanceGap > distanceGapOnRecive) {
-                    diff -= ((correctedDistanceGap - distanceGapOnRecive) / (deltaTime * fixTimeSec));
+                    diff -= ((correctedDistanceGap - distanceGapOnRecive) * fixTimeSec / deltaTime);
                     correctedDistanceGap = distanceGapOnRecive;
                 }
 
