@@ -8,6 +8,7 @@ using PeldaRia.UI.Controller;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.User;
 using Sydenor.Tests.Routes.Managers;
+using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.VirtualPartners;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -17,7 +18,7 @@ using static Sydenor.Tests.TestEnvironment;
 namespace Sydenor.Tests.Dashboard
 {
     /// <summary>The virtual partners screen against the API stand-in's records of a route: the fastest first, one
-    /// clicked is chosen for the route (kept for it), clicked again it is left out.</summary>
+    /// clicked is chosen for the route (kept for it), clicked again it is left out; a search by name holds when the order changes.</summary>
     [Collection("IoC")]
     public sealed class VirtualPartnersScreenTests : IDisposable
     {
@@ -41,7 +42,7 @@ namespace Sydenor.Tests.Dashboard
         }
 
         [Fact]
-        public void TheFastestAreListedFirst_AndOneClickedIsChosenForTheRoute_UntilClickedAgain()
+        public void TheFastestAreListedFirst_AndOneClickedIsChosenForTheRoute_UntilClickedAgain_AndASearchHoldsWhenTheOrderChanges()
         {
             PlayerLoop.BindToCurrentThread();
             context = Task.Run(() => LoggedIn.StartAsync()).GetAwaiter().GetResult();
@@ -67,6 +68,13 @@ namespace Sydenor.Tests.Dashboard
 
             Shown(screen, "eva.watts").OnPointerClick(null);
             Assert.Null(routeManager.LoadChosenVirtualPartners(1));
+
+            var waiting = screen.GetComponentsInChildren<UIWaitingIndicatorView>(true).Single();
+            screen.Controller.Search("eva");
+            RunFramesUntil(() => waiting.Hidden);
+            screen.Controller.SetOrderType(VirtualPartnerOrderType.Name);
+            RunFramesUntil(() => waiting.Hidden);
+            Assert.Equal(new[] { "eva.watts" }, screen.Controller.AvailableVirtualPartnersController.Data.Select(p => p.UserName));
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
 
         private VirtualPartnerOrderType orderType = VirtualPartnerOrderType.Time;
         private VirtualPartnerOrder order;
+        private string searchUserName = string.Empty;
 
         private IRouteManager routeManager;
 
@@ -103,6 +104,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
 
         public void Search(string userName)
         {
+            searchUserName = userName;
             LoadVirtualPartners(0, true, userName);
         }
 
@@ -110,14 +112,14 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
         {
             this.orderType = orderType;
 
-            LoadVirtualPartners(0, true);
+            LoadVirtualPartners(0, true, searchUserName);
         }
 
         public void SetOrder(VirtualPartnerOrder order)
         {
             this.order = order;
 
-            LoadVirtualPartners(0, true);
+            LoadVirtualPartners(0, true, searchUserName);
         }
 
         public override void OnClose()
@@ -131,7 +133,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
 
         private void LoadVirtualPartners(int page)
         {
-            LoadVirtualPartners(page, false, string.Empty);
+            LoadVirtualPartners(page, false, searchUserName);
         }
 
         public async void LoadVirtualPartners(int page, bool newSearch = false, string userName = null)
