@@ -505,15 +505,18 @@ namespace Sydenor.Backend.Device.Ble.Service
             
             TimeSpan now = Clock.Now;
             
-            foreach (var keyValue in commands.Where(item => now - item.Value.StartTime > CommandTimeout))
+            var expired = commands.Where(item => now - item.Value.StartTime > CommandTimeout).ToList();
+            foreach (var keyValue in expired)
             {
                 if(debug)
                     log.Debug($"Command {keyValue.Value.Command.Type} started on characteristic {keyValue.Key} has expired.");
                 remove.Add(keyValue.Key);
-                InvokeError(keyValue.Value, CommandResponseCode.Expired);
             }
             
             remove.ForEach(ch => commands.Remove(ch));
+
+            foreach (var keyValue in expired)
+                InvokeError(keyValue.Value, CommandResponseCode.Expired);
         }
     }
 }
