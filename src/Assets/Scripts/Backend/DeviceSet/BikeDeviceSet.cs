@@ -87,7 +87,7 @@ namespace Sydenor.Backend.DeviceSet
             }
             if (this.sampleSourceMapping.ContainsKey(type))
             {
-                RemoveSourceInternal(source, type);
+                RemoveSourceInternal(GetSourceInternal(type), type);
             }
             AddSourceInternal(source, type);
         }
