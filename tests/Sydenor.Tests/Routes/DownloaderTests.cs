@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Http;
@@ -7,7 +9,7 @@ using Xunit;
 
 namespace Sydenor.Tests.Routes
 {
-    /// <summary>Route video downloads to a file (DownloaderToFile) from the stand-in's CDN.</summary>
+    /// <summary>Route video downloads to a file (DownloaderToFile) from the stand-in's CDN, and a file sent without its length.</summary>
     public class DownloaderTests : IDisposable
     {
         private const long VideoSize = 720 * 4096; // the stand-in pads its 720p videos to this size
@@ -70,6 +72,30 @@ namespace Sydenor.Tests.Routes
                 if (keep)
                     Assert.InRange(new FileInfo(downloader.TmpFilePath).Length, 1, VideoSize - 1);
             }
+        }
+
+        [Fact]
+        public void AFileSentWithoutItsLength_IsWrittenWhole()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}/";
+            socket.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var body = new byte[100000];
+            Task.Run(async () =>
+            {
+                var response = (await listener.GetContextAsync()).Response;
+                response.SendChunked = true;
+                response.OutputStream.Write(body, 0, body.Length);
+                response.Close();
+            });
+            var downloader = new DownloaderToFile(url + "file", Path.Combine(dir, "file"));
+
+            Assert.Equal(DownloaderResultStatus.Downloaded, downloader.DownloadSync().Status);
+            Assert.Equal(body.Length, new FileInfo(downloader.FilePath).Length);
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace Sydenor.Backend.Http {
                   downloadedBytes += len;
                   outStream.Write(buffer, 0, len);
                   DownloadedBytes = downloadedBytes + from;
-                  if (DownloadedBytes >= ContentLength) {
+                  if (webResponse.ContentLength >= 0 && DownloadedBytes >= ContentLength) {
                     break;
                   }
                   if (cancellationToken.IsCancellationRequested) {
