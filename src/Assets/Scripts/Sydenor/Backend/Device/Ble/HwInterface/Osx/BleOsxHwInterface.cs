@@ -28,6 +28,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Osx
         private readonly Dictionary<string, BleOsxPeripheralInfo> pCache = new Dictionary<string, BleOsxPeripheralInfo>();
 
         private static BleOsxHwInterface unityOsxBridge;
+        private static UnitySendMessageCallbackDelegate unitySendMessageCallback;
         private Action deInitializedAction;
         private BleState nativeState;
         private PeripheralDiscoveredCallback peripheralDiscoveredAction;
@@ -140,6 +141,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Osx
                         unityOsxBridge.gameObject.SendMessage(command, payload);
                     }
                 };
+                unitySendMessageCallback = callback;
                 ConnectUnitySendMessageCallback(callback);
                 OSXBluetoothLEInitialize();
             }
