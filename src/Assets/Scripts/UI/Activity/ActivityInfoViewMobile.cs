@@ -64,6 +64,7 @@ namespace Sydenor.UI.Activity
                 ActionButton.Hidden = false;
                 ActionButton.Label.Text = I18n.Other.Get("activityUploadAgain");
                 ActionButton.Label.Layout(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 0f, 0f);
+                ActionButton.OnClick.RemoveAllListeners();
                 ActionButton.OnClick.AddListener(delegate
                 {
                     if (reuploadAction != null)
@@ -81,6 +82,7 @@ namespace Sydenor.UI.Activity
                 ActionButton.Hidden = false;
                 ActionButton.Label.Text = I18n.Other.Get("activityDetailTrainingDiaryButton");
                 ActionButton.Label.Layout(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 0f, 0f);
+                ActionButton.OnClick.RemoveAllListeners();
                 ActionButton.OnClick.AddListener(delegate
                 {
                     if (showTrainingDiaryAction != null)
