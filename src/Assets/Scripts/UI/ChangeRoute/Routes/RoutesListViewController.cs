@@ -104,7 +104,11 @@ namespace Sydenor.UI.ChangeRoute.Routes
                     Name = routeName,
                 });
 
-                routes = await searchTask;
+                var result = await searchTask;
+                if (categoryId != -1)
+                    return;
+
+                routes = result;
                 Execute.OnUIThread(UpdateView);
 
                 if (!routeName.Equals(searchKey))
