@@ -113,7 +113,7 @@ namespace Sydenor.UI.Common {
                 Hide();
             }
             if (target is UIButton) {
-                this.transform.parent.SetParent(target.transform);
+                this.transform.SetParent(target.transform.parent);
             }
             else {
                 this.transform.SetParent(target.transform);
