@@ -438,7 +438,7 @@ namespace PeldaRia.UI
                 return;
             }
 
-            var completedAnimations = new List<PropertyInfo>();
+            var completedAnimations = new List<KeyValuePair<PropertyInfo, BaseAnimation>>();
             foreach (var pair in animations)
             {
                 var property = pair.Key;
@@ -446,19 +446,23 @@ namespace PeldaRia.UI
                 property.SetValue(this, animation.GetValue());
                 if (animation.IsFinished)
                 {
-                    completedAnimations.Add(property);
-                    animation.Completed?.Invoke();
+                    completedAnimations.Add(pair);
                 }
             }
 
-            foreach (var property in completedAnimations)
+            foreach (var completed in completedAnimations)
             {
-                animations.Remove(property);
+                animations.Remove(completed.Key);
             }
 
             if (animations.Count == 0)
             {
                 animations = null;
+            }
+
+            foreach (var completed in completedAnimations)
+            {
+                completed.Value.Completed?.Invoke();
             }
         }
 
