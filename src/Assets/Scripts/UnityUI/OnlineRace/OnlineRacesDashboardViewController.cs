@@ -98,7 +98,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             await raceManager.RefreshOnlineRacesFromApi();
 
-            var races = raceManager.OnlineRaces.Where(r => r.Status != OnlineRaceStatus.Finished);
+            var races = (raceManager.OnlineRaces ?? Enumerable.Empty<OnlineRaceData>()).Where(r => r.Status != OnlineRaceStatus.Finished);
 
             allRaces = races.ToList();
             myRaces = races.Where(r => r.IsUserRegistered(loggedUser.Id)).ToList();
@@ -196,6 +196,11 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             catch (Exception e)
             {
                 log.Error(e, "Online race action button error");
+
+                if (!view.IsDestroyed())
+                {
+                    view.ActionButton.Interactable = true;
+                }
             }
         }
 
