@@ -73,7 +73,7 @@ namespace Sydenor.Backend.Storage
             {
                 if (keyStorage.HasKey(key + "_items"))
                 {
-                    var subKeys = keyStorage.GetString(key + "_items").Split(' ');
+                    var subKeys = keyStorage.GetString(key + "_items").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     List<string> subKeyList = new List<string>(subKeys);
                     if (searchLeaves)
                     {
