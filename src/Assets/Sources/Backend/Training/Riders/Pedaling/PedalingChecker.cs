@@ -50,7 +50,7 @@ namespace Sydenor.Backend.Training.Riders.Pedaling
             else
             {
                 LastPedaling = DateTime.UtcNow;
-                IsPedaling = LastPedaling > lastNotPedaling.AddSeconds(ChangeInterval);
+                IsPedaling = IsPedaling || LastPedaling > lastNotPedaling.AddSeconds(ChangeInterval);
             }
         }
     }
