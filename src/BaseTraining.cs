@@ -13,6 +13,8 @@ namespace Sydenor.Backend.Training
 {
     public abstract class BaseTraining<T> : IHandle<ActivityImportRefreshedMessage> where T : RealRider
     {
+        private static readonly AiUnity.NLog.Core.NLogger log = PeldaRia.Logging.SydenorLogger.GetLogger();
+
         protected const int MainRiderId = 1;
         protected const double MinSetResistanceInterval = 1;
         public const int ActivityBackupInterval = 30;
@@ -249,7 +251,14 @@ namespace Sydenor.Backend.Training
 
         private async Task SaveActivity(bool startImport = false)
         {
-            await activitySavingTask;
+            try
+            {
+                await activitySavingTask;
+            }
+            catch (Exception e)
+            {
+                log.Error(e, "Activity save error");
+            }
 
             ActivityData activity = CreateActivity();
 
@@ -261,7 +270,15 @@ namespace Sydenor.Backend.Training
 
             if (startImport)
             {
-                await activitySavingTask;
+                try
+                {
+                    await activitySavingTask;
+                }
+                catch (Exception e)
+                {
+                    log.Error(e, "Activity save error");
+                    return;
+                }
                 activityId = 0;
                 ActivityImport = null;
                 activityManager.StartImport(activity);
