@@ -42,7 +42,7 @@ namespace Sydenor.Backend.Device.Calibration
         public BaseDevice Device { get; }
         public RollDownCalibrationType Type { get; }
 
-        public double CalibrationSpeed => Device.CurrentValue(SydenorAttribute.Speed).Value;
+        public double CalibrationSpeed => Device.CurrentValue(SydenorAttribute.Speed)?.Value ?? 0;
         public bool IsInProgress => Status == RollDownCalibrationStatus.WarmUp || Status == RollDownCalibrationStatus.Initializing || Status == RollDownCalibrationStatus.InProgress;
         public abstract bool StartCalibration();
         public abstract bool StopCalibration();
