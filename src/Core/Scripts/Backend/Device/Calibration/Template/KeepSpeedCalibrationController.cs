@@ -37,7 +37,10 @@ namespace Sydenor.Backend.Device.Calibration
             TrainingSample speed = Device.CurrentValue(SydenorAttribute.Speed);
 
             if (speed == null || !speed.IsValid() || !(Parameters.RequiredSpeedMin <= speed.Value && speed.Value <= Parameters.RequiredSpeedMax))
+            {
+                timestamp = null;
                 return;
+            }
 
             if (timestamp == null)
             {
