@@ -31,7 +31,8 @@ namespace Sydenor.UI.Login.User
             ManageMode = manageMode;
 
             for (int i = 0; i < PageCount; i++)
-                ((UserView) GetPage(i)).ManageMode = manageMode;
+                if (GetPage(i) is UserView view)
+                    view.ManageMode = manageMode;
         }
 
         public virtual void SetUsers(IReadOnlyList<UserData> users)
@@ -66,17 +67,25 @@ namespace Sydenor.UI.Login.User
 
             for (int i = 0; i < PageCount; i++)
             {
-                if (((UserView) GetPage(i)).UserId == userId)
+                if (GetPage(i) is UserView view && view.UserId == userId)
                 {
                     RemovePage(i);
                     break;
                 }
             }
 
-            if (PageCount == 0)
+            if (!HasUserViews())
                 LastItemRemoved?.Invoke();
 
             UserRemoved?.Invoke(userId);
+        }
+
+        private bool HasUserViews()
+        {
+            for (int i = 0; i < PageCount; i++)
+                if (GetPage(i) is UserView)
+                    return true;
+            return false;
         }
     }
 }
