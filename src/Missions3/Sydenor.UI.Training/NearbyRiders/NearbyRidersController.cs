@@ -74,9 +74,9 @@ namespace Sydenor.UI.Training.NearbyRiders
                 int left = index;
                 int right = allRiders.Count - index;
                 int odd = DisplayLimit % 2;
-                if (left >= deg && right >= deg)
+                if (left >= deg && right > deg)
                 {
-                    startIndex = index - deg - odd;
+                    startIndex = index - deg;
                 }
                 else if (left <= deg)
                 {
