@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Sydenor.Tests.Training
 {
-    /// <summary>The rules a ride rests on: which samples count, when a split is passed, the finish line.</summary>
+    /// <summary>The rules a ride rests on: which samples count, when a split is passed and its rank, the finish line.</summary>
     [Collection("IoC")]
     public class TrainingRulesTests
     {
@@ -52,6 +52,16 @@ namespace Sydenor.Tests.Training
             checker.Update(1003);
             Assert.Equal(new[] { 0, 1 }, passed);
             Assert.Null(checker.FinishSplitResults);
+        }
+
+        [Fact]
+        public void ASplitTimeSlowerThanAWindowOfResultsRanksAfterItsLastPosition()
+        {
+            var results = new List<UserSplitResultData>();
+            for (int position = 40; position <= 42; position++)
+                results.Add(new UserSplitResultData { Position = position, Time = TimeSpan.FromSeconds(position) });
+
+            Assert.Equal(43, SplitsHelper.GetSplitRank(50, results));
         }
 
         [Fact]

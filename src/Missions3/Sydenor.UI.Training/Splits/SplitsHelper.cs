@@ -63,7 +63,7 @@ namespace Sydenor.UI.Training.Splits
                 UserSplitResultData lastResult = results.Last();
                 if (lastResult.Position < 100 && CheckContinuousRank(lastResult, results.ToArray()))
                 {
-                    return results.Count() + 1;
+                    return lastResult.Position + 1;
                 }
                 else
                 {
