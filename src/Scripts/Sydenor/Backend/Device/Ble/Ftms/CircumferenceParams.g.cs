@@ -27,7 +27,7 @@ namespace Sydenor.Backend.Device.Ble.Ftms
         protected override byte[] GenerateBytes()
         {
             var stream = new Backend.Utils.IO.MemoryStreamWriter();
-            stream.Write(this.Circumference * 10.00);
+            stream.Write((ushort) Math.Round(this.Circumference * 10.00));
             return stream.GetBytes();
         }
     }
