@@ -176,7 +176,6 @@ namespace Sydenor.Backend.Device.Autoscan
 
             if (scanTimer == null)
             {
-                Cancel();
                 CheckDoneAndInvoke();
                 return;
             }
