@@ -248,9 +248,9 @@ namespace Sydenor.UI.Device {
             var top = valueLabels[0].Bottom;
             top += 2*VerticalSpace + 25;
 
-            crankLabel.Hidden = !ShowCrank;
-            crankInputField.Hidden = !ShowCrank;
-            crankButton.Hidden = !ShowCrank;
+            crankLabel.Hidden = showEmpty || !ShowCrank;
+            crankInputField.Hidden = showEmpty || !ShowCrank;
+            crankButton.Hidden = showEmpty || !ShowCrank;
             if (ShowCrank) {
                 const Int32 FIXED_WIDTH = 181 - 100;
                 
@@ -268,8 +268,8 @@ namespace Sydenor.UI.Device {
                 top += VerticalSpace + 50;
             }
 
-            calibrationLabel.Hidden = !ShowCalibration;
-            CalibrationButton.Hidden = !ShowCalibration;
+            calibrationLabel.Hidden = showEmpty || !ShowCalibration;
+            CalibrationButton.Hidden = showEmpty || !ShowCalibration;
             if (ShowCalibration) {
                 calibrationLabel.Size = new Vector2(225f, 50f);
                 calibrationLabel.Left = SideMargin;
@@ -282,7 +282,7 @@ namespace Sydenor.UI.Device {
             }
 
             // DEBUG
-            debugSupportsGearingLabel.Hidden = !this.ShowDebugSupportsGearing;
+            debugSupportsGearingLabel.Hidden = showEmpty || !this.ShowDebugSupportsGearing;
             if (this.ShowDebugSupportsGearing) {
                 debugSupportsGearingLabel.Size = new Vector2(225f, 50f);
                 debugSupportsGearingLabel.Left = SideMargin;
@@ -495,6 +495,7 @@ namespace Sydenor.UI.Device {
         public Boolean ShowCalibration {
             get => showCalibration;
             set {
+                showCalibration = value;
                 NeedsLayoutChildren = true;  
                 
                 CrankOrCalibrationVisibilityChanged?.Invoke();
