@@ -35,6 +35,7 @@ namespace Sydenor.UI.Device.PlatformSpecific
         
         public void ShowInfoDialog(HWInfoView infoView)
         {
+            InfoView = infoView;
             infoDialog.Hidden = false;
         }
     }
