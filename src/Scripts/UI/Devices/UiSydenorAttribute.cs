@@ -34,6 +34,7 @@ namespace Sydenor.UI.Device
                 case UiSydenorAttribute.PowerZone:
                 case UiSydenorAttribute.HeartRateZone: return Units.FormatZoneParts((int)value);
                 case UiSydenorAttribute.Ftp:          return Units.FormatFtpParts(value);
+                case UiSydenorAttribute.WKG:          return Units.FormatWkgParts(value);
                 default:                            throw new ArgumentOutOfRangeException(nameof(attribute), attribute, null);
             }
         }
@@ -67,6 +68,7 @@ namespace Sydenor.UI.Device
                 case UiSydenorAttribute.PowerZone:
                 case UiSydenorAttribute.HeartRateZone: return UnitFormatter.FormatUnit(Unit.One);
                 case UiSydenorAttribute.Ftp:           return UnitFormatter.FormatUnit(Unit.Percent);
+                case UiSydenorAttribute.WKG:           return UnitFormatter.FormatUnit(Unit.WattPerKg);
                 default:                            throw new ArgumentOutOfRangeException(nameof(attribute), attribute, null);
             }
         }
