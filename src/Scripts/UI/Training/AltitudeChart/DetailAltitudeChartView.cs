@@ -342,7 +342,7 @@ namespace Sydenor.UI.Training.AltitudeChart
                 return 0.25 + 0.75 * pct;
             }
 
-            return 0;
+            return 1;
         }
 
         public override void SetRoute(RouteDetailData route, bool timeTrial = false)
