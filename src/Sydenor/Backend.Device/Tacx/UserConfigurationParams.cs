@@ -70,7 +70,7 @@ namespace Sydenor.Backend.Device.Tacx
         {
             this.Init(environment.UserWeight,
                       environment.BikeWeight,
-                      environment.WheelCircumference,
+                      environment.WheelCircumference / System.Math.PI,
                       gearRatio);
         }
 
