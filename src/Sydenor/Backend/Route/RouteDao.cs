@@ -94,8 +94,12 @@ namespace Sydenor.Backend.Route
         public void DeleteRouteDetail(int routeId)
         {
             var routesData = storage.LoadJson<RoutesInfoData>(GetRoutesInfoKey());
-            routesData.Routes.RemoveAll(route => route.Id == routeId);
-            storage.SaveJson(GetRoutesInfoKey(), routesData);
+            if (routesData?.Routes != null)
+            {
+                routesData.Routes.RemoveAll(route => route.Id == routeId);
+                storage.SaveJson(GetRoutesInfoKey(), routesData);
+            }
+
             DeleteRouteDetailFile(routeId);
         }
 
