@@ -221,9 +221,13 @@ namespace Sydenor.UI.Map
       }
 
       riders.Remove(routeRider);
-      Destroy(riderViews[routeRider].nameView.gameObject);
-      Destroy(riderViews[routeRider].nameImage.gameObject);
-      riderViews.Remove(routeRider);
+      MapTitleStatus view;
+      if (riderViews.TryGetValue(routeRider, out view))
+      {
+        Destroy(view.nameView.gameObject);
+        Destroy(view.nameImage.gameObject);
+        riderViews.Remove(routeRider);
+      }
 
       if (mainRider == routeRider)
       {
