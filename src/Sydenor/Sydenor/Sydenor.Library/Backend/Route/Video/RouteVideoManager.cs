@@ -262,7 +262,7 @@ namespace Sydenor.Backend.Route.Video
 				return;
 			}
 
-			if (data.CancellationTokenSource.IsCancellationRequested)
+			if (data.CancellationTokenSource == null || data.CancellationTokenSource.IsCancellationRequested)
 			{
 				return;
 			}
