@@ -310,8 +310,9 @@ namespace Sydenor.UI.Common.Navigation
                 if (Input.GetMouseButton(0) || Input.mouseScrollDelta.x != 0f || Input.mouseScrollDelta.y != 0f)
                 {
                     NavigationEnabled = false;
-                    if (EventSystem.current?.currentSelectedGameObject)
-                        Selected = GetNode(EventSystem.current?.currentSelectedGameObject.GetComponent<UIRect>());
+                    var selectedRect = EventSystem.current?.currentSelectedGameObject ? EventSystem.current.currentSelectedGameObject.GetComponent<UIRect>() : null;
+                    if (selectedRect)
+                        Selected = GetNode(selectedRect);
                 }
                 else if (IsNavigationKeyPressed())
                 {
@@ -365,7 +366,9 @@ namespace Sydenor.UI.Common.Navigation
 
                 // invoke node changed event
 
-                Selected = GetNode(curentSelectedGameObject?.GetComponent<UIRect>());
+                var selectedRect = curentSelectedGameObject ? curentSelectedGameObject.GetComponent<UIRect>() : null;
+                if (selectedRect)
+                    Selected = GetNode(selectedRect);
                 FocusChanged?.Invoke();
 
                 FocusChange();
