@@ -27,8 +27,17 @@ namespace Sydenor.Backend.Api
 			if (values == null)
 				return null;
 
-			var joined = string.Join(",", values.Select(v => Format(v)));
+			var joined = string.Join(",", values.Select(v => FormatArrayElement(v)));
 			return "[" + joined + "]";
+		}
+
+		private static string FormatArrayElement(object value)
+		{
+			if (value is string s)
+				return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t") + "\"";
+			if (value is bool b)
+				return b ? "true" : "false";
+			return Format(value);
 		}
 
 
