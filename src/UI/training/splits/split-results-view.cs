@@ -110,6 +110,10 @@ namespace Sydenor.UI.Training.Splits
         {
             if (splitPanelView == null || splitPanelView is OnSplitPanelView)
             {
+                if (splitPanelView is OnSplitPanelView)
+                {
+                    Destroy(splitPanelView.gameObject);
+                }
                 splitPanelView = UIRect.Create<ApproachingSplitPanelView>(transform);
                 (splitPanelView as ApproachingSplitPanelView).Set(splitName, splitDistance, Controller.UnitSystem);
                 NeedsLayoutChildren = true;
