@@ -61,7 +61,7 @@ namespace Sydenor.Backend.Updater
             return new System.IO.MemoryStream(_fileContent);
         }
 
-        public void CheckForUpdate()
+        public async void CheckForUpdate()
         {
             if (CheckInProgress)
                 return;
@@ -69,7 +69,7 @@ namespace Sydenor.Backend.Updater
             CheckInProgress = true;
             try
             {
-                CheckForUpdateInner();
+                await CheckForUpdateInner();
             }
             catch (Exception ex)
             {
@@ -125,7 +125,7 @@ namespace Sydenor.Backend.Updater
             }
         }
 
-        private async void CheckForUpdateInner()
+        private async Task CheckForUpdateInner()
         {
 
             var loader = new DownloaderToFile(AppConfig.UpdaterUrlMac, GetInstallerInfoFileLocalPath());

@@ -87,13 +87,15 @@ namespace Sydenor.Tests.Updater
         }
 
         [Fact]
-        public void TheSameVersionOnTheServerIsNotOffered()
+        public void TheSameVersionOnTheServerIsNotOffered_AndTheCheckIsInProgressUntilItIsRead()
         {
             ServeVersion("1.0.0");
             var updater = new Sydenor.Backend.Updater.Updater();
 
             updater.CheckForUpdate();
-            RunFramesUntil(() => updater.IsUpdateInfoDownloaded);
+            Assert.True(updater.CheckInProgress);
+            RunFramesUntil(() => !updater.CheckInProgress);
+            Assert.True(updater.IsUpdateInfoDownloaded);
 
             Assert.False(updater.IsNewVersionAvailable);
             Assert.Empty(messenger.Published<UpdateAvailableMessage>());
