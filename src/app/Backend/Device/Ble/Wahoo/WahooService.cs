@@ -82,7 +82,7 @@ namespace Sydenor.Backend.Device.Ble.Wahoo
                 State = ServiceState.Failed;
                 return;
             }
-            SupportedCommands = CommandType.SetTargetPower | CommandType.SetTargetSlope;
+            SupportedCommands |= CommandType.SetTargetPower | CommandType.SetTargetSlope;
             hwInterface.RegisterCharacteristicUpdatedAction(characteristic, ControlPointCharacteristicRead);
             subscribed = true;
             CheckAndSetState();

@@ -255,7 +255,7 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
 
       if (ProductType == ProductType.DirectDriveTrainer || ProductType == ProductType.PowerBeam || ProductType == ProductType.Phantom)
       {
-        SupportedCommands = CommandType.SetTargetPower | CommandType.SetTargetSlope;
+        SupportedCommands |= CommandType.SetTargetPower | CommandType.SetTargetSlope;
       }
 
       hwInterface.RegisterCharacteristicUpdatedAction(characteristic, CycleOpsControlPointCharacteristicRead);
