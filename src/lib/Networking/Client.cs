@@ -46,6 +46,7 @@ namespace MPCommon
             this.Stop();
             this.manager = new NetManager(this.listener);
             this.manager.Start();
+            this.redirects = 0;
             this.Connect(endPoint);
         }
 
