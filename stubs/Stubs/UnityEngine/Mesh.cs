@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Mesh and the components that hold and show one (headless): the geometry is kept
-// (vertices, indices, uvs, normals computed for real, bounds); renderers keep their materials; nothing is drawn.
+// (vertices, indices, uvs, normals computed for real, bounds); renderers keep their materials and give their mesh's world box; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -96,6 +96,9 @@ namespace UnityEngine
             get => (Material[])materialsValue.Clone();
             set => materialsValue = (Material[])value.Clone();
         }
+
+        /// <summary>The world-space box around the object's mesh.</summary>
+        public Bounds bounds => Collider.WorldBox(transform, GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds(Vector3.zero, Vector3.zero));
     }
 
     public sealed partial class MeshRenderer : Renderer

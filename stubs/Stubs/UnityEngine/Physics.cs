@@ -33,17 +33,16 @@ namespace UnityEngine
         internal abstract Bounds LocalBox { get; }
 
         /// <summary>The world-space box around the collider (the local box's corners carried to world space).</summary>
-        public Bounds bounds
+        public Bounds bounds => WorldBox(transform, LocalBox);
+
+        /// <summary>The world-space box around a box in the transform's local space (its corners carried to world space).</summary>
+        internal static Bounds WorldBox(Transform transform, Bounds local)
         {
-            get
-            {
-                Bounds local = LocalBox;
-                Vector3 min = local.min, max = local.max;
-                var world = new Bounds(transform.TransformPoint(min), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                    world.Encapsulate(transform.TransformPoint(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z)));
-                return world;
-            }
+            Vector3 min = local.min, max = local.max;
+            var world = new Bounds(transform.TransformPoint(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+                world.Encapsulate(transform.TransformPoint(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z)));
+            return world;
         }
     }
 

@@ -35,7 +35,7 @@ namespace Sydenor.Tests.Routes
             for (int i = 0; i < map.Trajectory.PointCount; i++)
                 Assert.Equal(0f, map.GetMapYForPoint(map.GetWorldPositionAt(i)));
             Assert.Equal(float.MinValue, map.GetMapYForPoint(map.GetWorldPosition(new Vector2d(51, 15))));
-            Assert.Equal(float.MinValue, CreateMap(colliders: false).GetMapYForPoint(map.GetWorldPositionAt(0)));
+            Assert.Equal(0f, CreateMap(colliders: false).GetMapYForPoint(map.GetWorldPositionAt(0)));
         }
 
         [Fact]

@@ -87,10 +87,10 @@ namespace PeldaRia.Map
         {
             foreach (var tile in tiles)
             {
-                var collider = tile.GetComponent<MeshCollider>();
-                if (collider == null)
+                var renderer = tile.GetComponent<MeshRenderer>();
+                if (renderer == null)
                     continue;
-                var b = collider.bounds;
+                var b = renderer.bounds;
                 if (point.x >= b.min.x && point.x <= b.max.x && point.z >= b.min.z && point.z <= b.max.z)
                     return b.max.y;
             }
