@@ -501,8 +501,6 @@ namespace Sydenor.Backend.Device.Ble.Service
 
         private void InvalidateCommands()
         {
-            List<BleCharacteristicInfo> remove = new List<BleCharacteristicInfo>();
-            
             TimeSpan now = Clock.Now;
             
             var expired = commands.Where(item => now - item.Value.StartTime > CommandTimeout).ToList();
@@ -510,10 +508,8 @@ namespace Sydenor.Backend.Device.Ble.Service
             {
                 if(debug)
                     log.Debug($"Command {keyValue.Value.Command.Type} started on characteristic {keyValue.Key} has expired.");
-                remove.Add(keyValue.Key);
+                commands.Remove(keyValue.Key);
             }
-            
-            remove.ForEach(ch => commands.Remove(ch));
 
             foreach (var keyValue in expired)
                 InvokeError(keyValue.Value, CommandResponseCode.Expired);
