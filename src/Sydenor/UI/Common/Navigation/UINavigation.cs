@@ -265,6 +265,14 @@ namespace Sydenor.UI.Common.Navigation
             return (Node)Map[rect];
         }
 
+        /// <summary>Selects the node of the object's UI rect; an object without one leaves the selection as it is.</summary>
+        private void SelectNodeOf(GameObject selectedGameObject)
+        {
+            var selectedRect = selectedGameObject ? selectedGameObject.GetComponent<UIRect>() : null;
+            if (selectedRect)
+                Selected = GetNode(selectedRect);
+        }
+
         private void ScreenChanged()
         {
             if (Selected && !Selected.IsDestroyed())
@@ -310,9 +318,7 @@ namespace Sydenor.UI.Common.Navigation
                 if (Input.GetMouseButton(0) || Input.mouseScrollDelta.x != 0f || Input.mouseScrollDelta.y != 0f)
                 {
                     NavigationEnabled = false;
-                    var selectedRect = EventSystem.current?.currentSelectedGameObject ? EventSystem.current.currentSelectedGameObject.GetComponent<UIRect>() : null;
-                    if (selectedRect)
-                        Selected = GetNode(selectedRect);
+                    SelectNodeOf(EventSystem.current?.currentSelectedGameObject);
                 }
                 else if (IsNavigationKeyPressed())
                 {
@@ -366,9 +372,7 @@ namespace Sydenor.UI.Common.Navigation
 
                 // invoke node changed event
 
-                var selectedRect = curentSelectedGameObject ? curentSelectedGameObject.GetComponent<UIRect>() : null;
-                if (selectedRect)
-                    Selected = GetNode(selectedRect);
+                SelectNodeOf(curentSelectedGameObject);
                 FocusChanged?.Invoke();
 
                 FocusChange();
