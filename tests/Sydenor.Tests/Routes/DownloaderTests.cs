@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Http;
@@ -77,10 +76,7 @@ namespace Sydenor.Tests.Routes
         [Fact]
         public void AFileSentWithoutItsLength_IsWrittenWhole()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}/";
-            socket.Stop();
+            string url = $"http://127.0.0.1:{StandIn.FreePort()}/";
             using var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();

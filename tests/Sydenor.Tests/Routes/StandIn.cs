@@ -25,7 +25,7 @@ namespace Sydenor.Tests.Routes
 
         public void Dispose() => stop.Cancel();
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
