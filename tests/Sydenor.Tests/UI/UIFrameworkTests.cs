@@ -72,17 +72,19 @@ namespace Sydenor.Tests.UI
         class RowsSource : IListViewDataSource
         {
             public int Created;
+            public bool Keep; // a header, and rows and header kept out of sight rather than destroyed or reused
+            public UIRect Header;
             public readonly Dictionary<UIListViewItem, int> Rows = new Dictionary<UIListViewItem, int>();
 
             public int GetSectionCount(UIListView listView) => 1;
             public int GetRowCount(UIListView listView, int section) => 100;
             public float GetItemHeight(UIListView listView, int section, int row) => 10;
-            public float GetHeaderHeight(UIListView listView, int section) => 0;
+            public float GetHeaderHeight(UIListView listView, int section) => Keep ? 10 : 0;
 
             public UIRect GetHeader(UIListView listView, int section, out bool autoDestroy)
             {
-                autoDestroy = true;
-                return null;
+                autoDestroy = !Keep;
+                return Header = UIRect.Create<UIView>();
             }
 
             public UIListViewItem GetItem(UIListView listView, int section, int row)
@@ -92,6 +94,7 @@ namespace Sydenor.Tests.UI
                 {
                     item = UIRect.Create<UIListViewItem>();
                     item.RecycleId = "row";
+                    item.AutoDestroy = !Keep;
                     Created++;
                 }
                 Rows[item] = row;
@@ -125,6 +128,27 @@ namespace Sydenor.Tests.UI
             Assert.Equal(new ListViewPath(0, 50), listView.GetPath(item));
             Assert.Null(listView.GetVisibleItem(new ListViewPath(0, 0)));
             Assert.True(source.Created <= 12, "rows are reused, not made anew: " + source.Created);
+        }
+
+        [Fact]
+        public void AHeaderAndARowKeptOutOfSightComeBackInPlace()
+        {
+            var source = new RowsSource { Keep = true };
+            var listView = Create<UIListView>(null, 200, 50);
+            listView.DataSource = source;
+            listView.ReloadData();
+            RunFrames();
+            var row = listView.GetVisibleItem(new ListViewPath(0, 0));
+
+            listView.ContentOffsetY = 500;
+            RunFrames();
+            Assert.Null(listView.GetVisibleItem(new ListViewPath(0, 0)));
+            listView.ContentOffsetY = 0;
+            RunFrames();
+
+            Assert.Same(row, listView.GetVisibleItem(new ListViewPath(0, 0)));
+            Assert.Equal(new Vector2(0, 10), row.Position);
+            Assert.Equal(Vector2.zero, source.Header.Position);
         }
 
         [Fact]

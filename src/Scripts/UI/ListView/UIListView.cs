@@ -330,8 +330,8 @@ namespace PeldaRia.UI.ListView
                         header.View = DataSource.GetHeader(this, path.section, out header.AutoDestroy);
                         header.View.Parent = Content.transform;
                         header.View.Height = DataSource.GetHeaderHeight(this, path.section);
-                        header.View.Position = new Vector2(0, sectionOffsets[path.section]);
                     }
+                    header.View.Position = new Vector2(0, sectionOffsets[path.section]);
                     header.View.Width = Width;
                     activeHeaders[path.section] = header;
                     inactiveHeaders.Remove(path.section);
@@ -344,8 +344,8 @@ namespace PeldaRia.UI.ListView
                         item = DataSource.GetItem(this, path.section, path.row);
                         item.Parent = Content.transform;
                         item.Height = DataSource.GetItemHeight(this, path.section, path.row);
-                        item.Position = new Vector2(0, rowOffsets[path.section][path.row]);
                     }
+                    item.Position = new Vector2(0, rowOffsets[path.section][path.row]);
                     item.Width = Width;
                     item.Interactable = AllowsSelection;
                     if (!activeItems.ContainsKey(path))
