@@ -460,6 +460,12 @@ namespace Sydenor.Backend.Device.Ble
 
         private void ServiceStateChanged(BleService service, ServiceState state)
         {
+            //If the DeviceInformation service returns a failure, that means that the device does not support it and it is not compatible with Sydenor, so we ignore all others pending services.
+            if (state == ServiceState.Failed && service.ServiceInfo.MatchGuid(BleApi.Services.DeviceInfo))
+            {
+                pendingServices.Clear();
+            }
+
             if (pendingServices.Count > 0)
             {
                 return;
@@ -470,12 +476,6 @@ namespace Sydenor.Backend.Device.Ble
             if (state == ServiceState.Failed && service.ServiceInfo.MatchGuid(BleApi.Services.FitnessMachine))
             {
                 services.Remove(service);
-            }
-
-            //If the DeviceInformation service returns a failure, that means that the device does not support it and it is not compatible with Sydenor, so we ignore all others pending services.
-            if (state == ServiceState.Failed && service.ServiceInfo.MatchGuid(BleApi.Services.DeviceInfo))
-            {
-                pendingServices.Clear();
             }
 
             if (services.Any(s => s.State.Equals(ServiceState.Preparing)))

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Caliburn.Micro;
+using Sydenor.Backend.Device;
+using Sydenor.Backend.Device.Ble;
+using Sydenor.Backend.Device.Ble.HwInterface;
+using Sydenor.Backend.Device.Ble.Scan;
+using Sydenor.Backend.Device.Commands;
+using Xunit;
+using BleApi = Sydenor.Backend.Device.Ble.BleApi;
+
+namespace Sydenor.Tests.Device.Ble
+{
+    /// <summary>
+    /// The BLE device and its services on devices the simulated plugin doesn't have: a Bluetooth driver that answers
+    /// each call as the test set it up, when the test runs the answers.
+    /// </summary>
+    [Collection("IoC")]
+    public class BleDeviceTests
+    {
+        private class Peripheral : BlePeripheralInfo { public Peripheral() : base("CAFE", "Trainer") { } }
+        private class Service : BleServiceInfo { public Service(Guid id, BlePeripheralInfo p) : base(id, p) { } }
+        private class Characteristic : BleCharacteristicInfo
+        {
+            public Characteristic(Guid id, BleServiceInfo s) : base(id, s, BleCharacteristicProperties.Write | BleCharacteristicProperties.Notify) { }
+        }
+
+        private class Driver : IBleHwInterface
+        {
+            public readonly Peripheral Peripheral = new Peripheral();
+            public readonly List<Guid> Services = new List<Guid>();
+            public readonly Dictionary<Guid, Guid[]> Characteristics = new Dictionary<Guid, Guid[]>(); // none: discovery fails
+            public readonly List<byte[]> Written = new List<byte[]>();
+            public readonly Dictionary<BleCharacteristicInfo, CharacteristicUpdatedCallback> Updated =
+                new Dictionary<BleCharacteristicInfo, CharacteristicUpdatedCallback>();
+            private readonly Queue<Action> answers = new Queue<Action>();
+
+            public void Answer()
+            {
+                while (answers.Count > 0) answers.Dequeue()();
+            }
+
+            public BleState BleState => BleState.On;
+            public bool IsDisposed => false;
+            public event TEventHandler<IBleHwInterface, BleState> BluetoothStateChanged { add { } remove { } }
+            public event TEventHandler<IBleHwInterface, BleHwInterfaceError> HwInterfaceError { add { } remove { } }
+            public void ScanForPeripheralsWithServices(List<Guid> serviceUuid, PeripheralDiscoveredCallback callback) { }
+            public void StopScan() { }
+            public BlePeripheralInfo GetPeripheral(string address) => Peripheral;
+
+            public void ConnectPeripheral(BlePeripheralInfo peripheral, PeripheralConnectedCallback callback) =>
+                answers.Enqueue(() => callback(peripheral, new BleResponse { IsSuccess = true }));
+
+            public void DisconnectPeripheral(BlePeripheralInfo peripheral, PeripheralDisconnectedCallback callback) { }
+            public void ReleasePeripheral(BlePeripheralInfo peripheral) { }
+
+            public void DiscoverServices(BlePeripheralInfo peripheral, ServicesDiscoveredCallback callback) =>
+                answers.Enqueue(() => callback(peripheral, new BleResponse<List<BleServiceInfo>>
+                    { IsSuccess = true, Data = Services.Select(id => (BleServiceInfo)new Service(id, peripheral)).ToList() }));
+
+            public void DiscoverCharacteristic(BleServiceInfo service, CharacteristicsDiscoveredCallback callback) =>
+                answers.Enqueue(() => callback(service, Characteristics.TryGetValue(service.Id, out var ids)
+                    ? new BleResponse<List<BleCharacteristicInfo>>
+                        { IsSuccess = true, Data = ids.Select(id => (BleCharacteristicInfo)new Characteristic(id, service)).ToList() }
+                    : new BleResponse<List<BleCharacteristicInfo>> { Error = new BleHwInterfaceError("discovery failed") }));
+
+            public void ReadCharacteristic(BleCharacteristicInfo characteristic, CharacteristicReadCallback callback) { }
+
+            public bool WriteCharacteristic(BleCharacteristicInfo characteristic, byte[] data, BleCharacteristicWriteType writeType,
+                CharacteristicWroteCallback callback)
+            {
+                Written.Add(data);
+                answers.Enqueue(() => callback(characteristic, new BleResponse<BleCharacteristicWriteType> { IsSuccess = true, Data = writeType }));
+                return true;
+            }
+
+            public void SubscribeCharacteristic(BleCharacteristicInfo characteristicInfo, CharacteristicNotificationEnabledCallback callback) =>
+                answers.Enqueue(() => callback(characteristicInfo, new BleResponse { IsSuccess = true }));
+
+            public void RegisterPeripheralDisconnectedAction(BlePeripheralInfo peripheral, PeripheralDisconnectedCallback action) { }
+            public void UnregisterPeripheralDisconnectedAction(BlePeripheralInfo peripheral) { }
+            public void RegisterCharacteristicUpdatedAction(BleCharacteristicInfo characteristic, CharacteristicUpdatedCallback action) =>
+                Updated[characteristic] = action;
+            public void UnregisterCharacteristicUpdatedAction(BleCharacteristicInfo characteristic) { }
+            public void Dispose() { }
+        }
+
+        private readonly Driver driver = new Driver();
+
+        public BleDeviceTests()
+        {
+            var messenger = new EventAggregator();
+            IoC.GetInstance = (type, key) => type == typeof(IEventAggregator) ? messenger : null;
+        }
+
+        [Fact]
+        public void ADeviceWhoseDeviceInformationFails_ConnectsWithoutTheTrainerServiceWaitingForIt()
+        {
+            driver.Services.AddRange(new[] { BleApi.Services.DeviceInfo, BleApi.Services.CycleOps });
+            var device = new BleDevice(new DeviceInfo.DeviceInfoBuilder(ConnectionInterface.BLE, "CAFE").Build(),
+                DeviceEnvironment.GetInstance(), driver);
+            driver.Answer();
+
+            Assert.Equal(DeviceConnectionStatus.Connected, device.ConnectionStatus);
+        }
+    }
+}
