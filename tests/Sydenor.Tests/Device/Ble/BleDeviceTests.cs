@@ -4,9 +4,11 @@ using System.Linq;
 using Caliburn.Micro;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ble;
+using Sydenor.Backend.Device.Ble.CycleOps;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Device.Commands;
+using Sydenor.Backend.DeviceSet;
 using Xunit;
 using BleApi = Sydenor.Backend.Device.Ble.BleApi;
 
@@ -103,6 +105,26 @@ namespace Sydenor.Tests.Device.Ble
             driver.Answer();
 
             Assert.Equal(DeviceConnectionStatus.Connected, device.ConnectionStatus);
+        }
+
+        [Fact]
+        public void APhantomSetsAndReportsItsGearRatio()
+        {
+            var serviceInfo = new Service(BleApi.Services.CycleOps, driver.Peripheral);
+            driver.Characteristics[serviceInfo.Id] = new[] { BleApi.Characteristics.CycleOpsControlPoint };
+            var service = new CycleOpsService(serviceInfo, DeviceEnvironment.GetInstance(), driver, (s, state) => { }, ProductType.Phantom);
+            driver.Answer();
+
+            object gear = null;
+            Assert.True(service.SendCommand(new Command(CommandType.SetTargetGear, new GearData { Front = 50, Rear = 25 },
+                (status, data) => gear = status.IsSuccess ? data : status.ResponseCode)));
+            driver.Answer();
+            Assert.Equal(new byte[] { 0x02, 0x10, 200, 0 }, driver.Written.Single().Take(4));
+
+            driver.Updated.Single().Value(driver.Updated.Single().Key, new BleResponse<byte[]>
+                { IsSuccess = true, Data = new byte[] { 1, 0, 0x02, 0x10, 200, 0, 0, 0, 0, 0 } });
+            Assert.Equal(2.0, gear);
+            Assert.Equal(2.0, service.CurrentGear);
         }
     }
 }

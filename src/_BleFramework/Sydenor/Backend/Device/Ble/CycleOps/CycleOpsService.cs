@@ -103,6 +103,9 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
         case CommandType.StartRollDownCalibration: return ProcessBasicCommand(command, characteristic, StartCalibration);
         case CommandType.StopRollDownCalibration: return ProcessBasicCommand(command, characteristic, StopCalibration);
 
+        case CommandType.SetTargetGear: return command.GetTypedParam(out GearData gear) && ProcessBasicCommand(command, characteristic, ch => SetTargetGear(ch, gear));
+        case CommandType.GetCurrentGear: return ProcessBasicCommand(command, characteristic, GetCurrentGear);
+
         case CommandType.GetRollDownCalibrationStatus:
         {
           command.Action?.Invoke(new CommandResponseStatus(CommandType.GetRollDownCalibrationStatus, CommandResponseCode.Success), calibrationStatus);
@@ -123,6 +126,8 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
         case CommandType.StartRollDownCalibration:
         case CommandType.StopRollDownCalibration:
         case CommandType.GetRollDownCalibrationStatus:
+        case CommandType.SetTargetGear:
+        case CommandType.GetCurrentGear:
           return cycleOpsControlPointCharacteristic;
       }
 
@@ -322,6 +327,12 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
           // if got incorrect power or slope mode, reset target power and slope
           targetSlopeOnDevice = null;
           targetPowerOnDevice = null;
+          break;
+
+        case ControlPointOpCode.SetGearRatio:
+        case ControlPointOpCode.GetGearRatio:
+          CurrentGear = controlPointValue.GearRatio;
+          currentCommand.InvokeSuccessAction(CurrentGear);
           break;
       }
     }
