@@ -39,6 +39,7 @@ namespace Sydenor.Tests.Dashboard
             Sydenor.Backend.Http.MediaCache.Init();
             var inner = IoC.GetInstance;
             var services = new Dictionary<Type, object> { { typeof(IEventAggregator), new EventAggregator() } };
+            services[typeof(UserDao)] = new UserDao(IoC.Get<Sydenor.Backend.Storage.IStorageManager>());
             IoC.GetInstance = (type, key) => services.TryGetValue(type, out var service) ? service : inner(type, key);
             services[typeof(IOnlineRaceManager)] = new OnlineRaceManager(LoggedIn.UserId);
             services[typeof(IUserManager)] = new UserManager(new UserData { Id = LoggedIn.UserId, Username = "anna" }, true);

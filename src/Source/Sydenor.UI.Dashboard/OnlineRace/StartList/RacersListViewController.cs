@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using Caliburn.Micro;
 using Sydenor.Backend.OnlineRace;
+using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using PeldaRia.UI.Controller;
@@ -24,6 +26,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
         protected override void Awake()
         {
             base.Awake();
+            PowerUnit = IoC.Get<IUserManager>().GetSettings().PowerUnit;
             view = GetComponent<RacersListView>();
         }
 
