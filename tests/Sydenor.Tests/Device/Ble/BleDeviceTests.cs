@@ -5,6 +5,7 @@ using Caliburn.Micro;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Ble.CycleOps;
+using Sydenor.Backend.Device.Ble.Ftms;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Device.Commands;
@@ -33,6 +34,7 @@ namespace Sydenor.Tests.Device.Ble
             public readonly Peripheral Peripheral = new Peripheral();
             public readonly List<Guid> Services = new List<Guid>();
             public readonly Dictionary<Guid, Guid[]> Characteristics = new Dictionary<Guid, Guid[]>(); // none: discovery fails
+            public readonly Dictionary<Guid, byte[]> Reads = new Dictionary<Guid, byte[]>();
             public readonly List<byte[]> Written = new List<byte[]>();
             public readonly Dictionary<BleCharacteristicInfo, CharacteristicUpdatedCallback> Updated =
                 new Dictionary<BleCharacteristicInfo, CharacteristicUpdatedCallback>();
@@ -67,7 +69,11 @@ namespace Sydenor.Tests.Device.Ble
                         { IsSuccess = true, Data = ids.Select(id => (BleCharacteristicInfo)new Characteristic(id, service)).ToList() }
                     : new BleResponse<List<BleCharacteristicInfo>> { Error = new BleHwInterfaceError("discovery failed") }));
 
-            public void ReadCharacteristic(BleCharacteristicInfo characteristic, CharacteristicReadCallback callback) { }
+            public void ReadCharacteristic(BleCharacteristicInfo characteristic, CharacteristicReadCallback callback)
+            {
+                if (Reads.TryGetValue(characteristic.Id, out var data))
+                    answers.Enqueue(() => callback(characteristic, new BleResponse<byte[]> { IsSuccess = true, Data = data }));
+            }
 
             public bool WriteCharacteristic(BleCharacteristicInfo characteristic, byte[] data, BleCharacteristicWriteType writeType,
                 CharacteristicWroteCallback callback)
@@ -125,6 +131,22 @@ namespace Sydenor.Tests.Device.Ble
                 { IsSuccess = true, Data = new byte[] { 1, 0, 0x02, 0x10, 200, 0, 0, 0, 0, 0 } });
             Assert.Equal(2.0, gear);
             Assert.Equal(2.0, service.CurrentGear);
+        }
+
+        [Fact]
+        public void AnEliteTrainersControlPointAnswerThatFailsToRead_FailsTheCommandWaitingForIt()
+        {
+            var serviceInfo = new Service(BleApi.Services.FitnessMachine, driver.Peripheral);
+            driver.Characteristics[serviceInfo.Id] = new[] { BleApi.Characteristics.FitnessMachineFeature, BleApi.Characteristics.FitnessMachineControlPoint };
+            driver.Reads[BleApi.Characteristics.FitnessMachineFeature] = new byte[] { 0, 0, 0, 0, 1 << 3, 0, 0, 0 }; // target power
+            var service = new FtmsService(serviceInfo, DeviceEnvironment.GetInstance(), driver, (s, state) => { }) { RequiresStartTrainingSession = true };
+            driver.Answer();
+
+            CommandResponseStatus answer = null;
+            Assert.True(service.SendCommand(CommandFactory.RequestFtmsControl(status => answer = status)));
+            driver.Answer();
+            driver.Updated.Single().Value(driver.Updated.Single().Key, new BleResponse<byte[]> { Error = new BleHwInterfaceError("read failed") });
+            Assert.False(answer.IsSuccess);
         }
     }
 }

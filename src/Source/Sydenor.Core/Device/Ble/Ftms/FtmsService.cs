@@ -295,11 +295,11 @@ namespace Sydenor.Backend.Device.Ble.Ftms
                 return;
 
             if (debug)
-                log.Debug($"Control point response {value.RequestCode} - Timestamp : {Clock.Now}");
+                log.Debug($"Control point response {value?.RequestCode} - Timestamp : {Clock.Now}");
 
             if (responseType != CommandResponseCode.Success)
             {
-                if (RequiresStartTrainingSession && value.RequestCode == ControlPointOpCode.StartOrResume)
+                if (RequiresStartTrainingSession && value?.RequestCode == ControlPointOpCode.StartOrResume)
                     trainingSessionStarted = true;
 
                 InvokeError(commandWrapper, responseType);
